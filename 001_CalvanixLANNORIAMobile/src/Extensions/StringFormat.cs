@@ -1,0 +1,11 @@
+namespace Calvanix.LANNORIA.Mobile.Extensions
+{
+  /// <summary>
+  /// Selects how a string value is rendered for display.
+  /// </summary>
+  public enum StringFormat
+  {
+    TelephoneNumber,
+    MultilinePersonalName
+  }
+}

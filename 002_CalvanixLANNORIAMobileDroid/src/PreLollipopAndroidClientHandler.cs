@@ -1,0 +1,47 @@
+using Android.Net;
+using Android.OS;
+using Java.Net;
+using Javax.Net.Ssl;
+using System.Threading.Tasks;
+using Xamarin.Android.Net;
+using Http = System.Net.Http;
+using HttpsURLConnection = Javax.Net.Ssl.HttpsURLConnection;
+using Calvanix.LANNORIA.Mobile.Settings;
+namespace Calvanix.LANNORIA.Mobile.Droid
+{
+    public class PreLollipopAndroidClientHandler : AndroidClientHandler
+    {
+        private readonly Tls12SocketFactory tls12SocketFactory = new Tls12SocketFactory();
+
+        protected override Task SetupRequest(Http.HttpRequestMessage request, 
+            HttpURLConnection connection)
+        {
+            if ((int)Build.VERSION.SdkInt < 21)
+            {
+                if (connection is HttpsURLConnection urlConnection)
+                {
+                    if (AppBuildSettings.isUseSert)
+                    {
+                        urlConnection.SSLSocketFactory = tls12SocketFactory;
+                    }
+                    else
+                    {
+                        urlConnection.SSLSocketFactory = SSLCertificateSocketFactory.GetInsecure(1000,
+                        null);
+                    }
+                }
+            }
+            return base.SetupRequest(request, connection);
+        }
+
+        protected override IHostnameVerifier GetSSLHostnameVerifier(HttpsURLConnection connection)
+        {
+            if (!AppBuildSettings.isUseSert)
+            {
+                var result = new BypassHostnameVerifier();
+                return result;
+            }
+            return base.GetSSLHostnameVerifier(connection);
+        }
+    }
+}
