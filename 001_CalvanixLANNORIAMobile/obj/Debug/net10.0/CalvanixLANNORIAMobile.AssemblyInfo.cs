@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("CalvanixLANNORIAMobile")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+f9008635d8c6bd50f33a7a9c334cf8e84a59737e")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+bd4f37bc90feaba0a443cdd4a5646d304e69610a")]
 [assembly: System.Reflection.AssemblyProductAttribute("CalvanixLANNORIAMobile")]
 [assembly: System.Reflection.AssemblyTitleAttribute("CalvanixLANNORIAMobile")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
