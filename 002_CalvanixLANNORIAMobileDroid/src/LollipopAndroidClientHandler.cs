@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Android.Net;
 using Http = System.Net.Http;
 using HttpsURLConnection = Javax.Net.Ssl.HttpsURLConnection;
-using Calvanix.LANNORIA.Mobile.Settings;
+using Calvanix.LANNORIA.Mobile.Helpers;
 using Android.Net;
 
 namespace Calvanix.LANNORIA.Mobile.Droid

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using Calvanix.LANNORIA.Mobile.Droid.Fragments;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Droid.Views;
-using Calvanix.LANNORIA.Mobile.Droid.Views.Activities;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using Calvanix.LANNORIA.Mobile.ViewModels;
@@ -90,7 +89,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
 
                 _navigationView.InflateMenu(Resource.Menu.menu_drawer_user);
                 _navigationView.Menu.FindItem(Resource.Id.item_logout)?.SetCheckable(false);
-                _navigationView.InflateHeaderView(Resource.Layout.DrawerHeaderLayout_User).FindViewById<TextView>(Resource.Id.tv_title).Text = username?.ToString(Extensions.StringFormat.PhoneNumber);
+                _navigationView.InflateHeaderView(Resource.Layout.DrawerHeaderLayout_User).FindViewById<TextView>(Resource.Id.tv_title).Text = username?.ToString(Mobile.Extensions.StringFormat.TelephoneNumber);
             }
             else
             {
@@ -223,7 +222,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
         {
             if (!(SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is HomeFragment))
             {
-                Router.Replace(Resource.Id.mi_home);
+                Router.Replace(Resource.Id.menu_common_home);
             }
 
             _drawerLayout.CloseDrawer(GravityCompat.Start);

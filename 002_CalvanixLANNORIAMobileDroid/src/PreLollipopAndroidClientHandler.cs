@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Xamarin.Android.Net;
 using Http = System.Net.Http;
 using HttpsURLConnection = Javax.Net.Ssl.HttpsURLConnection;
-using Calvanix.LANNORIA.Mobile.Settings;
+using Calvanix.LANNORIA.Mobile.Helpers;
 namespace Calvanix.LANNORIA.Mobile.Droid
 {
     public class PreLollipopAndroidClientHandler : AndroidClientHandler

@@ -55,6 +55,25 @@ namespace Calvanix.LANNORIA.Mobile.Extensions
                 case DateTimeFormat.OnlyTime:
                     return value.ToString(_defaultTimeFormat, _defaultProvider) ?? "";
 
+                case DateTimeFormat.D:
+                    // Example: "5 марта 2024 г."
+                    return value.ToString("D", _defaultProvider);
+
+                case DateTimeFormat.DateMonthNameYear:
+                    return value.ToString("d MMMM yyyy", _defaultProvider);
+
+                case DateTimeFormat.Short:
+                    return value.ToString("dd.MM.yy", CultureInfo.InvariantCulture);
+
+                case DateTimeFormat.ShortNoYear:
+                    return value.ToString("dd.MM " + _defaultTimeFormat, CultureInfo.InvariantCulture);
+
+                case DateTimeFormat.Moscow:
+                    return value.ToString(_defaultDateFormat + " " + _defaultTimeFormat, CultureInfo.InvariantCulture);
+
+                case DateTimeFormat.Widget:
+                    return value.ToString("dd.MM.yy " + _defaultTimeFormat, CultureInfo.InvariantCulture);
+
             }
 
             // Unknown formats fall back to the current culture's default text.

@@ -10,6 +10,12 @@ namespace Calvanix.LANNORIA.Mobile.Extensions
     RelativeDateTime,
     ValidThroughDate,
     PublishDate,
-    OnlyTime
+    OnlyTime,
+    D,
+    DateMonthNameYear,
+    Short,
+    ShortNoYear,
+    Moscow,
+    Widget
   }
 }

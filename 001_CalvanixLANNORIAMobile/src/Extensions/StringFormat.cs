@@ -6,6 +6,9 @@ namespace Calvanix.LANNORIA.Mobile.Extensions
   public enum StringFormat
   {
     TelephoneNumber,
-    MultilinePersonalName
+    MultilinePersonalName,
+    PhoneNumberInternational,
+    PhoneWithoutWhiteSpaces,
+    PlusPhone
   }
 }

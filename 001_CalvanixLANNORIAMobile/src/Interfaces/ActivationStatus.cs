@@ -8,6 +8,8 @@ namespace Calvanix.LANNORIA.Mobile.Interfaces
     CanBeActivated,
     CannotBeActivated,
     CannotBeActivatedWithUserPlan,
-    Activated
+    Activated,
+    AlwaysOn,
+    Pending
   }
 }

@@ -7,6 +7,7 @@ namespace Calvanix.LANNORIA.Mobile.Models
   public enum LinkType : long
   {
     HowToJoin = 10,
+    PlansPage,
 
     VK = 20,
     Facebook,

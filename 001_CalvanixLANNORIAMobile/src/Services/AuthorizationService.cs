@@ -19,7 +19,7 @@ namespace Calvanix.LANNORIA.Mobile.Services
 	public class AuthorizationService : IAuthorizationService
 	{
 		private static readonly string TAG = "AuthorizationService";
-		public static string BaseAddress { get; }=Settings.AppBuildSettings.IdentityBaseUrl;
+		public static string BaseAddress { get; }=AppBuildSettings.IdentityBaseUrl;
 				
 		
 		/// <summary>
@@ -78,7 +78,7 @@ namespace Calvanix.LANNORIA.Mobile.Services
 			{
 				// Profile loading failures other than 401 do not fail the login; the tokens are
 				// already stored by this point.
-				Helpers.Settings.MainUser = Models.User.CreateFrom((await ServiceLocator.Instance.Get<IAccountService>().GetProfileAsync(username: username, includeSubscriber: true, includeDiscounts: true, includeConversions: false, includeCriteria: "subscriber,discounts,conversions,criteria", cancellationToken: cancellationToken)).Metadata.SubscriberInfo);
+				Helpers.Settings.MainUser = Models.User.CreateFrom((await ServiceLocator.Instance.Get<IAccountService>().GetProfileAsync(username: username, includeMetadata: true, includeContent: true, includeChildContent: false, infoContent: "subscriber,discounts,conversions,criteria", cancellationToken: cancellationToken)).Metadata.SubscriberInfo);
 				Helpers.Settings.CurrentUser = Helpers.Settings.MainUser;
 				Helpers.Settings.CurrentUsername = Helpers.Settings.MainUser.TelephoneNumber;
 			}

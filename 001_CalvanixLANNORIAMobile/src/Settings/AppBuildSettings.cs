@@ -1,15 +1,18 @@
 using System.Net.NetworkInformation;
 
-namespace Calvanix.LANNORIA.Mobile.Settings
+namespace Calvanix.LANNORIA.Mobile.Helpers
 {
 	public class AppBuildSettings
 	{
 		/// <summary>
-		/// Base addresses are fixed at build time. Changing the backend means rebuilding.
+		/// The given addresses are the defaults. The environment setting CALVANIX_SERVER_URL, read
+		/// once at start, points both at another server, e.g. the stand-in of stubs/MiddleApi.
 		/// </summary>
-		public static string IdentityBaseUrl { get; } = "https://identity.operator-portal.example";
+		public static string IdentityBaseUrl { get; } = ServerUrl ?? "https://identity.operator-portal.example";
 
-		public static string MapiBaseUrl { get; } = "https://mapi.operator-portal.example";
+		public static string MapiBaseUrl { get; } = ServerUrl ?? "https://mapi.operator-portal.example";
+
+		private static string ServerUrl => System.Environment.GetEnvironmentVariable("CALVANIX_SERVER_URL") is { Length: > 0 } url ? url.TrimEnd('/') : null;
 
 		public static bool isUseSert { get; } = true;
 

@@ -43,7 +43,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
 
             try
             {
-                var services = await _contentService.GetAllAsync<Service>("services", features: "features",
+                var services = await _contentService.GetAllAsync<Service>("services", excludeMetadata: "features",
                     cancellationToken: cancellationToken);
 
                 // Activation status is synced on every item before grouping, so each category

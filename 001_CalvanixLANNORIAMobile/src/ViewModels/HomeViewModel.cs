@@ -10,7 +10,6 @@ using Calvanix.LANNORIA.Mobile.Interfaces;
 using Calvanix.LANNORIA.Mobile.Models;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.ContentService;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.Shared;
-using Calvanix.LANNORIA.Mobile.Services.Managers;
 
 namespace Calvanix.LANNORIA.Mobile.ViewModels
 {

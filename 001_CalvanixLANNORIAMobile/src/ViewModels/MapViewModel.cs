@@ -123,7 +123,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
 
         protected virtual async Task RefreshMarkersAsync(CancellationToken cancellationToken = default)
         {
-            var result = await _contentService.GetAllAsync<TMarker>(_contentPath, withAll: true, cancellationToken: cancellationToken);
+            var result = await _contentService.GetAllAsync<TMarker>(_contentPath, parameters: new List<(string Name, object Value)> { ("withAll", true) }, cancellationToken: cancellationToken);
             // ToDictionary throws on a duplicate Id, and that failure reaches RefreshAsync; a null
             // list also throws.
             Markers = result.List.ToDictionary(x => x.Id);

@@ -43,7 +43,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
             try
             {
                 // Grab new data
-                var contentList = await _contentService.GetAllAsync<Plan>("tariffs", activeOnly: true, includeContent: "features", cancellationToken: cancellationToken);
+                var contentList = await _contentService.GetAllAsync<Plan>("tariffs", parameters: new List<(string Name, object Value)> { ("activeOnly", true) }, cancellationToken: cancellationToken);
 
                 // Notify of new data
                 Plans = contentList.List;
@@ -101,7 +101,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
                 ContentList<Plan> availablePlans = null;
 
                 async Task LoadUserPlanAsync() => userPlan = await _accountService.GetUserPlanAsync(Username, cancellationToken);
-                async Task LoadAvailablePlansAsync() => availablePlans = await _accountService.GetAvailablePlansAsync(Username, true, includeOtherPlans: false, includeContent: "features", cancellationToken: cancellationToken);
+                async Task LoadAvailablePlansAsync() => availablePlans = await _accountService.GetAvailablePlansAsync(Username, true, includeChildContent: false, cancellationToken: cancellationToken);
 
                 // Both requests run at the same time. Each local function writes its result into a
                 // captured local. If either request throws, WhenAll rethrows, and nothing below

@@ -156,7 +156,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
             try
             {
                 result = await _contentService.GetAllAsync<City>(
-                    "cities", orderBy: "title", ascending: true,
+                    "cities", orderBy: "title",
                     cancellationToken: cancellationToken);
             }
             finally
@@ -175,7 +175,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
 
         private async Task RefreshBannersAsync(CancellationToken cancellationToken = default)
         {
-            var result = await _contentService.GetAllAsync<Banner>("profileBanners", orderBy: "priority", ascending: true,
+            var result = await _contentService.GetAllAsync<Banner>("profileBanners", orderBy: "priority",
                 cancellationToken: cancellationToken);
             if (this.IsModified(Banners, result.List, result.StatusCode))
             {

@@ -89,7 +89,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
             // reloads and Service is left as it was.
             if (InnerViewModel is null)
             {
-                Service.Metadata.ActivationStatus = state ? ActivationStatus.Activated : ActivationStatus.Deactivated;
+                Service.Metadata.ActivationStatus = state ? ActivationStatus.Activated : ActivationStatus.CanBeActivated;
             }
             else
             {

@@ -104,7 +104,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
           _nameTextView.Text = account.NameAccountAdditional;
         }
 
-        _phoneTextView.Text = account.PhoneAdditional.ToString(StringFormat.Phone);
+        _phoneTextView.Text = account.PhoneAdditional.ToString(StringFormat.TelephoneNumber);
         // The main-number label appears only on the account whose phone equals the logged-in
         // username.
         _phoneMainTextView.Visibility =

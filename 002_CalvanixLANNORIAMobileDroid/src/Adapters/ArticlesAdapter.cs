@@ -96,7 +96,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
           _imageView.Source = article.ImageUrl;
           _imageView.Visibility = ViewStates.Visible;
         }
-        _publishDateTextView.Text = article.Metadata.PublishDate.ToString(DateTimeFormat.Date);
+        _publishDateTextView.Text = article.Metadata.PublishDate.ToString(DateTimeFormat.DefaultDate);
         _titleTextView.Text = article.Title;
       }
     }

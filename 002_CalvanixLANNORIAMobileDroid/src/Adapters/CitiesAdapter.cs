@@ -114,12 +114,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                 // harmless because it is not shown.
                 if (_airTemperatureTextView.Visibility == ViewStates.Visible)
                 {
-                    _airTemperatureTextView.Text = item.Metadata.AirTemperature.ToString(DoubleFormat.Short);
+                    _airTemperatureTextView.Text = item.Metadata.AirTemperature.ToString(DoubleFormat.Temperature);
                 }
 
                 if (_waterTemperatureTextView.Visibility == ViewStates.Visible)
                 {
-                    _waterTemperatureTextView.Text = item.Metadata.WaterTemperature.ToString(DoubleFormat.Short);
+                    _waterTemperatureTextView.Text = item.Metadata.WaterTemperature.ToString(DoubleFormat.Temperature);
                 }
 
                 // Both branches set the selected state and colours so recycled rows do not carry

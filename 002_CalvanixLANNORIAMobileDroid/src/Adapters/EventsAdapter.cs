@@ -105,7 +105,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                     _imageView.Visibility = ViewStates.Gone;
                 }
 
-                _startDateTextView.Text = @event.Metadata.StartDate.ToString(DateTimeFormat.FriendlyDateTime);
+                _startDateTextView.Text = @event.Metadata.StartDate.ToString(DateTimeFormat.RelativeDateTime);
                 _titleTextView.Text = @event.Title;
                 _placeTextView.Text = @event.Metadata.Place;
             }

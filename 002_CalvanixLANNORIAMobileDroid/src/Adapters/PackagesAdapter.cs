@@ -77,7 +77,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
             {
                 _titleTextView.Text = resourceBalance.Title;
                 // A missing expiry date leaves the text empty rather than showing a placeholder.
-                _expiryDateTextView.Text = resourceBalance.Metadata.ExpiryDate?.ToString(DateTimeFormat.FriendlyDate);
+                _expiryDateTextView.Text = resourceBalance.Metadata.ExpiryDate?.ToString(DateTimeFormat.RelativeDate);
 
                 switch (resourceBalance.Metadata.UnitType)
                 {

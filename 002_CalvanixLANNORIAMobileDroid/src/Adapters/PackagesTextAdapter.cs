@@ -79,14 +79,14 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                 // before.
                 switch (package.Type)
                 {
-                    case PackageType.Minute:
+                    case PackageType.Minutes:
                     case PackageType.MinuteIncoming:
                         _valueTextView.Text = $"{package.RemainingValue.ToString("N0", System.Globalization.CultureInfo.InvariantCulture)} ";
                         // The unit word is chosen by Russian plural rules for the remaining count,
                         // truncated to int, e.g. 1, 3 and 5 minutes use three different forms.
                         _unitTextView.Text = ItemView.Context.Resources.GetRussianQuantityString(QuantityStringUnit.Minutes, QuantityStringCase.Nominative, (int)package.RemainingValue);
                         break;
-                    case PackageType.Second:
+                    case PackageType.Seconds:
                         _valueTextView.Text = $"{package.RemainingValue.ToString("N0", System.Globalization.CultureInfo.InvariantCulture)} ";
                         _unitTextView.Text = ItemView.Context.Resources.GetRussianQuantityString(QuantityStringUnit.Seconds, QuantityStringCase.Nominative, (int)package.RemainingValue);
                         break;

@@ -151,14 +151,14 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                 // previous binding visible.
                 if (!service.Metadata.IsActivatable || service.Metadata.ActivationStatus == ActivationStatus.AlwaysOn)
                     UseDisclosureIndicator();
-                else if (service.Metadata.ActivationStatus == ActivationStatus.Off)
+                else if (service.Metadata.ActivationStatus == ActivationStatus.CanBeActivated)
                 {
                     if (ServiceLocator.Instance.Get<IAuthorizationService>().IsAuthorized)
                         UseSwitch(false, service.Metadata.IsButton);
                     else
                         UseDisabledSwitch(service.Metadata.IsButton);
                 }
-                else if (service.Metadata.ActivationStatus == ActivationStatus.On)
+                else if (service.Metadata.ActivationStatus == ActivationStatus.Activated)
                     UseSwitch(true, service.Metadata.IsButton);
                 
                 // Option services have their title wrapped in a string resource that takes the

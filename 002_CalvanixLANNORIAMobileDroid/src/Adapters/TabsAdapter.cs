@@ -17,7 +17,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
 
         public override int Count => Tabs.Length;
 
-        public TabsAdapter(Context context, Tab[] tabs)
+        public TabsAdapter(Context context, params Tab[] tabs)
         {
             Context = context;
             Tabs = tabs;

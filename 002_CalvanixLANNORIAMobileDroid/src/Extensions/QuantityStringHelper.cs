@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Content.Res;
 using Calvanix.LANNORIA.Mobile.Extensions;
-using Calvanix.LANNORIA.Mobile.Localization;
 
 namespace Calvanix.LANNORIA.Mobile.Droid.Extensions
 {

@@ -16,7 +16,6 @@ using Google.Android.Material.Snackbar;
 using Google.Android.Material.TextField;
 using Plugin.CurrentActivity;
 using ReactiveUI;
-using Calvanix.LANNORIA.Mobile.Constants;
 using Calvanix.LANNORIA.Mobile.Droid.Fragments;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Droid.ItemDecorations;
@@ -262,7 +261,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Extensions
       {
         if(exceptionThrown.IsMissing())
           return;
-        exceptionView.SetMessage(exceptionThrown, Snackbar.LengthIndefinite);
+        exceptionView.SetMessage(exceptionThrown);
       });
     }
 
@@ -280,7 +279,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Extensions
         if(contentVisibilityFunc() == ViewStates.Visible)
           new SnackbarBuilder().SetText(exceptionThrown).SetDuration(Snackbar.LengthIndefinite).Show();
         else
-          exceptionView.SetMessage(exceptionThrown, Snackbar.LengthIndefinite);
+          exceptionView.SetMessage(exceptionThrown);
       });
     }
 

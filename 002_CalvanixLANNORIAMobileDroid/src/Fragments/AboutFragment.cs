@@ -35,8 +35,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			var view = inflater.Inflate(Resource.Layout.Fragment_About, container, false);
-			SetSupportActionBar(view, Resource.Style.AppTheme_ActionBar);
+			var view = inflater.Inflate(Resource.Layout.fragment_about_app, container, false);
+			SetSupportActionBar(view);
 
 			VersionTextView = view.FindViewById<TextView>(Resource.Id.versionTextView);
 			CalvanixImageView = view.FindViewById<ImageView>(Resource.Id.calvanixImageView);
@@ -71,12 +71,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 		
 		private void CalvanixImageView_Click(object sender, EventArgs e)
 		{
-			Open(_linkService.Get(Models.LinkType.MileLio));
+			Open(_linkService.Get(Models.LinkType.Calvanix));
 		}
 
 		private void GismeteoImageView_Click(object sender, EventArgs e)
 		{
-			Open(_linkService.Get(Models.LinkType.GismeteoPoint));
+			Open(_linkService.Get(Models.LinkType.Gismeteo));
 		}
 
 		private void FeedbackCardView_Click(object sender, EventArgs e)

@@ -93,7 +93,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 articleLayout.Visibility = ViewStates.Visible;
             };
             // Video playback is turned off in the description web view.
-            _descriptionWebView.UseDefaultSettings(interceptingWebViewClient, allowVideoPlaying: false);
+            _descriptionWebView.UseDefaultSettings(interceptingWebViewClient, useHardwareLayerType: false);
 
             Subscriptions.AddRange(new List<IDisposable>
             {

@@ -10,13 +10,11 @@ using ReactiveUI;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Interfaces;
 using static Calvanix.LANNORIA.Mobile.Helpers.ServiceLocator;
-using Calvanix.LANNORIA.Mobile.Droid.Activities;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Droid.Widget;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using Calvanix.LANNORIA.Mobile.Models;
-using Calvanix.LANNORIA.Mobile.Settings;
 using Calvanix.LANNORIA.Mobile.ViewModels;
 using Object = Java.Lang.Object;
 using Google.Android.Material.TextField;
@@ -226,10 +224,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             (
                 title: "Подтвердите привязку номера",
                 message: $"Подтвердить привязку номера\n " +
-                $"{ViewModel.Username.ToString(StringFormat.PlusSeveNumber)}" +
-                $"\n к номеру\n {Mobile.Helpers.Settings.Authorization?.Username.ToString(StringFormat.PlusSeveNumber)}?",
-                positiveMessage: "Да",
-                positiveButtonClickListener: async (s, e) => await ClickEventHandler.RunAsync(async () =>
+                $"{ViewModel.Username.ToString(StringFormat.PlusPhone)}" +
+                $"\n к номеру\n {Mobile.Helpers.Settings.Authorization?.Username.ToString(StringFormat.PlusPhone)}?",
+                btn1Name: "Да",
+                clickBtn1Handler: async (s, e) => await ClickEventHandler.RunAsync(async () =>
                 {
                     var progressDialog = AndroidUtilities.ShowProgressDialog();
 
@@ -248,8 +246,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                         progressDialog.Dismiss();
                     }
                 }),
-                negativetMessage: GetString(Resource.String.cancel),
-                negativeButtonClickListener: (s, e) => ClickEventHandler.Run(() => { }, doubleClickProtection: false));
+                btn2Name: GetString(Resource.String.cancel),
+                clickBtn2Handler: (s, e) => ClickEventHandler.Run(() => { }, doubleClickProtection: false));
         }
     }
 }

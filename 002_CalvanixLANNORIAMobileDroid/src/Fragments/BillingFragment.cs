@@ -40,7 +40,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var rootView = inflater.Inflate(Resource.Layout.BillingFragment, container, attachToRoot: false);
-            SetSupportActionBar(rootView, Resource.Style.ThemeOverlay_ToolbarStyle_ContentsView);
+            SetSupportActionBar(rootView);
 
             _periodTypeSpinner = rootView.FindViewById<Spinner>(Resource.Id.spin_periodType);
             _periodStartDatePicker = rootView.FindViewById<MaterialDatePicker>(Resource.Id.periodStartDatePicker);
@@ -167,7 +167,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                     await ViewModel.GetReportDownloadLinkAsync(CancellationToken.None);
                 });
 
-            }, processEvents: true, reportAnalytics: true);
+            });
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
     /// </summary>
     public class CompanyNewsFragment : ArticlesFragment<CompanyNewsArticleListViewModel>
     {
-        public CompanyNewsFragment() : base(_fragmentTitleResourceId: Resource.String.CompanyNewsTitle, _setArgs: true)
+        public CompanyNewsFragment() : base(fragmentTitleResourceId: Resource.String.CompanyNewsTitle, compactModeEnabled: true)
         {
         }
 

@@ -3,7 +3,7 @@ using Android.Views;
 using Android.Webkit;
 using Plugin.Connectivity;
 using static Calvanix.LANNORIA.Mobile.Helpers.ServiceLocator;
-using Calvanix.LANNORIA.Mobile.Settings;
+using Calvanix.LANNORIA.Mobile.Helpers;
 using Calvanix.LANNORIA.Mobile.Droid.Views;
 using Calvanix.LANNORIA.Mobile.Interfaces;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;

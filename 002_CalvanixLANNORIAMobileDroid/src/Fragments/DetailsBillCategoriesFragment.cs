@@ -12,10 +12,8 @@ using Calvanix.LANNORIA.Mobile.Droid.Views;
 using Calvanix.LANNORIA.Mobile.ViewModels;
 using OxyPlot.Xamarin.Android;
 using Android.Content;
-using Calvanix.LANNORIA.Mobile.DataSources;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.AccountService;
-using Calvanix.LANNORIA.Mobile.Utilities;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using Android.Widget;
 using OxyPlot;
@@ -65,7 +63,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             // Subscriptions pushes view-model state into the spinner, the refresh indicator, the
             // error view and the chart.
-            Subscriptions = new[]
+            Subscriptions = new System.Collections.Generic.List<IDisposable>
             {
                 ViewModel
                     .WhenAnyValue(x => x.CurrentPeriod)
@@ -95,8 +93,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                         // category; an empty reply keeps the screen hidden.
                         if (detailsBillData?.DetailsCategoryList.ArePresent() == true)
                         {
-                            categoriesRecyclerView.SetupAdapter(
-                                GetAdapter(),
+                            categoriesRecyclerView.SetAdapter(
+                                GetAdapter(), ItemDecorationType.None,
                                 layoutManager: null);
 
                             mainView.Visibility = ViewStates.Visible;
@@ -240,9 +238,9 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                     break;
             }
 
-            LogHelper.D(TAG, $"color = {context.GetString(res)}");
-
-            return context.GetString(res);
+            var color = $"#{AndroidX.Core.Content.ContextCompat.GetColor(context, res):X8}";
+            LogHelper.D(TAG, $"color = {color}");
+            return color;
         }
     }
 }

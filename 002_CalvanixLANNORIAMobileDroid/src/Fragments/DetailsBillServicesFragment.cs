@@ -12,10 +12,8 @@ using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Droid.Views;
 using Calvanix.LANNORIA.Mobile.ViewModels;
 using OxyPlot.Xamarin.Android;
-using Calvanix.LANNORIA.Mobile.DataSources;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.AccountService;
-using Calvanix.LANNORIA.Mobile.Utilities;
 
 namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 {
@@ -63,7 +61,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             var noDataInListView = layout.FindViewById(Resource.Id.noDataInListView);
 
-            Subscriptions = new[]
+            Subscriptions = new List<IDisposable>
             {
                 ViewModel
                     .WhenAnyValue(x => x.CurrentPeriod)
@@ -102,8 +100,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                             // period replaces the whole list.
                             var detailsBillServicesAdapter = new DetailsBillServicesAdapter(Activity, list);
 
-                            servicesRecyclerView.SetupAdapter(
-                                detailsBillServicesAdapter,
+                            servicesRecyclerView.SetAdapter(
+                                detailsBillServicesAdapter, ItemDecorationType.None,
                                 layoutManager: null);
 
                             mainView.Visibility = ViewStates.Visible;

@@ -54,7 +54,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             var view = inflater.Inflate(Resource.Layout.fragment_events, container, false);
             
-            SetSupportActionBar(view, Resource.Id.toolbar);
+            SetSupportActionBar(view);
 
             _exceptionMessageView = view.FindViewById<RecoverableExceptionView>(Resource.Id.exception_message_view)
                                         .WithAsyncRetryAction(RefreshAsync);

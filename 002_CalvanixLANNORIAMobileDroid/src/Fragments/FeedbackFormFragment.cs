@@ -9,7 +9,7 @@ using Android.Telephony;
 using Android.Text;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;
-using Cheeseknife;
+using CheeseBind;
 using Google.Android.Material.TextField;
 using ReactiveUI;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
@@ -77,15 +77,15 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 			var themeType = (Theme) Arguments.GetInt("theme");
 			switch (themeType)
 			{
-				case Theme.FindError:
+				case Theme.Outage:
 					// The first resource is shown as the header; the second is the theme text sent
 					// with the feedback.
 					SetPredefinedTheme(Resource.String.feedback_theme_find_error, Resource.String.feedback_theme_find_error_v2);
 					break;
-				case Theme.FindErrorProceed:
+				case Theme.Bug:
 					SetPredefinedTheme(Resource.String.feedback_theme_find_error_proceed, Resource.String.feedback_theme_find_error_proceed_v2);
 					break;
-				case Theme.Other:
+				case Theme.Review:
 					SetPredefinedTheme(Resource.String.feedback_theme_other, Resource.String.feedback_theme_other_v2);
 					break;
 				default:

@@ -39,7 +39,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // OnDestroyView so a destroyed view is not kept referenced.
             Cheeseknife.Bind(this, view);
 
-            SetSupportActionBar(view, Resource.Id.toolbar);
+            SetSupportActionBar(view);
 
             TelephoneNumbers = view.FindViewById<View>(Resource.Id.telephone_numbers_layout);
 

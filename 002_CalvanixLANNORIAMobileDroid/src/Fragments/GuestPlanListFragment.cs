@@ -28,7 +28,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup? container, Bundle? savedInstanceState)
         {
-            View view = inflater.Inflate(Resource.Layout.fragment_guest_plan_list, container, shouldAttachToParent: false);
+            View view = inflater.Inflate(Resource.Layout.fragment_guest_plan_list, container, attachToRoot: false);
             SetSupportActionBar(view, Resource.String.plans_name);
 
             var progress = view.FindViewById<View>(Resource.Id.guest_plan_list_progress);

@@ -6,7 +6,6 @@ using System;
 using System.Threading.Tasks;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Extensions;
-using Calvanix.LANNORIA.Mobile.FormModels;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.ContentService;
 using Calvanix.LANNORIA.Mobile.ViewModels;
 

@@ -290,7 +290,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         private void NavigationButtonJoin_Click(object sender, EventArgs e)
         {
-            Open(ViewModel.LinkService.Get(LinkType.ConnectToInternet));
+            Open(ViewModel.LinkService.Get(LinkType.HowToJoin));
         }
 
         private void NavigationButtonWhereToBuy_Click(object sender, EventArgs e)
@@ -335,22 +335,22 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         private void SocialIconVKontakte_Click(object sender, EventArgs e)
         {
-            Open(ViewModel.LinkService.Get(LinkType.VkSocial));
+            Open(ViewModel.LinkService.Get(LinkType.VK));
         }
 
         private void SocialIconFacebook_Click(object sender, EventArgs e)
         {
-            Open(ViewModel.LinkService.Get(LinkType.FbSocial));
+            Open(ViewModel.LinkService.Get(LinkType.Facebook));
         }
 
         private void SocialIconInstagram_Click(object sender, EventArgs e)
         {
-            Open(ViewModel.LinkService.Get(LinkType.InstaSocial));
+            Open(ViewModel.LinkService.Get(LinkType.Instagram));
         }
 
         private void SocialIconYouTube_Click(object sender, EventArgs e)
         {
-            Open(ViewModel.LinkService.Get(LinkType.YoutubeSocial));
+            Open(ViewModel.LinkService.Get(LinkType.YouTube));
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var rootView = inflater.Inflate(Resource.Layout.LandmarksFragment, container, attachToRoot: false);
-            SetSupportActionBar(rootView, Resource.Style.ThemeOverlay_ToolbarStyle_ContentsView);
+            SetSupportActionBar(rootView);
 
             var swipeRefreshLayout = rootView.FindViewById(Resource.Id.swipe_refresh);
             var exceptionMessageView = rootView.FindViewById<RecoverableExceptionView>(Resource.Id.exception_message)

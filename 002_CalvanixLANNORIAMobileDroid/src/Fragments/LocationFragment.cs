@@ -10,6 +10,7 @@ using static Calvanix.LANNORIA.Mobile.Helpers.ServiceLocator;
 using Calvanix.LANNORIA.Mobile.Models;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.ContentService;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.Shared;
+using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Interfaces;
 using Calvanix.LANNORIA.Mobile.Droid.Adapters;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
@@ -69,8 +70,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             recyclerView.SetAdapter(
                     adapter,
-                    itemDecorationType: ItemDecorationType.Line,
-                    linearLayoutOrientation: LinearLayoutOrientation.Vertical);
+                    decorationType: ItemDecorationType.Line,
+                    orientation: LinearLayoutOrientation.Vertical);
             
             var scrolledToPosition = 0;
             recyclerView.ViewTreeObserver.GlobalLayout += (sender, e) =>

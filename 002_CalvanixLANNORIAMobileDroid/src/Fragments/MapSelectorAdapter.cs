@@ -8,9 +8,7 @@ using Java.Lang;
 using Object = Java.Lang.Object;
 using Calvanix.LANNORIA.Mobile.Models;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
-using Calvanix.LANNORIA.Mobile.Droid.Models;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
-using Calvanix.LANNORIA.Mobile.Localization;
 
 namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 {

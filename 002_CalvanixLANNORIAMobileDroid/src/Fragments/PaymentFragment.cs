@@ -38,7 +38,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var rootView = inflater.Inflate(Resource.Layout.PaymentFragment, container, attachToRoot: false);
-            SetSupportActionBar(rootView, Resource.Style.ThemeOverlay_ToolbarStyle_ContentsView);
+            SetSupportActionBar(rootView);
 
             // Guests do not get the bottom card; the menu card receives a larger top margin in its
             // place.
@@ -119,21 +119,21 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             // Top-up options open links from the link service instead of screens inside the app;
             // each menu item maps to a single LinkType.
-            var linkItem = ViewModel.LinkService.Get(LinkType.TopUpCard);
+            var linkItem = ViewModel.LinkService.Get(LinkType.BankCard);
 
             Open(linkItem);
         }
 
         private void QiwiMenuItem_Click(object sender, EventArgs e)
         {
-            var linkItem = ViewModel.LinkService.Get(LinkType.TopUpQiwi);
+            var linkItem = ViewModel.LinkService.Get(LinkType.Qiwi);
 
             Open(linkItem);
         }
 
         private void TransferMenuItem_Click(object sender, EventArgs e)
         {
-            var linkItem = ViewModel.LinkService.Get(LinkType.TopUpTransfer);
+            var linkItem = ViewModel.LinkService.Get(LinkType.BalanceTransfer);
 
             Open(linkItem);
         }

@@ -61,7 +61,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             ViewCompat.SetNestedScrollingEnabled(recyclerView, false);
             var adapter = new PeriodsAdapter(Context, _items, _selection);
             adapter.ItemClick += Adapter_ItemClick;
-            recyclerView.Build(adapter, ItemDecorationType.Line, LinearLayoutOrientation.Vertical);
+            recyclerView.SetAdapter(adapter, ItemDecorationType.Line, LinearLayoutOrientation.Vertical);
 
             var scrolledToPosition = 0;
 

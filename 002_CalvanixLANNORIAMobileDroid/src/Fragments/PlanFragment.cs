@@ -11,7 +11,7 @@ using ReactiveUI;
 using Square.Picasso;
 using AndroidX.AppCompat.Widget;
 using AndroidX.CardView.Widget;
-using Cheeseknife;
+using CheeseBind;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Droid.Views;
@@ -39,7 +39,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View view = inflater.Inflate(Resource.Layout.fragment_plan, container, false);
-            SetSupportActionBar(view, Resource.Id.toolbar);
+            SetSupportActionBar(view);
 
             _planCardView = view.FindViewById<CardView>(Resource.Id.plan_card_view);
             _planView = view.FindViewById<PlanView>(Resource.Id.current_plan_view);
@@ -169,7 +169,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             {
                 // If the plan cannot be reloaded, the activity is restarted on this plan's deep
                 // link so the user lands back on the same plan.
-                Router.RestartActivity($"calratro://content/tariff/{planId}");
+                Router.RestartActivity($"volnaapp://content/tariff/{planId}");
             }
         }
 
@@ -189,7 +189,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             {
                 // Any failure while reloading after a criteria change restarts on the tariff list
                 // link rather than on this plan.
-                Router.RestartActivity("calratro://content/tariffs/0000");
+                Router.RestartActivity("volnaapp://content/tariffs/0000");
             }
         }
 
@@ -212,7 +212,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             {
                 // An unauthorized error restarts the activity on this plan's deep link; this
                 // filter must precede the ApiException catch, which would otherwise swallow it.
-                Router.RestartActivity($"calratro://content/tariff/{ViewModel.Plan.Id}");
+                Router.RestartActivity($"volnaapp://content/tariff/{ViewModel.Plan.Id}");
             }
             catch (Exceptions.ApiException e)
             {
@@ -251,21 +251,21 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             {
                 // An already active plan makes the button navigate away; only a plan that can be
                 // activated starts the switch. Other statuses do nothing.
-                if (ViewModel.Plan.Metadata.ActivationStatus == ActivationStatus.IsActive)
+                if (ViewModel.Plan.Metadata.ActivationStatus == ActivationStatus.Activated)
                 {
                     var route = Arguments.GetString("route");
                     // With a "route" argument the fragment was opened from another flow, so it
                     // replaces itself with the tariffs screen; otherwise it just goes back.
                     if (route.IsPresent())
                     {
-                        Router.Replace(Resource.Id.navigation_tariffs);
+                        Router.Replace(Resource.Id.menu_user_plans);
                     }
                     else
                     {
                         Activity.OnBackPressed();
                     }
                 }
-                else if (ViewModel.Plan.Metadata.ActivationStatus == ActivationStatus.CanActivate)
+                else if (ViewModel.Plan.Metadata.ActivationStatus == ActivationStatus.CanBeActivated)
                 {
                     // Criteria selections are reset to defaults before switching, as the switch
                     // dialog lists the plan's default criteria values.
@@ -334,7 +334,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             // Criteria can only be changed on the active plan; for any other status the click does
             // nothing.
-            if (ViewModel.Plan.Metadata.ActivationStatus == ActivationStatus.IsActive)
+            if (ViewModel.Plan.Metadata.ActivationStatus == ActivationStatus.Activated)
             {
                 DialogBuilder.ShowDialogOneButtonsWithCancel(Activity.GetString(Resource.String.attention), Activity.GetString(Resource.String.message_setting_tariff_5_min), Activity.GetString(Resource.String.action_change), (s, e) =>
                 {
@@ -379,7 +379,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             }
             catch (Exception e) when (e.IsUnauthorized())
             {
-                Router.RestartActivity($"calratro://content/tariff/{ViewModel.Plan.Id}");
+                Router.RestartActivity($"volnaapp://content/tariff/{ViewModel.Plan.Id}");
             }
             catch (Exceptions.ApiException e) when (e.IsForbiddenForUser())
             {

@@ -81,7 +81,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             View view = inflater.Inflate(Resource.Layout.fragment_profile, container, false);
 
             // The toolbar title is the username formatted as a phone number.
-            SetSupportActionBar(view, Arguments.GetString("username").ToString(StringFormat.Phone));
+            SetSupportActionBar(view, Arguments.GetString("username").ToString(StringFormat.TelephoneNumber));
 
             _toolbar_title_layout = view.FindViewById<LinearLayout>(Resource.Id.toolbar_title_layout)!;
             _toolbar_title_arrow_down = view.FindViewById<ImageView>(Resource.Id.toolbar_title_arrow_down)!;
@@ -282,7 +282,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         private async void RefreshButton_Click(object? sender, EventArgs e)
         {
-            await ClickEventHandler.RunAsync(RefreshAsync, throwError: true);
+            await ClickEventHandler.RunAsync(RefreshAsync);
         }
 
         private void NavigationButtonAccounts_Click(object? sender, EventArgs e)
@@ -370,7 +370,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             ClickEventHandler.Run(() =>
             {
                 OpenPromoteButton(0);
-            }, throwError: true);
+            });
         }
         
         private void PromoteButtom1_Click(object? sender, EventArgs eventArgs)
@@ -378,7 +378,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             ClickEventHandler.Run(() =>
             {
                 OpenPromoteButton(1);
-            }, throwError: true);
+            });
         }
 
         private void PromoteButtom2_Click(object? sender, EventArgs eventArgs)
@@ -386,7 +386,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             ClickEventHandler.Run(() =>
             {
                 OpenPromoteButton(2);
-            }, throwError: true);
+            });
         }
 
         /// <summary>
@@ -685,11 +685,11 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             var packagesCircular = user
                 .PrepaidPackages?
-                .Where(x => x.DisplayType == Models.MiddleApi.AccountService.DisplayType.DisplayTypeProgressBarCircle)
+                .Where(x => x.DisplayType == Models.MiddleApi.AccountService.DisplayType.Circular)
                 .ToList();
 
             var resourceBalancesCircularData = user.ResourceBalances?
-                .Where(x => x.Metadata.DisplayType == Models.MiddleApi.AccountService.DisplayType.DisplayTypeProgressBarCircle)
+                .Where(x => x.Metadata.DisplayType == Models.MiddleApi.AccountService.DisplayType.Circular)
                 .ToList();
 
             if (packagesCircular.ArePresent())
@@ -730,7 +730,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
 
 
-            var packagesLinear = user.PrepaidPackages?.Where(x => x.DisplayType == Models.MiddleApi.AccountService.DisplayType.DisplayTypeProgressBarLine).ToList();
+            var packagesLinear = user.PrepaidPackages?.Where(x => x.DisplayType == Models.MiddleApi.AccountService.DisplayType.Line).ToList();
 
             if (packagesLinear.ArePresent())
             {
@@ -744,7 +744,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             }
 
             var resourceBalancesLinearData = user.ResourceBalances?
-                .Where(x => x.Metadata.DisplayType == Models.MiddleApi.AccountService.DisplayType.DisplayTypeProgressBarLine)
+                .Where(x => x.Metadata.DisplayType == Models.MiddleApi.AccountService.DisplayType.Line)
                 .ToList();
 
             if (resourceBalancesLinearData.ArePresent())
@@ -759,7 +759,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             }
 
             var packages = user.PrepaidPackages?
-                .Where(x => x.DisplayType == Models.MiddleApi.AccountService.DisplayType.DisplayTypeText)
+                .Where(x => x.DisplayType == Models.MiddleApi.AccountService.DisplayType.Text)
                 .ToList();
 
             if (packages.ArePresent())
@@ -774,7 +774,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             }
 
             var resourceBalancesData = user.ResourceBalances?
-                .Where(x => x.Metadata.DisplayType == Models.MiddleApi.AccountService.DisplayType.DisplayTypeText)
+                .Where(x => x.Metadata.DisplayType == Models.MiddleApi.AccountService.DisplayType.Text)
                 .ToList();
 
             if (resourceBalancesData.ArePresent())

@@ -54,10 +54,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup? container, Bundle? savedInstanceState)
         {
-            View view = inflater.Inflate(Resource.Layout.fragment_question, container, shouldAttachToParent: false);
+            View view = inflater.Inflate(Resource.Layout.fragment_question, container, attachToRoot: false);
             
             // _title is set in OnCreate before the view is created, so it is ready here.
-            SetSupportActionBar(view, toolbarTitleResource: _title);
+            SetSupportActionBar(view, title: _title);
 
             View progress = view.FindViewById<View>(Resource.Id.question_progress);
             RecoverableExceptionView exceptionView = view.FindViewById<RecoverableExceptionView>(Resource.Id.question_exception_view).WithAsyncRetryAction(async () =>

@@ -175,14 +175,14 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             var type = GetTypeByIndex(selectedTypeIndex);
 
-            // Markers with no known kind (StoreType.Undefined) are shown only under the main-store
+            // Markers with no known kind (StoreType.None) are shown only under the main-store
             // filter. Other kinds are shown when the selected type has their flag set, so a
             // combined flag would show several kinds at once.
             foreach (var pairKey in _markersByType.Keys)
             {
                 foreach (var marker in _markersByType[pairKey])
                 {
-                    marker.Visible = pairKey == StoreType.Undefined
+                    marker.Visible = pairKey == StoreType.None
                         ? type == StoreType.Store
                         : type.HasFlag(pairKey);
                 }
@@ -203,7 +203,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 // All includes Undefined so that every bit is set; ApplyFilter handles All earlier
                 // and does not use this result.
                 case StoreTypeIndex.All:
-                    return StoreType.Undefined
+                    return StoreType.None
                         | StoreType.PartnerStore
                         | StoreType.MiniStore
                         | StoreType.Store;
@@ -216,7 +216,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 // Undefined matches no kind through HasFlag, so an unknown index hides every pin
                 // except those of undefined kind under the main-store rule.
                 default:
-                    return StoreType.Undefined;
+                    return StoreType.None;
             }
         }
     }

@@ -15,7 +15,6 @@ using ReactiveUI;
 using Calvanix.LANNORIA.Mobile.Droid.Adapters;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
-using Calvanix.LANNORIA.Mobile.Droid.Interfaces;
 using Calvanix.LANNORIA.Mobile.Droid.Views;
 using Calvanix.LANNORIA.Mobile.Exceptions;
 using Calvanix.LANNORIA.Mobile.Extensions;
@@ -92,7 +91,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             // The category id is set in OnCreate, which runs before OnCreateView, so it is already
             // known here.
-            _ = _categoryId.IsPresent() ? SetSupportActionBar(view, _categoryId) : SetSupportActionBar(view);
+            SetSupportActionBar(view, _categoryId);
 
             var refreshView = view.FindViewById<View>(Resource.Id.refreshView);
             var exceptionView = view.FindViewById<RecoverableExceptionView>(Resource.Id.exceptionView)

@@ -31,7 +31,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // Without a "categoryId" argument, categoryId is null, no category matches, and the
             // list is given null items.
             var categoryId = Arguments?.GetString("categoryId");
-            _ = categoryId.IsPresent() ? SetSupportActionBar(view, categoryId) : SetSupportActionBar(view);
+            SetSupportActionBar(view, categoryId);
             
             var refreshView = view.FindViewById<View>(Resource.Id.refreshView);
             var exceptionView = view.FindViewById<RecoverableExceptionView>(Resource.Id.exceptionView)

@@ -38,7 +38,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View view = inflater.Inflate(Resource.Layout.fragment_settings, container, shouldAttachToParent: false);
+            View view = inflater.Inflate(Resource.Layout.fragment_settings, container, attachToRoot: false);
             this.SetSupportActionBar(view, Resource.String.fragment_settings_title);
 
             // UI

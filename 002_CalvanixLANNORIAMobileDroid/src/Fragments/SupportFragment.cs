@@ -40,7 +40,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup? container, Bundle? savedInstanceState)
         {
-            View view = inflater.Inflate(Resource.Layout.fragment_support, container, shouldAttachToParent: false);
+            View view = inflater.Inflate(Resource.Layout.fragment_support, container, attachToRoot: false);
             
             // _category is set by RefreshAsync only when categories were already loaded, so a
             // nested instance shows the category key as its title.

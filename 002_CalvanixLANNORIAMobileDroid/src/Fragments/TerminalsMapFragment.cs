@@ -131,7 +131,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 					// Unknown markers are shown only under the All type; other markers are shown
 					// when their flag is contained in the allowed type, so a combined All value
 					// matches both fee kinds.
-					marker.Visible = type == TerminalType.Unknown
+					marker.Visible = type == TerminalType.None
 						? allowedType == TerminalType.All
 						: allowedType.HasFlag(type);
 				}
@@ -153,7 +153,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             TerminalTypeIndex.All => TerminalType.All,
             TerminalTypeIndex.Surcharge => TerminalType.Surcharge,
             TerminalTypeIndex.SurchargeFree => TerminalType.SurchargeFree,
-            _ => TerminalType.Unknown
+            _ => TerminalType.None
         };
     }
 }

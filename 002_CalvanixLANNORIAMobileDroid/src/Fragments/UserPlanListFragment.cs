@@ -51,7 +51,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             View view = inflater.Inflate(Resource.Layout.layout_fragment_user_plan_list, container, false);
 
-            SetSupportActionBar(view, Resource.Style.ToolbarStyleRed_Calrivik);
+            SetSupportActionBar(view);
 
             _tabsViewPager = view.FindViewById<ViewPager>(Resource.Id.tabsViewPager);
             var progressBar = view.FindViewById<HorizontalProgressBar>(Resource.Id.progressBar);
@@ -182,7 +182,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             // The dialog appears only while the plan allows changing; in any other status the tap
             // does nothing.
-            if (ViewModel.UserPlan.Metadata.ActivationStatus == ActivationStatus.AllowsChanging)
+            if (ViewModel.UserPlan.Metadata.ActivationStatus == ActivationStatus.Activated)
             {
                 DialogBuilder.ShowDialogOneButtonsWithCancel(Activity.GetString(Resource.String.caution),
                     Activity.GetString(Resource.String.planChangeMessage),

@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Views;
 using AndroidX.AppCompat.Widget;
 using AndroidX.Fragment.App;
-using Calvanix.LANNORIA.Mobile.Droid.Exceptions;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Droid.Views;
@@ -63,7 +62,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // listed in the switch, the text and enabled state are left unchanged but the button
             // is still shown.
             if (!ViewModel.Service.Metadata.IsActivatable ||
-                ViewModel.Service.Metadata.ActivationStatus == ActivationStatus.NotActivatable)
+                ViewModel.Service.Metadata.ActivationStatus == ActivationStatus.CannotBeActivated)
             {
                 _button.Visibility = ViewStates.Gone;
                 return;
@@ -71,11 +70,11 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             switch (ViewModel.Service.Metadata.ActivationStatus)
             {
-                case ActivationStatus.Disabled:
+                case ActivationStatus.CanBeActivated:
                     _button.SetText(Resource.String.toggle_service_on);
                     _button.Enabled = true;
                     break;
-                case ActivationStatus.Enabled:
+                case ActivationStatus.Activated:
                     _button.SetText(Resource.String.toggle_service_off);
                     _button.Enabled = true;
                     break;
@@ -98,8 +97,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 // on click.
                 var state = service.Metadata.ActivationStatus switch
                 {
-                    ActivationStatus.Disabled => true,
-                    ActivationStatus.Enabled => false,
+                    ActivationStatus.CanBeActivated => true,
+                    ActivationStatus.Activated => false,
                     _ => (bool?) null
                 };
 

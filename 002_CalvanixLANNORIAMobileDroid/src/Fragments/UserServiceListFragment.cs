@@ -12,15 +12,12 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Calvanix.LANNORIA.Mobile.Adapters;
 using Calvanix.LANNORIA.Mobile.Droid.Adapters;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
-using Calvanix.LANNORIA.Mobile.Droid.Properties;
 using Calvanix.LANNORIA.Mobile.Droid.Views;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Interfaces;
-using Calvanix.LANNORIA.Mobile.Models.ContentService;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.ContentService;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.Shared;
 using Calvanix.LANNORIA.Mobile.ViewModels;
@@ -53,7 +50,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			var view = inflater.Inflate(Resource.Layout.Fragment_UserServiceList, container, false);
-			SetSupportActionBar(view, Resource.Style.ThemeOverlay_Default_ActionBar);
+			SetSupportActionBar(view);
 
 			var refreshProgressBar = view.FindViewById<HorizontalProgressBar>(Resource.Id.refreshProgressBar);
 			var exceptionView = view.FindViewById<RecoverableExceptionView>(Resource.Id.exceptionView).WithAsyncRetryAction(RefreshAsync);

@@ -19,11 +19,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
         public static void Run(
             Action handler,
             bool activeConnectionRequired = false,
-            bool hideSoftInput = false)
+            bool hideSoftInput = false,
+            bool doubleClickProtection = true)
         {
             // ElapsedRealtime counts milliseconds since boot and is not affected by changes to the
             // wall clock.
-            if (SystemClock.ElapsedRealtime() - _lastClickTime < 500)
+            if (doubleClickProtection && SystemClock.ElapsedRealtime() - _lastClickTime < 500)
             {
                 return;
             }

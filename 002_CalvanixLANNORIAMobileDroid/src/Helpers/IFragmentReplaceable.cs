@@ -4,7 +4,6 @@ using AndroidX.Fragment.App;
 using Calvanix.LANNORIA.Mobile.Models;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using Calvanix.LANNORIA.Mobile.Interfaces;
-using Calvanix.LANNORIA.Mobile.Interfaces.Routing;
 using FragmentManager = AndroidX.Fragment.App.FragmentManager;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 

@@ -41,7 +41,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
         {
             // Routes marked Always match in either state; other routes match only when their login
             // state fits the one shown by the username.
-            var requiredAccessibility = (_username.IsPresent() ? RouteAccessibility.LoggedIn : RouteAccessibility.LoggedOut);
+            var requiredAccessibility = (_username.IsPresent() ? RouteAccessibility.UserOnly : RouteAccessibility.GuestOnly);
             
             // Routes are checked in the order they were mapped, and the first match wins.
             foreach (var routeDescriptor in _routes.Where(x => x.Accessibility == RouteAccessibility.Always || x.Accessibility == requiredAccessibility))

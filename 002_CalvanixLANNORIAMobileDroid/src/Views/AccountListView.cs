@@ -10,7 +10,6 @@ using System.Linq;
 using Calvanix.LANNORIA.Mobile.Droid.Adapters;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 using Calvanix.LANNORIA.Mobile.Extensions;
-using Calvanix.LANNORIA.Mobile.Logging;
 using Calvanix.LANNORIA.Mobile.Models;
 
 namespace Calvanix.LANNORIA.Mobile.Droid.Views

@@ -41,10 +41,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
             _drawerLayout.DrawerClosed += OnDrawerStateChanged;
 
             // Each fragment supplies its own toolbar; after the back stack changes, the action bar
-            // is rebound to the fragment in fragment_container.
+            // is rebound to the fragment in fragmentContainer.
             _activity.SupportFragmentManager.BackStackChanged += (s, e) =>
             {
-                var fragment = _activity.SupportFragmentManager.FindFragmentById(Mobile.Resource.Id.fragment_container) as RoutableFragment;
+                var fragment = _activity.SupportFragmentManager.FindFragmentById(Mobile.Resource.Id.fragmentContainer) as RoutableFragment;
                 if (fragment != null)
                     _activity.SetSupportActionBar(fragment.SupportActionBar);
             };

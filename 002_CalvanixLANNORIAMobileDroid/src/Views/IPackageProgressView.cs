@@ -3,7 +3,6 @@ using Android.Graphics;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Calvanix.LANNORIA.Mobile.Localization;
 using Calvanix.LANNORIA.Mobile.Models;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;

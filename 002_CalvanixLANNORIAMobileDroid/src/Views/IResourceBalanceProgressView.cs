@@ -2,7 +2,6 @@ using Calvanix.LANNORIA.Mobile.Models.MiddleApi.AccountService;
 using Calvanix.LANNORIA.Mobile.Models.MiddleApi.Shared;
 using View = Android.Views.View;
 using Calvanix.LANNORIA.Mobile.Extensions;
-using Calvanix.LANNORIA.Mobile.Localization;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 
 namespace Calvanix.LANNORIA.Mobile.Droid.Views

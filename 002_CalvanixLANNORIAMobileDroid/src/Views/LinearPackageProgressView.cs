@@ -61,7 +61,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
                     Set(package, "N0", "N0", x => Resources.GetString(Resource.String.ClosedPositionListCount));
                     break;
 
-                case PackageType.MegaBytes:
+                case PackageType.Megabytes:
                 case PackageType.GigaBytes:
                     Set(package, "N2", "N2", x => Resources.GetString(Resource.String.MBSTitle));
                     break;
@@ -110,7 +110,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
                 {
                     case PackageType.Unknown:
                     case PackageType.Minutes:
-                    case PackageType.MegaBytes:
+                    case PackageType.Megabytes:
                     case PackageType.GigaBytes:
                     case PackageType.Seconds:
                     case PackageType.Messages:
@@ -159,7 +159,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
             }
 
             // A null expiry date clears the text.
-            _expiryDateTextView.Text = package.ExpiryDate?.ToString(DateTimeFormat.DateFullYear);
+            _expiryDateTextView.Text = package.ExpiryDate?.ToString(DateTimeFormat.DefaultDate);
             _captionTextView.Text = package.Name;
         }
     }

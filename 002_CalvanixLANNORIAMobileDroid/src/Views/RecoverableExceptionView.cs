@@ -64,6 +64,15 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
             return this;
         }
 
+        /// <summary>
+        /// Runs the retry action now, as a tap would but without the tap's double-click window.
+        /// </summary>
+        public void InvokeRetryAction()
+        {
+            _action?.Invoke();
+            _asyncAction?.Invoke();
+        }
+
         public void SetMessage(string message, int drawable = 0)
         {
             // An empty or missing message hides the whole view instead of showing a blank block.

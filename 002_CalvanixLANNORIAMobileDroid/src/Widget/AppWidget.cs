@@ -13,7 +13,6 @@ using Android.Widget;
 using AndroidX.Core.Content;
 using Plugin.CurrentActivity;
 using Calvanix.LANNORIA.Mobile.Droid;
-using Calvanix.LANNORIA.Mobile.Droid.Sliding;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using Calvanix.LANNORIA.Mobile.Interfaces;

@@ -245,7 +245,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
             // A null profile set yields a null string, which is replaced with empty text. For
             // example, 09:05 UTC shown in UTC+3 becomes 12:05 in the HoursMinutes format.
             string lastUpdateTime =
-                widgetProfilersData?.RefreshTimestamp.ToLocalTime().ToString(DateTimeFormat.HoursMinutes);
+                widgetProfilersData?.RefreshTimestamp.ToLocalTime().ToString(DateTimeFormat.OnlyTime);
             if (lastUpdateTime == null)
             {
                 lastUpdateTime = "";

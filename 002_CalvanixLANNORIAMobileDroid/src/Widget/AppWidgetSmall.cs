@@ -379,8 +379,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
                 else
                 {
                     BindResourceBalance(widgetUser?.ResourceBalances.Find(x => x.Metadata.UnitType == UnitType.Money && x.Options == (int)UnitOption.RemainingBalance), Resource.Id.appwidget_resource_1, Resource.Id.appwidget_resource_ico_1, Resource.Id.appwidget_resource_amount_1, Resource.Id.appwidget_resource_unit_1, Resource.Id.appwidget_resource_amount_default_1);
-                    BindResourceBalance(widgetUser?.ResourceBalances.Find(x => x.Metadata.UnitType == UnitType.MB && x.Options == (int)UnitOption.RemainingBalance), Resource.Id.appwidget_resource_2, Resource.Id.appwidget_resource_ico_2, Resource.Id.appwidget_resource_amount_2, Resource.Id.appwidget_resource_unit_2, Resource.Id.appwidget_resource_amount_default_2);
-                    BindResourceBalance(widgetUser?.ResourceBalances.Find(x => x.Metadata.UnitType == UnitType.Minute && x.Options == (int)UnitOption.RemainingBalance), Resource.Id.appwidget_resource_3, Resource.Id.appwidget_resource_ico_3, Resource.Id.appwidget_resource_amount_3, Resource.Id.appwidget_resource_unit_3, Resource.Id.appwidget_resource_amount_default_3);
+                    BindResourceBalance(widgetUser?.ResourceBalances.Find(x => x.Metadata.UnitType == UnitType.Megabytes && x.Options == (int)UnitOption.RemainingBalance), Resource.Id.appwidget_resource_2, Resource.Id.appwidget_resource_ico_2, Resource.Id.appwidget_resource_amount_2, Resource.Id.appwidget_resource_unit_2, Resource.Id.appwidget_resource_amount_default_2);
+                    BindResourceBalance(widgetUser?.ResourceBalances.Find(x => x.Metadata.UnitType == UnitType.Minutes && x.Options == (int)UnitOption.RemainingBalance), Resource.Id.appwidget_resource_3, Resource.Id.appwidget_resource_ico_3, Resource.Id.appwidget_resource_amount_3, Resource.Id.appwidget_resource_unit_3, Resource.Id.appwidget_resource_amount_default_3);
                 }
             }
 
@@ -412,13 +412,13 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
                         widgetView.SetTextViewText(viewUnitId, context.Resources.GetString(Resource.String.about_main_ruble_sign));
                         break;
 
-                    case UnitType.Minute:
+                    case UnitType.Minutes:
                         widgetView.SetImageViewResource(viewIconId, resourceBalance.Options == (int)UnitOption.RemainingBalance ? Resource.Mipmap.ic_tariff_discount_minutes : Resource.Mipmap.ic_tariff_discount_minutes);
                         widgetView.SetTextViewText(viewValueId, $"{resourceBalance.Metadata.Value.ToString("N0", CultureInfo.InvariantCulture)}" ?? "");
                         widgetView.SetTextViewText(viewUnitId, context.Resources.GetString(Resource.String.about_main_minutes_sign));
                         break;
 
-                    case UnitType.MB:
+                    case UnitType.Megabytes:
                         widgetView.SetImageViewResource(viewIconId, resourceBalance.Options == (int)UnitOption.RemainingBalance ? Resource.Mipmap.ic_tariff_discount_traffic : Resource.Mipmap.ic_tariff_discount_traffic_red);
                         // From 1024 MB upward the value is shown in GB. For example, 1536 becomes
                         // 1.5 GB and 2048 becomes 2 GB, with a decimal only when the quotient

@@ -7,7 +7,6 @@ using AndroidX.Core.Content;
 using Java.Lang;
 using ReactiveUI;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
-using Calvanix.LANNORIA.Mobile.Droid.ViewModels;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using Calvanix.LANNORIA.Mobile.Models;
 using Calvanix.LANNORIA.Mobile.Services;

@@ -8,10 +8,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
     using System.Collections.Generic;
     using Android.Text;
     using Android.Widget;
-    using Helpers;
+    using Calvanix.LANNORIA.Mobile.Helpers;
     using Java.Lang;
     using Models;
-    using Extensions;
+    using Calvanix.LANNORIA.Mobile.Extensions;
     using System.Globalization;
 
     using Models.MiddleApi.Shared;
@@ -174,7 +174,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
                         rowView.SetTextViewText(viewValueId, package.RemainingValue.ToString("N0", CultureInfo.InvariantCulture) ?? "");
                         rowView.SetTextViewText(viewUnitId, Context.Resources.GetString(Resource.String.widget_units_minute));
                         break;
-                    case PackageType.Sms:
+                    case PackageType.SMS:
                         rowView.SetImageViewResource(
                             viewIconId,
                             Resource.Drawable.ic_widget_icon_sms_free);
@@ -260,7 +260,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
                         packages.Find(x => (x.Type == PackageType.TrafficAll || x.Type == PackageType.TrafficOthers) && x.Options == 1),
                         Resource.Id.layout_internet, Resource.Id.icon_internet, Resource.Id.txt_internet_value, Resource.Id.txt_internet_unit, Resource.Id.txt_internet_value_default);
                     BindDiscount(
-                        packages.Find(x => x.Type == PackageType.Sms && x.Options == 1),
+                        packages.Find(x => x.Type == PackageType.SMS && x.Options == 1),
                         Resource.Id.layout_message, Resource.Id.icon_message, Resource.Id.txt_message_value, Resource.Id.txt_message_unit, Resource.Id.txt_message_value_default);
                 }
                 else

@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("CalvanixLANNORIAMobile")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+bd4f37bc90feaba0a443cdd4a5646d304e69610a")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+5b37cc0ce037abc8bf6b42faf79624cf70e384e6")]
 [assembly: System.Reflection.AssemblyProductAttribute("CalvanixLANNORIAMobile")]
 [assembly: System.Reflection.AssemblyTitleAttribute("CalvanixLANNORIAMobile")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]

@@ -7,6 +7,12 @@ namespace Calvanix.LANNORIA.Mobile.Models.MiddleApi.AccountService
   {
     Minutes = 1,
     Messages,
-    Megabytes
+    Megabytes,
+    Bytes,
+    Seconds,
+    Money,
+    Sms,
+    Traffic,
+    Time
   }
 }

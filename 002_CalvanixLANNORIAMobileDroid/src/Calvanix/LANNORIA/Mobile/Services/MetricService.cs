@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Helpers;
-using Calvanix.LANNORIA.Mobile.Settings;
 using YandexMetricaAndroid;
 using YandexMetricaPCL;
 using Application = Android.App.Application;

@@ -1,0 +1,11 @@
+using System;
+
+namespace Calvanix.LANNORIA.Mobile.Models.MiddleApi.ContentService
+{
+    public class Event
+    {
+        public DateTime StartDate { get; set; }
+        public string Place { get; set; }
+        public string SourceUrl { get; set; }
+    }
+}
