@@ -21,7 +21,7 @@ namespace Android.Runtime
 
 namespace Java.Lang
 {
-    public class Object : IJavaObject
+    public partial class Object : IJavaObject
     {
         public Object() { }
         public Object(IntPtr handle, JniHandleOwnership transfer) { }

@@ -1,0 +1,404 @@
+// Stand-in for Mono.Android's Android.Content and Android.OS basics: Context, Intent, Bundle, ComponentName, Handler/Looper on the stand-in's main loop.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content.Res;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+using Java.Lang;
+using Uri = Android.Net.Uri;
+
+namespace Android.Content
+{
+    public abstract class Context : Java.Lang.Object
+    {
+        public const string AlarmService = "alarm";
+        public const string ClipboardService = "clipboard";
+        public const string InputMethodService = "input_method";
+        public const string LayoutInflaterService = "layout_inflater";
+        public const string ConnectivityService = "connectivity";
+        public const string LocationService = "location";
+        public const string TelephonyService = "phone";
+
+        private readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
+
+        protected Context() { }
+        protected Context(IntPtr javaReference, JniHandleOwnership transfer) { }
+
+        public virtual Resources Resources => Resources.Instance;
+        public virtual Context ApplicationContext => (Context)Application.Context ?? this;
+        public virtual string PackageName => Engine.ResourceTable.PackageName;
+        public virtual AssetManager Assets { get; } = new AssetManager();
+        public virtual Resources.Theme Theme => new Resources.Theme();
+
+        public string GetString(int resId) => Resources.GetString(resId);
+        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
+        public string GetText(int resId) => Resources.GetString(resId);
+        public Java.Lang.ICharSequence GetTextFormatted(int resId) => new Java.Lang.String(Resources.GetString(resId));
+
+        public TypedArray ObtainStyledAttributes(int[] attrs) => new TypedArray(null, attrs);
+        public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray(set, attrs);
+        public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new TypedArray(set, attrs);
+
+        /// <summary>System services are kept per context; the stand-in's own ones are made on first use.</summary>
+        public virtual Java.Lang.Object GetSystemService(string name)
+        {
+            lock (services)
+            {
+                if (!services.TryGetValue(name, out var service))
+                    services[name] = service = Engine.AndroidRuntime.CreateService(this, name);
+                return service;
+            }
+        }
+
+        public virtual void StartActivity(Intent intent) => Engine.AndroidRuntime.StartActivity(this, intent, -1);
+        public virtual void SendBroadcast(Intent intent) => Engine.AndroidRuntime.SendBroadcast(this, intent);
+        public virtual Java.IO.File FilesDir => new Java.IO.File(Plugin.Settings.CrossSettings.AppFolder);
+        public virtual Java.IO.File CacheDir => new Java.IO.File(System.IO.Path.Combine(Plugin.Settings.CrossSettings.AppFolder, "cache"));
+    }
+
+    public class ContextWrapper : Context
+    {
+        public ContextWrapper() { }
+        public ContextWrapper(Context context) { BaseContext = context; }
+        protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public Context BaseContext { get; private set; }
+    }
+
+    public interface IDialogInterface : IJavaObject
+    {
+        void Dismiss();
+        void Cancel();
+    }
+
+    public interface IDialogInterfaceOnClickListener : IJavaObject
+    {
+        void OnClick(IDialogInterface dialog, int which);
+    }
+
+    public interface IDialogInterfaceOnDismissListener : IJavaObject
+    {
+        void OnDismiss(IDialogInterface dialog);
+    }
+
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which) { Which = which; }
+        public int Which { get; set; }
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        NoHistory = 1073741824,
+        SingleTop = 536870912,
+        NewTask = 268435456,
+        ClearTop = 67108864,
+        ClearTask = 32768,
+        ReorderToFront = 131072
+    }
+
+    public enum IntentUriType { None = 0, Scheme = 1, AndroidAppScheme = 2 }
+
+    public class ActivityNotFoundException : RuntimeException
+    {
+        public ActivityNotFoundException() { }
+        public ActivityNotFoundException(string message) : base(message) { }
+    }
+
+    public class ComponentName : Java.Lang.Object
+    {
+        public ComponentName(Context pkg, Class cls) : this(pkg?.PackageName, cls.Type) { }
+        public ComponentName(Context pkg, Type type) : this(pkg?.PackageName, type) { }
+        public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; Type = Engine.ResourceTable.FindType(cls); }
+        private ComponentName(string pkg, Type type) { PackageName = pkg; Type = type; ClassName = type.FullName; }
+        public string PackageName { get; }
+        public string ClassName { get; }
+        public Type Type { get; }
+        public override bool Equals(object obj) => obj is ComponentName c && c.ClassName == ClassName;
+        public override int GetHashCode() => ClassName?.GetHashCode() ?? 0;
+    }
+
+    public class Intent : Java.Lang.Object
+    {
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionMain = "android.intent.action.MAIN";
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ActionDial = "android.intent.action.DIAL";
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
+        public const string ActionPick = "android.intent.action.PICK";
+        public const string ActionChooser = "android.intent.action.CHOOSER";
+        public const string ActionScreenOn = "android.intent.action.SCREEN_ON";
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
+        public const string ExtraIntent = "android.intent.extra.INTENT";
+        public const string ExtraTitle = "android.intent.extra.TITLE";
+        public const string ExtraText = "android.intent.extra.TEXT";
+        public const string ExtraEmail = "android.intent.extra.EMAIL";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+
+        public Intent() { }
+        public Intent(string action) { Action = action; }
+        public Intent(string action, Uri uri) { Action = action; Data = uri; }
+        public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); }
+        public Intent(Context packageContext, Class cls) : this(packageContext, cls.Type) { }
+        public Intent(Intent other)
+        {
+            Action = other.Action;
+            Data = other.Data;
+            Type = other.Type;
+            Package = other.Package;
+            Component = other.Component;
+            Flags = other.Flags;
+            Categories.AddRange(other.Categories);
+            if (other.Extras != null)
+                PutExtras(other.Extras);
+        }
+
+        public virtual string Action { get; set; }
+        public virtual Uri Data { get; set; }
+        public virtual string Type { get; set; }
+        public virtual string Package { get; set; }
+        public virtual string DataString => Data?.ToString();
+        public virtual ComponentName Component { get; set; }
+        public virtual ActivityFlags Flags { get; set; }
+        public Intent Selector { get; private set; }
+        public List<string> Categories { get; } = new List<string>();
+        public virtual Bundle Extras { get; private set; }
+
+        private Bundle Put(string name, object value)
+        {
+            (Extras ??= new Bundle()).Put(name, value);
+            return Extras;
+        }
+
+        public virtual Intent PutExtra(string name, string value) { Put(name, value); return this; }
+        public virtual Intent PutExtra(string name, int value) { Put(name, value); return this; }
+        public virtual Intent PutExtra(string name, long value) { Put(name, value); return this; }
+        public virtual Intent PutExtra(string name, bool value) { Put(name, value); return this; }
+        public virtual Intent PutExtra(string name, int[] value) { Put(name, value); return this; }
+        public virtual Intent PutExtra(string name, string[] value) { Put(name, value); return this; }
+        public virtual Intent PutExtra(string name, Bundle value) { Put(name, value); return this; }
+        public virtual Intent PutExtra(string name, IParcelable value) { Put(name, value); return this; }
+        public virtual Intent PutExtras(Bundle extras) { (Extras ??= new Bundle()).PutAll(extras); return this; }
+        public virtual void RemoveExtra(string name) => Extras?.Remove(name);
+        public virtual bool HasExtra(string name) => Extras?.ContainsKey(name) == true;
+        public virtual string GetStringExtra(string name) => Extras?.GetString(name);
+        public virtual int GetIntExtra(string name, int defaultValue) => Extras?.GetInt(name, defaultValue) ?? defaultValue;
+        public virtual long GetLongExtra(string name, long defaultValue) => Extras?.GetLong(name, defaultValue) ?? defaultValue;
+        public virtual bool GetBooleanExtra(string name, bool defaultValue) => Extras?.GetBoolean(name, defaultValue) ?? defaultValue;
+        public virtual int[] GetIntArrayExtra(string name) => Extras?.GetIntArray(name);
+        public virtual Bundle GetBundleExtra(string name) => Extras?.GetBundle(name);
+
+        public virtual Intent SetAction(string action) { Action = action; return this; }
+        public virtual Intent SetData(Uri data) { Data = data; return this; }
+        public virtual Intent SetType(string type) { Type = type; return this; }
+        public virtual Intent SetPackage(string package) { Package = package; return this; }
+        public virtual Intent SetComponent(ComponentName component) { Component = component; return this; }
+        public virtual Intent SetClass(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); return this; }
+        public virtual Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+        public virtual Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public virtual Intent AddCategory(string category) { Categories.Add(category); return this; }
+        public virtual void SetSelector(Intent selector) => Selector = selector;
+
+        /// <summary>Activities of the loaded assemblies that declare an intent filter for the action answer it; nothing else is installed here.</summary>
+        public virtual ComponentName ResolveActivity(Android.Content.PM.PackageManager pm) =>
+            Component ?? Engine.AndroidRuntime.ResolveActivity(this);
+
+        public static Intent CreateChooser(Intent target, string title) =>
+            new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
+
+        public virtual Intent PutExtra(string name, Intent value) { Put(name, value); return this; }
+
+        /// <summary>Reads "intent:" URIs (intent:path#Intent;scheme=..;package=..;S.browser_fallback_url=..;end) and plain URIs.</summary>
+        public static Intent ParseUri(string uri, IntentUriType flags)
+        {
+            var hash = uri.IndexOf("#Intent;", StringComparison.Ordinal);
+            if (!uri.StartsWith("intent:", StringComparison.Ordinal) || hash < 0)
+                return new Intent(ActionView, Uri.Parse(uri));
+            var intent = new Intent(ActionView);
+            string scheme = null;
+            foreach (var part in uri.Substring(hash + 8).Split(';'))
+            {
+                var eq = part.IndexOf('=');
+                if (eq < 0)
+                    continue;
+                var key = part.Substring(0, eq);
+                var value = System.Uri.UnescapeDataString(part.Substring(eq + 1));
+                if (key == "scheme") scheme = value;
+                else if (key == "package") intent.Package = value;
+                else if (key == "action") intent.Action = value;
+                else if (key == "category") intent.AddCategory(value);
+                else if (key == "component") intent.Component = new ComponentName(intent.Package, value.Replace("/", ""));
+                else if (key.StartsWith("S.")) intent.PutExtra(key.Substring(2), value);
+                else if (key.StartsWith("i.")) intent.PutExtra(key.Substring(2), int.Parse(value));
+            }
+            var rest = uri.Substring(7, hash - 7);
+            if (rest.Length > 0 || scheme != null)
+                intent.Data = Uri.Parse(scheme != null ? scheme + ":" + rest : rest);
+            return intent;
+        }
+
+        public virtual string ToUri(IntentUriType flags)
+        {
+            var parts = new List<string>();
+            if (Action != null) parts.Add("action=" + Action);
+            if (Component != null) parts.Add("component=" + Component.ClassName);
+            if (Extras != null)
+                foreach (var key in Extras.KeySet())
+                    parts.Add((Extras.Get(key)?.Value is int ? "i." : "S.") + key + "=" + System.Uri.EscapeDataString(Extras.Get(key)?.ToString() ?? ""));
+            return "intent:" + (Data?.ToString() ?? "") + "#Intent;" + string.Join(";", parts) + ";end";
+        }
+
+        public override string ToString() => $"Intent {{ act={Action} dat={Data} cmp={Component?.ClassName} }}";
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
+        public bool Enabled { get; set; }
+        public bool Exported { get; set; }
+        public string Label { get; set; }
+        public string Name { get; set; }
+        public string Permission { get; set; }
+    }
+
+    public sealed class ClipData : Java.Lang.Object
+    {
+        public string Label { get; private set; }
+        public string Text { get; private set; }
+        public static ClipData NewPlainText(string label, string text) => new ClipData { Label = label, Text = text };
+    }
+
+    public class ClipboardManager : Java.Lang.Object
+    {
+        public virtual ClipData PrimaryClip { get; set; }
+        public virtual bool HasPrimaryClip => PrimaryClip != null;
+    }
+
+    public static class ContentUris
+    {
+        public static Uri WithAppendedId(Uri contentUri, long id) => Uri.Parse(contentUri.ToString().TrimEnd('/') + "/" + id);
+    }
+}
+
+namespace Android.OS
+{
+    public interface IParcelable : IJavaObject
+    {
+    }
+
+    public interface IBinder : IJavaObject
+    {
+    }
+
+    /// <summary>A key/value store of the values Android would parcel.</summary>
+    public sealed class Bundle : Java.Lang.Object, IParcelable
+    {
+        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+        public Bundle() { }
+        public Bundle(Bundle other) { foreach (var pair in other.values) values[pair.Key] = pair.Value; }
+
+        internal void Put(string key, object value) => values[key] = value;
+        private T Get<T>(string key, T defaultValue) => values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
+
+        public int Size() => values.Count;
+        public bool IsEmpty => values.Count == 0;
+        public bool ContainsKey(string key) => values.ContainsKey(key);
+        public ICollection<string> KeySet() => values.Keys.ToList();
+        public void Remove(string key) => values.Remove(key);
+        public void Clear() => values.Clear();
+        public Java.Lang.Object Get(string key) => values.TryGetValue(key, out var v) ? Java.Lang.Object.Wrap(v) : null;
+
+        public void PutString(string key, string value) => Put(key, value);
+        public void PutInt(string key, int value) => Put(key, value);
+        public void PutLong(string key, long value) => Put(key, value);
+        public void PutBoolean(string key, bool value) => Put(key, value);
+        public void PutDouble(string key, double value) => Put(key, value);
+        public void PutFloat(string key, float value) => Put(key, value);
+        public void PutIntArray(string key, int[] value) => Put(key, value);
+        public void PutStringArray(string key, string[] value) => Put(key, value);
+        public void PutBundle(string key, Bundle value) => Put(key, value);
+        public void PutParcelable(string key, IParcelable value) => Put(key, value);
+        public void PutAll(Bundle bundle) { foreach (var pair in bundle.values) values[pair.Key] = pair.Value; }
+
+        public string GetString(string key) => Get<string>(key, null);
+        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
+        public int GetInt(string key) => Get(key, 0);
+        public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
+        public long GetLong(string key) => GetLong(key, 0L);
+        public long GetLong(string key, long defaultValue) => values.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt64(v) : defaultValue;
+        public bool GetBoolean(string key) => Get(key, false);
+        public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
+        public double GetDouble(string key) => Get(key, 0d);
+        public double GetDouble(string key, double defaultValue) => Get(key, defaultValue);
+        public float GetFloat(string key) => Get(key, 0f);
+        public int[] GetIntArray(string key) => Get<int[]>(key, null);
+        public string[] GetStringArray(string key) => Get<string[]>(key, null);
+        public Bundle GetBundle(string key) => Get<Bundle>(key, null);
+        public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key, null);
+    }
+
+    public enum BuildVersionCodes
+    {
+        Kitkat = 19,
+        Lollipop = 21,
+        M = 23,
+        N = 24,
+        O = 26,
+        P = 28,
+        Q = 29,
+        R = 30
+    }
+
+    public static class Build
+    {
+        public static string Manufacturer => "Stand-in";
+        public static string Model => "AndroidStubs";
+
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.R;
+            public static string Release => "11";
+        }
+    }
+
+    public static class SystemClock
+    {
+        private static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        public static long ElapsedRealtime() => clock.ElapsedMilliseconds;
+        public static long UptimeMillis() => clock.ElapsedMilliseconds;
+    }
+
+    public static class Environment
+    {
+        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(System.IO.Path.Combine(Plugin.Settings.CrossSettings.AppFolder, "external"));
+        public const string DirectoryPictures = "Pictures";
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(ExternalStorageDirectory, type);
+    }
+
+    /// <summary>The main thread's loop is the stand-in's one loop (Engine.MainLoop).</summary>
+    public class Looper : Java.Lang.Object
+    {
+        public static Looper MainLooper { get; } = new Looper();
+        public static Looper MyLooper() => Engine.MainLoop.IsMainThread ? MainLooper : null;
+    }
+
+    public class Handler : Java.Lang.Object
+    {
+        public Handler() { }
+        public Handler(Looper looper) { }
+        public bool Post(Action action) { Engine.MainLoop.Instance.Enqueue(action, 0); return true; }
+        public bool Post(IRunnable runnable) => Post(runnable.Run);
+        public bool PostDelayed(Action action, long delayMillis) { Engine.MainLoop.Instance.Enqueue(action, delayMillis); return true; }
+        public bool PostDelayed(IRunnable runnable, long delayMillis) => PostDelayed(runnable.Run, delayMillis);
+    }
+}
