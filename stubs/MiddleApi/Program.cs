@@ -254,17 +254,14 @@ public static class Program
     {
         IResult NotFound() => Reason("Не найдено", 404);
 
-        // Lists carry plans' and services' features only when asked (includeContent or features).
         app.MapGet("/content/{route}", (string route, HttpContext context) =>
         {
             if (!store.Content.TryGetValue(route, out var items))
             {
                 return NotFound();
             }
-            var query = context.Request.Query;
-            var (page, number, total) = Store.Query(items, query);
-            var exclude = $"{query["includeContent"]},{query["features"]}".Split(',').Contains("features") ? Array.Empty<string>() : new[] { "features" };
-            return Tagged(context, Store.List(page.Select(x => Store.Shape(x, query, Origin(context), true, exclude)), number, total));
+            var (page, number, total) = Store.Query(items, context.Request.Query);
+            return Tagged(context, Store.List(page.Select(x => Store.Shape(x, context.Request.Query, Origin(context), true)), number, total));
         });
 
         app.MapGet("/content/{route}/single", (string route, HttpContext context) =>
@@ -338,7 +335,7 @@ public static class Program
         {
             var subscriber = Current(context);
             var content = new JsonObject { ["id"] = subscriber.AccountId, ["externalId"] = subscriber.AccountId, ["title"] = subscriber.Name };
-            if (context.Request.Query["includeMetadata"] != "false")
+            if (Store.Flag(context.Request.Query, "includeMetadata", true))
             {
                 content["metadata"] = new JsonObject { ["subscriberInfo"] = Info(subscriber, context.Request.Query["infoContent"]) };
             }

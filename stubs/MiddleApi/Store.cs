@@ -121,7 +121,7 @@ public class Store
     /// Reads the dates the app may send: ISO or Russian day-first.
     /// </summary>
     public static bool TryDate(string text, out DateTime date) =>
-        DateTime.TryParseExact(text, new[] { "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "dd.MM.yyyy", "dd.MM.yyyy H:mm:ss" }, Inv, DateTimeStyles.None, out date)
+        DateTime.TryParseExact(text, new[] { "yyyy-MM-dd", "yyyy-MM", "yyyy-MM-ddTHH:mm:ss", "dd.MM.yyyy", "dd.MM.yyyy H:mm:ss" }, Inv, DateTimeStyles.None, out date)
         || DateTime.TryParse(text, Inv, DateTimeStyles.None, out date);
 
     static string NewToken() => System.Convert.ToHexString(RandomNumberGenerator.GetBytes(24)).ToLowerInvariant();
@@ -167,7 +167,7 @@ public class Store
     public static (List<JsonNode> Items, int Page, long Total) Query(IEnumerable<JsonNode> items, IQueryCollection query)
     {
         var list = items.ToList();
-        if (query["activeOnly"] == "true")
+        if (Flag(query, "activeOnly", false))
         {
             list = list.Where(x => Field(x, "active")?.GetValue<bool>() != false).ToList();
         }
@@ -183,7 +183,7 @@ public class Store
         var order = ((string)query["orderBy"] ?? "").Split('&');
         if (order[0].Length > 0)
         {
-            var descending = order.Contains("desc") || query.ContainsKey("desc") || query["ascending"] == "false";
+            var descending = order.Contains("desc") || query.ContainsKey("desc") || !Flag(query, "ascending", true);
             list = (descending ? list.OrderByDescending(x => Field(x, order[0]), NodeComparer) : list.OrderBy(x => Field(x, order[0]), NodeComparer)).ToList();
         }
         int page = int.TryParse(query["page"], out var p) && p > 0 ? p : 1;
@@ -196,20 +196,20 @@ public class Store
     /// metadata when not asked, without the excluded and the server's own ("_") metadata fields,
     /// and with a site-relative image made absolute.
     /// </summary>
-    public static JsonObject Shape(JsonNode item, IQueryCollection query, string origin, bool inList, params string[] exclude)
+    public static JsonObject Shape(JsonNode item, IQueryCollection query, string origin, bool inList)
     {
         var copy = item.DeepClone().AsObject();
-        if (inList && query["includeDescription"] != "true")
+        if (inList && !Flag(query, "includeDescription", false))
         {
             copy.Remove("description");
         }
-        if (query["includeMetadata"] == "false")
+        if (!Flag(query, "includeMetadata", true))
         {
             copy.Remove("metadata");
         }
         if (copy["metadata"] is JsonObject metadata)
         {
-            var excluded = ((string)query["excludeMetadata"] ?? "").Split(',').Concat(exclude);
+            var excluded = ((string)query["excludeMetadata"] ?? "").Split(',');
             foreach (var key in metadata.Select(x => x.Key).Where(x => x.StartsWith('_') || excluded.Contains(x, StringComparer.OrdinalIgnoreCase)).ToList())
             {
                 metadata.Remove(key);
@@ -221,6 +221,9 @@ public class Store
         }
         return copy;
     }
+
+    public static bool Flag(IQueryCollection query, string name, bool otherwise) =>
+        bool.TryParse(query[name], out var flag) ? flag : otherwise;
 
     public static JsonObject List(IEnumerable<JsonNode> items, int page, long total) =>
         new() { ["list"] = new JsonArray(items.ToArray()), ["page"] = page, ["total"] = total };

@@ -17,6 +17,7 @@ namespace Calvanix.LANNORIA.Mobile.Helpers
         private Uri _uri;
         private Func<HttpContent> _content;
         private readonly List<string> _accept = new List<string>();
+        private readonly List<KeyValuePair<string, string>> _headers = new List<KeyValuePair<string, string>>();
 
         public static implicit operator HttpRequestMessage(HttpRequestMessageBuilder builder) => builder.Build();
 
@@ -53,12 +54,22 @@ namespace Calvanix.LANNORIA.Mobile.Helpers
             return this;
         }
 
+        public HttpRequestMessageBuilder Header(string name, string value)
+        {
+            _headers.Add(new KeyValuePair<string, string>(name, value));
+            return this;
+        }
+
         public HttpRequestMessage Build()
         {
             var request = new HttpRequestMessage(_method, _uri) { Content = _content?.Invoke() };
             foreach (var mediaType in _accept)
             {
                 request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue(mediaType));
+            }
+            foreach (var header in _headers)
+            {
+                request.Headers.TryAddWithoutValidation(header.Key, header.Value);
             }
             return request;
         }

@@ -1,7 +1,8 @@
 // Stand-in for what Android itself does around the app: the main thread's loop, starting activities and receivers, and the host-facing view of it (current activity, open dialogs, snackbars, toasts).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using Stopwatch = System.Diagnostics.Stopwatch;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reflection;
@@ -32,12 +33,12 @@ namespace Engine
             DiagnosticListener.AllListeners.Subscribe(new HttpObserver(this));
         }
 
-        public static bool IsMainThread => Instance.threadId == Environment.CurrentManagedThreadId;
+        public static bool IsMainThread => Instance.threadId == System.Environment.CurrentManagedThreadId;
 
         /// <summary>Makes the calling thread the main thread.</summary>
         public void Attach()
         {
-            threadId = Environment.CurrentManagedThreadId;
+            threadId = System.Environment.CurrentManagedThreadId;
             SetSynchronizationContext(this);
         }
 

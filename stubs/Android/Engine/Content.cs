@@ -31,6 +31,8 @@ namespace Android.Content
         public virtual Context ApplicationContext => (Context)Application.Context ?? this;
         public virtual string PackageName => Engine.ResourceTable.PackageName;
         public virtual AssetManager Assets { get; } = new AssetManager();
+        public virtual Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
+        public virtual ContentResolver ContentResolver { get; } = new ContentResolver();
         public virtual Resources.Theme Theme => new Resources.Theme();
 
         public string GetString(int resId) => Resources.GetString(resId);
@@ -281,6 +283,16 @@ namespace Android.Content
     {
         public virtual ClipData PrimaryClip { get; set; }
         public virtual bool HasPrimaryClip => PrimaryClip != null;
+    }
+
+    /// <summary>No content provider is installed here, so queries find none (Android answers null for an unknown authority).</summary>
+    public class ContentResolver : Java.Lang.Object
+    {
+        public Android.Database.ICursor Query(Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) => null;
+
+        public System.IO.Stream OpenInputStream(Uri uri) => uri.Scheme == "file"
+            ? System.IO.File.OpenRead(uri.Path)
+            : throw new Java.IO.FileNotFoundException("No content provider: " + uri);
     }
 
     public static class ContentUris

@@ -112,6 +112,12 @@ namespace Java.Lang
 
 namespace Java.IO
 {
+    public class FileNotFoundException : IOException
+    {
+        public FileNotFoundException() { }
+        public FileNotFoundException(string message) : base(message) { }
+    }
+
     public class File : Java.Lang.Object
     {
         public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
@@ -137,5 +143,17 @@ namespace Android.Runtime
     public static class Extensions
     {
         public static TResult JavaCast<TResult>(this IJavaObject instance) where TResult : class, IJavaObject => (TResult)instance;
+    }
+}
+
+namespace Java.Interop
+{
+    /// <summary>Marks a method to be exported to Java under a name (nothing is exported here).</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ExportAttribute : Attribute
+    {
+        public ExportAttribute() { }
+        public ExportAttribute(string name) { Name = name; }
+        public string Name { get; }
     }
 }

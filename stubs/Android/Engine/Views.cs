@@ -136,7 +136,7 @@ namespace Android.Views
         public bool IsAttachedToWindow => RootView is ViewGroup g && g.IsWindowRoot;
 
         /// <summary>Visible itself and in every parent, and in a window.</summary>
-        public bool IsShown => Visibility == ViewStates.Visible && (Parent is View p ? p.IsShown : this is ViewGroup g && g.IsWindowRoot);
+        public bool IsShown => Visibility == ViewStates.Visible && (Parent is ViewGroup p ? p.ShowsChild(this) && p.IsShown : this is ViewGroup g && g.IsWindowRoot);
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
@@ -248,8 +248,8 @@ namespace Android.Views
         public virtual void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
         public virtual void ScrollBy(int x, int y) { ScrollX += x; ScrollY += y; }
 
-        public Animation Animation { get; private set; }
-        public virtual void StartAnimation(Animation animation) { Animation = animation; animation?.Start(); }
+        public Android.Views.Animations.Animation Animation { get; private set; }
+        public virtual void StartAnimation(Android.Views.Animations.Animation animation) { Animation = animation; animation?.Start(); }
         public virtual void ClearAnimation() { Animation?.Cancel(); Animation = null; }
         public virtual ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
 
@@ -376,6 +376,9 @@ namespace Android.Views
 
         /// <summary>The root of a window: an activity's content frame or a dialog's.</summary>
         internal bool IsWindowRoot => Parent == null && (Context is Android.App.Activity a && a.Content == this || Android.App.Dialog.IsContentOfShowing(this));
+
+        /// <summary>Whether a child is on screen (a closed drawer, a ViewPager's other pages are not).</summary>
+        internal virtual bool ShowsChild(View child) => true;
 
         public virtual int ChildCount => children.Count;
         public virtual View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
@@ -764,6 +767,7 @@ namespace Android.Views
         bool HasVisibleItems { get; }
         void SetGroupVisible(int group, bool visible);
         void SetGroupCheckable(int group, bool checkable, bool exclusive);
+        bool PerformIdentifierAction(int id, int flags);
     }
 
     public interface ISubMenu : IMenu
@@ -807,6 +811,13 @@ namespace Android.Views
     {
         internal readonly List<MenuItem> Items = new List<MenuItem>();
         internal readonly Dictionary<int, bool> ExclusiveGroups = new Dictionary<int, bool>();
+        private Func<IMenuItem, bool> callback;
+
+        /// <summary>What selecting an item does (the owner's listener: a navigation view's, an activity's options).</summary>
+        internal void SetCallback(Func<IMenuItem, bool> value) => callback = value;
+
+        /// <summary>Selects the item with the id, as a tap on it does.</summary>
+        public bool PerformIdentifierAction(int id, int flags) => FindItem(id) is { } item && item.IsEnabled && callback?.Invoke(item) == true;
 
         public Menu(Context context) { Context = context; }
         public Context Context { get; }

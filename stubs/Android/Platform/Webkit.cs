@@ -74,12 +74,15 @@ namespace Android.Webkit
                 LoadUrl(url);
         }
 
-        // The page "loads" at once: progress reaches 100 and the client hears that the page finished.
+        // Nothing is fetched: on the main loop's next turn progress reaches 100 and the client hears that the page finished.
         private void Finish(string url)
         {
             Url = url;
-            _chromeClient?.OnProgressChanged(this, 100);
-            _client?.OnPageFinished(this, url);
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+            {
+                _chromeClient?.OnProgressChanged(this, 100);
+                _client?.OnPageFinished(this, url);
+            });
         }
 
         private class Request : Java.Lang.Object, IWebResourceRequest

@@ -155,7 +155,7 @@ namespace Calvanix.LANNORIA.Mobile.Services.MiddleApi
         {
             return new UriBuilder(_baseUri)
                 .Path(Uri.EscapeDataString(username ?? "") + path)
-                .Query(query.Select(x => (x.name, x.value is bool flag ? (flag ? "true" : "false") : x.value)).ToList());
+                .Query(query.ToList());
         }
 
         private async Task<T> GetAsync<T>(string username, string path, CancellationToken cancellationToken, params (string name, object value)[] query)

@@ -48,8 +48,8 @@ namespace Calvanix.LANNORIA.Mobile.Services.MiddleApi
                 ("count", count),
                 ("orderBy", orderBy),
                 ("eventPeriod", eventPeriod),
-                ("includeDescription", includeDescription ? "true" : "false"),
-                ("includeMetadata", includeMetadata ? "true" : "false"),
+                ("includeDescription", includeDescription),
+                ("includeMetadata", includeMetadata),
                 ("excludeMetadata", excludeMetadata)
             };
             if (parameters != null)
