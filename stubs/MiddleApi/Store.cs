@@ -57,7 +57,7 @@ public class Store
     /// </summary>
     public static Store Load(string path)
     {
-        var text = Regex.Replace(File.ReadAllText(path), @"\{(today|now)([+-]\d+)?(?: (\d\d:\d\d))?\}", m =>
+        var text = Regex.Replace(File.ReadAllText(path), @"\{(today|now)([+-]\d+)?(?: (\d?\d:\d\d))?\}", m =>
         {
             int n = m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 0;
             return m.Groups[1].Value == "now"

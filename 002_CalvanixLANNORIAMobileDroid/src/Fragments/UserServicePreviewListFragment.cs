@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Android.App;
 using Android.OS;
 using Calvanix.LANNORIA.Mobile.Droid.Adapters;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;

@@ -385,9 +385,9 @@ namespace Android.OS
 
     public static class SystemClock
     {
-        private static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-        public static long ElapsedRealtime() => clock.ElapsedMilliseconds;
-        public static long UptimeMillis() => clock.ElapsedMilliseconds;
+        /// <summary>Milliseconds since the machine started.</summary>
+        public static long ElapsedRealtime() => System.Environment.TickCount64;
+        public static long UptimeMillis() => System.Environment.TickCount64;
     }
 
     public static class Environment

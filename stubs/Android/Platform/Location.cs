@@ -61,7 +61,6 @@ namespace Android.Gms.Location
     public class LocationCallback : Java.Lang.Object
     {
         public virtual void OnLocationResult(LocationResult result) { }
-        public virtual void OnLocationAvailability(LocationAvailability locationAvailability) { }
     }
 
     public class FusedLocationProviderClient : Java.Lang.Object

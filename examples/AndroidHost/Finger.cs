@@ -1,0 +1,218 @@
+// What Android and a user's finger do to the app: start it, press, type, choose, go back; and what the screen shows.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Android.App;
+using Android.Appwidget;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using AndroidX.Fragment.App;
+using AndroidX.RecyclerView.Widget;
+using Engine;
+using Google.Android.Material.Navigation;
+using ReactiveUI;
+using Calvanix.LANNORIA.Mobile.Droid;
+
+namespace AndroidHost
+{
+    public class Finger
+    {
+        /// <summary>Creates the Application, runs OnCreate, starts the launcher activity; returns the first screen.</summary>
+        public string Start()
+        {
+            RxApp.MainThreadScheduler = AndroidRuntime.MainThreadScheduler;
+            AndroidRuntime.StartApplication(typeof(MainApplication));
+            AndroidRuntime.Launch();
+            return Screen();
+        }
+
+        /// <summary>Runs one command line and returns what the screen shows afterwards.</summary>
+        public string Execute(string line)
+        {
+            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var arg = parts.Length > 1 ? parts[1] : null;
+            var rest = parts.Length > 2 ? parts[2] : null;
+            try
+            {
+                switch (parts[0])
+                {
+                    case "screen": break;
+                    case "tap": Run(() => Find(arg).PerformClick()); break;
+                    case "type": Run(() => ((TextView)Find(arg)).Text = line.Trim().Split(' ', 3).ElementAtOrDefault(2) ?? ""); break;
+                    case "check": Run(() => ((CompoundButton)Find(arg)).Checked = rest == "on"); break;
+                    case "menu": Run(() => Menu(arg)); break;
+                    case "row": Run(() => Row(Find(arg), int.Parse(rest))); break;
+                    case "dialog": Run(() => Press(line.Trim().Substring("dialog".Length).Trim())); break;
+                    case "back": AndroidRuntime.PressBack(); break;
+                    case "route": Run(() => Route(arg)); break;
+                    case "widget": Run(() => Widget(arg)); return Screen() + WidgetScreen(arg);
+                    default: return "commands: screen, tap <id>, type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, route <link>, widget <provider>";
+                }
+            }
+            catch (Exception e) when (e is InvalidOperationException || e is InvalidCastException || e is FormatException || e is NullReferenceException)
+            {
+                return "! " + e.Message;
+            }
+            return Screen();
+        }
+
+        private static int widgets;
+
+        private static void Run(Action action) => AndroidRuntime.Run(action);
+
+        private static string Name(int id) => id == -1 ? null : ResourceTable.NameOf(id);
+
+        private static int Id(string name) => ResourceTable.GetId("id", name);
+
+        /// <summary>The window the finger reaches: the top dialog's content, else the current activity's.</summary>
+        private static IEnumerable<ViewGroup> Windows()
+        {
+            var dialog = AndroidRuntime.Dialogs.LastOrDefault();
+            if (dialog != null)
+                yield return dialog.Content;
+            if (AndroidRuntime.CurrentActivity != null)
+                yield return AndroidRuntime.CurrentActivity.Content;
+        }
+
+        private static View Find(string name)
+        {
+            var id = Id(name);
+            return Windows().SelectMany(w => w.Descendants()).FirstOrDefault(v => v.Id == id && v.IsShown)
+                ?? throw new InvalidOperationException($"no view '{name}' on the screen");
+        }
+
+        private static void Menu(string name)
+        {
+            var navigation = AndroidRuntime.CurrentActivity.Content.Descendants().OfType<NavigationView>().FirstOrDefault()
+                ?? throw new InvalidOperationException("no drawer menu");
+            if (!navigation.Menu.PerformIdentifierAction(ResourceTable.GetId("id", name), 0))
+                throw new InvalidOperationException($"menu item '{name}' did nothing");
+        }
+
+        private static void Row(View list, int n)
+        {
+            switch (list)
+            {
+                case RecyclerView recycler:
+                    (recycler.GetChildAt(n) ?? throw new InvalidOperationException($"no row {n}")).PerformClick();
+                    break;
+                case Spinner spinner:
+                    spinner.SetSelection(n);
+                    break;
+                case AdapterView adapterView:
+                    adapterView.PerformItemClick(adapterView.GetChildAt(n), n, n);
+                    break;
+                default:
+                    throw new InvalidOperationException("not a list");
+            }
+        }
+
+        private static void Press(string text)
+        {
+            var dialog = AndroidRuntime.Dialogs.LastOrDefault();
+            var button = dialog?.Buttons.Concat(dialog.Items).FirstOrDefault(b => string.Equals(b.Text, text, StringComparison.OrdinalIgnoreCase));
+            if (button != null)
+            {
+                button.Press();
+                return;
+            }
+            var snackbar = AndroidRuntime.Snackbars.LastOrDefault(s => string.Equals(s.ActionText, text, StringComparison.OrdinalIgnoreCase))
+                ?? throw new InvalidOperationException($"no button '{text}'");
+            snackbar.PressAction();
+        }
+
+        /// <summary>A link opened from outside: Android starts the app's launcher with it.</summary>
+        private static void Route(string link)
+        {
+            var launcher = ResourceTable.AppTypes().First(t => (Attribute.GetCustomAttribute(t, typeof(ActivityAttribute)) as ActivityAttribute)?.MainLauncher == true);
+            var app = AndroidRuntime.Application;
+            app.StartActivity(new Intent(app, launcher).PutExtra("route", link).AddFlags(ActivityFlags.NewTask));
+        }
+
+        private static Type Provider(string name) =>
+            ResourceTable.AppTypes().FirstOrDefault(t => t.Name == name || t.FullName == name) ?? throw new InvalidOperationException($"no provider '{name}'");
+
+        /// <summary>The system's update of a home-screen widget; the widget is placed first when it isn't yet.</summary>
+        private static void Widget(string name)
+        {
+            var app = AndroidRuntime.Application;
+            var provider = new ComponentName(app, Java.Lang.Class.FromType(Provider(name)));
+            var manager = AppWidgetManager.GetInstance(app);
+            var ids = manager.GetAppWidgetIds(provider);
+            if (ids.Length == 0)
+            {
+                manager.BindAppWidgetIdIfAllowed(++widgets, provider);
+                return;
+            }
+            var intent = new Intent(AppWidgetManager.ActionAppwidgetUpdate).SetComponent(provider).PutExtra(AppWidgetManager.ExtraAppwidgetIds, ids);
+            app.SendBroadcast(intent);
+        }
+
+        private static string WidgetScreen(string name)
+        {
+            var app = AndroidRuntime.Application;
+            var manager = AppWidgetManager.GetInstance(app);
+            var text = new StringBuilder();
+            foreach (var id in manager.GetAppWidgetIds(new ComponentName(app, Java.Lang.Class.FromType(Provider(name)))))
+            {
+                var views = manager.GetAppWidgetViews(id);
+                text.AppendLine($"== widget {name} #{id}");
+                if (views == null)
+                    continue;
+                foreach (var pair in views.Texts)
+                    text.AppendLine($"  {Name(pair.Key)}: {pair.Value}");
+                foreach (var pair in views.Visibilities.Where(p => p.Value != ViewStates.Visible))
+                    text.AppendLine($"  {Name(pair.Key)} {pair.Value.ToString().ToLowerInvariant()}");
+                foreach (var pair in views.Rows)
+                    foreach (var row in pair.Value)
+                        text.AppendLine($"  {Name(pair.Key)} row: " + string.Join(", ", row.Texts.Select(t => $"{Name(t.Key)}={t.Value}")));
+            }
+            return text.ToString();
+        }
+
+        /// <summary>The visible views of the current activity and fragment, the open dialog and snackbar.</summary>
+        public string Screen()
+        {
+            AndroidRuntime.RunUntilIdle();
+            var text = new StringBuilder();
+            var activity = AndroidRuntime.CurrentActivity;
+            if (activity == null)
+                return "(no activity)";
+            var fragment = (activity as FragmentActivity)?.SupportFragmentManager.Fragments.LastOrDefault(f => f.IsVisible);
+            text.AppendLine($"== {activity.GetType().Name}" + (fragment != null ? $" / {fragment.GetType().Name}" : ""));
+            Describe(activity.Content, text, "");
+            foreach (var dialog in AndroidRuntime.Dialogs)
+            {
+                text.AppendLine($"== dialog: {dialog.Title} {dialog.Message}".TrimEnd());
+                foreach (var button in dialog.Items.Concat(dialog.Buttons))
+                    text.AppendLine($"  [{button.Text}]");
+                Describe(dialog.Content, text, "  ");
+            }
+            foreach (var snackbar in AndroidRuntime.Snackbars)
+                text.AppendLine($"== snackbar: {snackbar.Text}" + (snackbar.ActionText != null ? $" [{snackbar.ActionText}]" : ""));
+            return text.ToString().TrimEnd();
+        }
+
+        private static void Describe(ViewGroup root, StringBuilder text, string indent)
+        {
+            foreach (var view in root.Descendants().Where(v => v.IsShown))
+            {
+                var values = new List<string>();
+                foreach (var property in new[] { "Text", "Error", "Url" })
+                    if (view.GetType().GetProperty(property)?.GetValue(view) is { } value && value.ToString() is { Length: > 0 } s)
+                        values.Add(property == "Text" ? $"\"{s}\"" : $"{property.ToLowerInvariant()}=\"{s}\"");
+                if (view is CompoundButton button)
+                    values.Add(button.Checked ? "on" : "off");
+                if (!view.Enabled)
+                    values.Add("disabled");
+                if (view.GetType().GetProperty("Map")?.GetValue(view) is Android.Gms.Maps.GoogleMap map)
+                    values.AddRange(map.Markers.Where(m => m.Visible).Select(m => $"marker {m.Position?.Latitude},{m.Position?.Longitude}"));
+                if (view.Id == -1 && values.Count == 0)
+                    continue;
+                text.AppendLine($"{indent}{Name(view.Id) ?? "-"} {view.GetType().Name} {string.Join(" ", values)}".TrimEnd());
+            }
+        }
+    }
+}
