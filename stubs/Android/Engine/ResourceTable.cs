@@ -57,7 +57,7 @@ namespace Engine
             get
             {
                 if (resourceClass == null)
-                    resourceClass = AppTypes().FirstOrDefault(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
+                    resourceClass = AppTypes().FirstOrDefault(t => t.Name == "Resource" && t.GetNestedType("Layout") != null && t.Assembly != typeof(ResourceTable).Assembly);
                 return resourceClass;
             }
         }
