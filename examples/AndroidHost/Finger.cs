@@ -28,6 +28,13 @@ namespace AndroidHost
             return Screen();
         }
 
+        /// <summary>Starts the app anew, as its launcher icon does after the task was closed.</summary>
+        public string Restart()
+        {
+            Run(() => Route(null));
+            return Screen();
+        }
+
         /// <summary>Runs one command line and returns what the screen shows afterwards.</summary>
         public string Execute(string line)
         {
@@ -60,7 +67,17 @@ namespace AndroidHost
 
         private static int widgets;
 
-        private static void Run(Action action) => AndroidRuntime.Run(action);
+        private static DateTime lastTouch;
+
+        /// <summary>Runs a touch on the main thread; a finger needs a moment between two touches (the app ignores a second one within 500 ms).</summary>
+        private static void Run(Action action)
+        {
+            var wait = lastTouch.AddMilliseconds(600) - DateTime.UtcNow;
+            if (wait > TimeSpan.Zero)
+                System.Threading.Thread.Sleep(wait);
+            AndroidRuntime.Run(action);
+            lastTouch = DateTime.UtcNow;
+        }
 
         private static string Name(int id) => id == -1 ? null : ResourceTable.NameOf(id);
 
@@ -104,6 +121,9 @@ namespace AndroidHost
                 case AdapterView adapterView:
                     adapterView.PerformItemClick(adapterView.GetChildAt(n), n, n);
                     break;
+                case ViewGroup group when group.Descendants().OfType<RecyclerView>().FirstOrDefault() is { } inner:
+                    Row(inner, n);
+                    break;
                 default:
                     throw new InvalidOperationException("not a list");
             }
@@ -128,7 +148,8 @@ namespace AndroidHost
         {
             var launcher = ResourceTable.AppTypes().First(t => (Attribute.GetCustomAttribute(t, typeof(ActivityAttribute)) as ActivityAttribute)?.MainLauncher == true);
             var app = AndroidRuntime.Application;
-            app.StartActivity(new Intent(app, launcher).PutExtra("route", link).AddFlags(ActivityFlags.NewTask));
+            var intent = new Intent(app, launcher).AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
+            app.StartActivity(link == null ? intent : intent.PutExtra("route", link));
         }
 
         private static Type Provider(string name) =>

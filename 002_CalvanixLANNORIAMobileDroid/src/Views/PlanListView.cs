@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Util;
 using Android.Views;
-using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Calvanix.LANNORIA.Mobile.Droid.Adapters;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
@@ -15,14 +14,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
     /// <summary>
     /// List of plans with the user's plan marked; hidden while it has no plans.
     /// </summary>
-    public class PlanListView : FrameLayout
+    public class PlanListView : RecyclerView
     {
-        private readonly RecyclerView _recyclerView;
-
         /// <summary>
         /// A new adapter for each Set; null when there are no plans.
         /// </summary>
-        public PlansAdapter Adapter { get; private set; }
+        public new PlansAdapter Adapter { get; private set; }
 
         public PlanListView(Context context) : this(context, null)
         {
@@ -30,14 +27,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
 
         public PlanListView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            _recyclerView = new RecyclerView(context);
-            AddView(_recyclerView);
         }
 
         public void Set(List<Content<Plan>> plans, Content<Plan> userPlan = null)
         {
             Adapter = plans.ArePresent() ? new PlansAdapter(Context, plans, userPlan?.Id) : null;
-            _recyclerView.SetAdapter(Adapter, ItemDecorationType.Space);
+            this.SetAdapter(Adapter, ItemDecorationType.Space);
             Visibility = Adapter == null ? ViewStates.Gone : ViewStates.Visible;
         }
     }

@@ -52,10 +52,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
             _shortDescriptionTextView = new TextView(context);
             _keyFeaturesRecyclerView = new RecyclerView(context);
             _featuresRecyclerView = new RecyclerView(context);
-            SiteUrlTextView = new TextView(context);
+            SiteUrlTextView = new TextView(context) { Id = Resource.Id.siteUrl };
             _criteriaRecyclerView = new RecyclerView(context);
-            ChangeCriteriaButton = new AppCompatButton(context);
-            Button = new AppCompatButton(context);
+            ChangeCriteriaButton = new AppCompatButton(context) { Id = Resource.Id.btn_submit };
+            Button = new AppCompatButton(context) { Id = Resource.Id.button };
 
             AddView(_imageView);
             AddView(_titleTextView);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Util;
 using Android.Views;
-using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Calvanix.LANNORIA.Mobile.Droid.Adapters;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
@@ -15,14 +14,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
     /// <summary>
     /// List of services with their switches; hidden while it has no services.
     /// </summary>
-    public class ServicePreviewListView : FrameLayout
+    public class ServicePreviewListView : RecyclerView
     {
-        private readonly RecyclerView _recyclerView;
-
         /// <summary>
         /// A new adapter for each Set; null when there are no services.
         /// </summary>
-        public ServicesAdapter Adapter { get; private set; }
+        public new ServicesAdapter Adapter { get; private set; }
 
         public ServicePreviewListView(Context context) : this(context, null)
         {
@@ -30,14 +27,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
 
         public ServicePreviewListView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            _recyclerView = new RecyclerView(context);
-            AddView(_recyclerView);
         }
 
         public void Set(List<Content<Service>> services)
         {
             Adapter = services.ArePresent() ? new ServicesAdapter(Context, services) : null;
-            _recyclerView.SetAdapter(Adapter, ItemDecorationType.Line);
+            this.SetAdapter(Adapter, ItemDecorationType.Line);
             Visibility = Adapter == null ? ViewStates.Gone : ViewStates.Visible;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for what Android itself does around the app: the main thread's loop, starting activities and receivers, and the host-facing view of it (current activity, open dialogs, snackbars, toasts).
+// Stand-in for what Android itself does around the app: the main thread's loop, starting activities and receivers, and the host-facing view of it (current activity, open dialogs, snackbars).
 using System;
 using System.Collections.Generic;
 using Stopwatch = System.Diagnostics.Stopwatch;
@@ -21,7 +21,7 @@ namespace Engine
         public static MainLoop Instance { get; } = new MainLoop();
 
         private readonly object sync = new object();
-        private readonly List<(long Due, long Seq, Action Action)> queue = new List<(long, long, Action)>();
+        private readonly List<(long Due, long Seq, Action Action, bool Awaited)> queue = new List<(long, long, Action, bool)>();
         private readonly Stopwatch clock = Stopwatch.StartNew();
         private long seq;
         private int threadId = -1;
@@ -42,11 +42,12 @@ namespace Engine
             SetSynchronizationContext(this);
         }
 
-        public void Enqueue(Action action, long delayMillis)
+        /// <summary>Queues work; RunUntilIdle waits for delayed work unless it is not <paramref name="awaited"/> (timeouts of the system's own, like a snackbar's).</summary>
+        public void Enqueue(Action action, long delayMillis, bool awaited = true)
         {
             lock (sync)
             {
-                queue.Add((clock.ElapsedMilliseconds + Math.Max(0, delayMillis), seq++, action));
+                queue.Add((clock.ElapsedMilliseconds + Math.Max(0, delayMillis), seq++, action, awaited));
                 Monitor.PulseAll(sync);
             }
         }
@@ -121,7 +122,7 @@ namespace Engine
                 }
                 bool waitingForDelayed;
                 lock (sync)
-                    waitingForDelayed = queue.Any(q => q.Due <= until);
+                    waitingForDelayed = queue.Any(q => q.Awaited && q.Due <= until);
                 var busy = waitingForDelayed || Volatile.Read(ref requests) > 0 || Volatile.Read(ref operations) > 0 || ThreadPool.PendingWorkItemCount > 0;
                 if (!busy)
                 {
@@ -185,9 +186,6 @@ namespace Engine
         /// <summary>Snackbars that are showing, the last one newest.</summary>
         public static List<Snackbar> Snackbars { get; } = new List<Snackbar>();
 
-        /// <summary>Every toast shown, the last one newest.</summary>
-        public static List<Toast> Toasts { get; } = new List<Toast>();
-
         /// <summary>Intents that no activity of the app answers (a browser, the dialer, the market would).</summary>
         public static List<Intent> ExternalIntents { get; } = new List<Intent>();
 
@@ -239,38 +237,29 @@ namespace Engine
             MainLoop.Instance.Enqueue(() => LaunchActivity(type, intent, caller, requestCode), 0);
         }
 
+        /// <summary>Starts an activity as Android's task does: a singleTop/singleTask one (or CLEAR_TOP) is reused and
+        /// the ones above it finish; otherwise a new one is created over the current one, which pauses and stops.</summary>
         private static void LaunchActivity(Type type, Intent intent, Activity caller, int requestCode)
         {
-            var launchMode = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode ?? Android.Content.PM.LaunchMode.Multiple;
+            var mode = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode ?? Android.Content.PM.LaunchMode.Multiple;
             var existing = activities.LastOrDefault(a => a.GetType() == type);
             var top = CurrentActivity;
-            var reuse = existing != null && (launchMode == Android.Content.PM.LaunchMode.SingleTask || launchMode == Android.Content.PM.LaunchMode.SingleInstance || intent.Flags.HasFlag(ActivityFlags.ClearTop))
-                || top != null && top.GetType() == type && (launchMode == Android.Content.PM.LaunchMode.SingleTop || intent.Flags.HasFlag(ActivityFlags.SingleTop));
-            if (reuse)
+            var singleTop = top != null && top == existing && (mode == Android.Content.PM.LaunchMode.SingleTop || intent.Flags.HasFlag(ActivityFlags.SingleTop));
+            var clearTop = existing != null && (mode == Android.Content.PM.LaunchMode.SingleTask || mode == Android.Content.PM.LaunchMode.SingleInstance || intent.Flags.HasFlag(ActivityFlags.ClearTop));
+            if (singleTop || clearTop)
             {
-                existing ??= top;
-                var above = activities.Skip(activities.IndexOf(existing) + 1).Reverse().ToList();
-                var clearTopRecreates = intent.Flags.HasFlag(ActivityFlags.ClearTop) && !intent.Flags.HasFlag(ActivityFlags.SingleTop) && launchMode == Android.Content.PM.LaunchMode.Multiple;
-                if (clearTopRecreates)
-                    above.Insert(above.Count, existing);
-                foreach (var a in above)
+                var recreate = !singleTop && mode == Android.Content.PM.LaunchMode.Multiple && !intent.Flags.HasFlag(ActivityFlags.SingleTop);
+                var finishing = activities.Skip(activities.IndexOf(existing) + (recreate ? 0 : 1)).Reverse().ToList();
+                top.Lifecycle(Activity.State.Paused);
+                if (!recreate)
+                    existing.DeliverNewIntent(intent);
+                foreach (var a in finishing)
                 {
                     a.IsFinishingInternal = true;
-                    if (a == top)
-                        a.Lifecycle(Activity.State.Paused);
-                }
-                if (!clearTopRecreates)
-                {
-                    if (top != existing && top != null && !above.Contains(top))
-                        top.Lifecycle(Activity.State.Paused);
-                    existing.DeliverNewIntent(intent, top != existing);
-                }
-                foreach (var a in above)
-                {
                     a.Lifecycle(Activity.State.Destroyed);
                     activities.Remove(a);
                 }
-                if (!clearTopRecreates)
+                if (!recreate)
                     return;
             }
             if (intent.Flags.HasFlag(ActivityFlags.NewTask | ActivityFlags.ClearTask))
@@ -316,8 +305,7 @@ namespace Engine
             if (intent.Component != null)
                 return intent.Component;
             var type = ResourceTable.AppTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && intent.Action != null &&
-                t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action) &&
-                    (f.DataSchemes == null && f.DataScheme == null || intent.Data != null && (f.DataScheme == intent.Data.Scheme || f.DataSchemes?.Contains(intent.Data.Scheme) == true))));
+                t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
             return type == null ? null : new ComponentName(Application?.PackageName, type.FullName);
         }
 
@@ -339,17 +327,8 @@ namespace Engine
                 case Context.ClipboardService: return new ClipboardManager();
                 case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
                 case Context.AlarmService: return new AlarmManager();
-                case Context.LayoutInflaterService: return Android.Views.LayoutInflater.From(context);
+                default: return null;
             }
-            var typeName = name switch
-            {
-                Context.ConnectivityService => "Android.Net.ConnectivityManager",
-                Context.TelephonyService => "Android.Telephony.TelephonyManager",
-                Context.LocationService => "Android.Locations.LocationManager",
-                _ => null
-            };
-            var type = typeName == null ? null : ResourceTable.FindType(typeName);
-            return type == null ? null : (Java.Lang.Object)Activator.CreateInstance(type, true);
         }
     }
 }

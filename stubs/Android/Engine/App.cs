@@ -16,10 +16,6 @@ namespace Android
         public static class Permission
         {
             public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
-            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
-            public const string Camera = "android.permission.CAMERA";
-            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
         }
     }
 
@@ -29,8 +25,6 @@ namespace Android
         public sealed class Attribute
         {
             public const int ListDivider = 16843284;
-            public const int SelectableItemBackground = 16843534;
-            public const int Text = 16843087;
         }
 
         public sealed class Id
@@ -38,13 +32,6 @@ namespace Android
             public const int Home = 16908332;
             public const int Content = 16908290;
             public const int Text1 = 16908308;
-        }
-
-        public sealed class Layout
-        {
-            public const int SimpleListItem1 = 17367043;
-            public const int SimpleSpinnerItem = 17367048;
-            public const int SimpleSpinnerDropDownItem = 17367049;
         }
     }
 }
@@ -99,18 +86,14 @@ namespace Android.App
         public Activity() { }
         protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        private Window window;
-
         public virtual Intent Intent { get; set; }
-        public virtual bool IsFinishing => IsFinishingInternal;
         public virtual bool IsDestroyed => state == State.Destroyed;
-        public virtual string Title { get; set; }
         public virtual Application Application => (Application)App.Application.Context;
         public override Context ApplicationContext => App.Application.Context ?? this;
         public virtual LayoutInflater LayoutInflater => inflater ??= LayoutInflater.From(this);
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
-        public virtual View CurrentFocus => Content.FindFocus();
-        public virtual Window Window => window ??= new Window(this);
+        /// <summary>The focused view: none, as nothing here takes focus (there is no keyboard).</summary>
+        public virtual View CurrentFocus => null;
 
         /// <summary>android.R.id.content: the frame the content view is put into.</summary>
         public FrameLayout Content => content ??= new FrameLayout(this) { Id = Android.Resource.Id.Content };
@@ -124,14 +107,11 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
-        protected virtual void OnRestart() { }
         protected virtual void OnResume() { }
-        protected virtual void OnPostResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnNewIntent(Intent intent) { }
-        protected virtual void OnSaveInstanceState(Bundle outState) { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
         public virtual bool OnCreateOptionsMenu(IMenu menu) => false;
@@ -162,8 +142,6 @@ namespace Android.App
         }
 
         public virtual void FinishAfterTransition() => Finish();
-        public virtual void FinishAffinity() { foreach (var a in AndroidRuntime.Activities) a.Finish(); }
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
         public void SetResult(Result resultCode, Intent data) { ResultCode = (int)resultCode; ResultData = data; }
         public virtual void StartActivityForResult(Intent intent, int requestCode) => AndroidRuntime.StartActivity(this, intent, requestCode);
         public void RunOnUiThread(Action action)
@@ -181,11 +159,10 @@ namespace Android.App
         /// <summary>Called around each lifecycle step (fragments follow their activity).</summary>
         internal virtual void DispatchState(State state) { }
 
-        internal void DeliverNewIntent(Intent intent, bool bringForward)
+        internal void DeliverNewIntent(Intent intent)
         {
             OnNewIntent(intent);
-            if (bringForward)
-                Lifecycle(State.Resumed);
+            Lifecycle(State.Resumed);
         }
 
         internal void DeliverResult(int requestCode, int resultCode, Intent data) => OnActivityResult(requestCode, (Result)resultCode, data);
@@ -206,8 +183,6 @@ namespace Android.App
                 }
                 if (state == State.Created || state == State.Stopped)
                 {
-                    if (state == State.Stopped)
-                        OnRestart();
                     state = State.Started;
                     OnStart();
                     Application.Dispatch(c => c.OnActivityStarted(this));
@@ -219,7 +194,6 @@ namespace Android.App
                     OnResume();
                     Application.Dispatch(c => c.OnActivityResumed(this));
                     DispatchState(State.Resumed);
-                    OnPostResume();
                 }
                 return;
             }
@@ -257,7 +231,6 @@ namespace Android.App
         protected Service(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public abstract IBinder OnBind(Intent intent);
         public virtual void OnCreate() { }
-        public virtual void OnDestroy() { }
         public override Context ApplicationContext => App.Application.Context ?? this;
     }
 
@@ -274,7 +247,6 @@ namespace Android.App
     {
         public const int ButtonPositive = -1;
         public const int ButtonNegative = -2;
-        public const int ButtonNeutral = -3;
 
         private FrameLayout content;
 
@@ -297,19 +269,8 @@ namespace Android.App
         /// <summary>The custom content, when the dialog has one.</summary>
         public FrameLayout Content => content ??= new FrameLayout(Context);
 
-        public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
-        public event EventHandler ShowEvent;
-
-        public virtual void SetTitle(int titleId) => Title = Context.GetString(titleId);
-        public virtual void SetTitle(string title) => Title = title;
         public virtual void SetMessage(string message) => Message = message;
-        public virtual void SetCancelable(bool flag) => Cancelable = flag;
-        public virtual void SetCanceledOnTouchOutside(bool cancel) { }
         public virtual void SetContentView(View view) { Content.RemoveAllViews(); Content.AddView(view); }
-        public virtual void SetContentView(int layoutResId) { Content.RemoveAllViews(); LayoutInflater.From(Context).Inflate(layoutResId, Content, true); }
-        public T FindViewById<T>(int id) where T : View => (T)Content.FindViewById(id);
-        public virtual Window Window => new Window(Context);
 
         public virtual void Show()
         {
@@ -317,7 +278,6 @@ namespace Android.App
                 return;
             IsShowing = true;
             AndroidRuntime.Dialogs.Add(this);
-            ShowEvent?.Invoke(this, EventArgs.Empty);
         }
 
         public virtual void Dismiss()
@@ -326,18 +286,9 @@ namespace Android.App
                 return;
             IsShowing = false;
             AndroidRuntime.Dialogs.Remove(this);
-            DismissEvent?.Invoke(this, EventArgs.Empty);
         }
 
-        public virtual void Hide() => Dismiss();
-
-        public virtual void Cancel()
-        {
-            if (!IsShowing)
-                return;
-            CancelEvent?.Invoke(this, EventArgs.Empty);
-            Dismiss();
-        }
+        public virtual void Cancel() => Dismiss();
 
         /// <summary>Presses a button or list item by its text, or taps a view of the custom content that shows that text.</summary>
         public bool Press(string text)
@@ -358,42 +309,22 @@ namespace Android.App
         public AlertDialog(Context context) : base(context) { }
         protected AlertDialog(Context context, int themeResId) : base(context, themeResId) { }
 
-        public virtual Button GetButton(int whichButton)
-        {
-            var button = Buttons.FirstOrDefault(b => b.Which == whichButton);
-            if (button == null)
-                return null;
-            var view = new Button(Context) { Text = button.Text };
-            view.Click += (s, e) => button.Press();
-            return view;
-        }
-
-        public virtual void SetView(View view) => SetContentView(view);
-
         public class Builder : Java.Lang.Object
         {
             internal readonly AlertParams P;
             public Builder(Context context) : this(context, 0) { }
             public Builder(Context context, int themeResId) { P = new AlertParams(context); }
-            public Context Context => P.Context;
             public virtual Builder SetTitle(int titleId) { P.Title = P.Context.GetString(titleId); return this; }
-            public virtual Builder SetTitle(string title) { P.Title = title; return this; }
             public virtual Builder SetMessage(int messageId) { P.Message = P.Context.GetString(messageId); return this; }
-            public virtual Builder SetMessage(string message) { P.Message = message; return this; }
             public virtual Builder SetCancelable(bool cancelable) { P.Cancelable = cancelable; return this; }
-            public virtual Builder SetView(View view) { P.View = view; return this; }
-            public virtual Builder SetView(int layoutResId) { P.View = LayoutInflater.From(P.Context).Inflate(layoutResId, null); return this; }
-            public virtual Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(Dialog.ButtonPositive, P.Context.GetString(textId), handler);
-            public virtual Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(Dialog.ButtonPositive, text, handler);
-            public virtual Builder SetPositiveButton(int textId, IDialogInterfaceOnClickListener listener) => Button(Dialog.ButtonPositive, P.Context.GetString(textId), listener);
-            public virtual Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(Dialog.ButtonNegative, P.Context.GetString(textId), handler);
-            public virtual Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(Dialog.ButtonNegative, text, handler);
-            public virtual Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(Dialog.ButtonNeutral, text, handler);
             public virtual Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { P.SetItems(items, -1, handler, true); return this; }
-            public virtual Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { P.SetItems(items, checkedItem, handler, false); return this; }
-            public virtual Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { P.DismissListener = listener; return this; }
-            private Builder Button(int which, string text, EventHandler<DialogClickEventArgs> handler) { P.Buttons.Add((which, text, handler)); return this; }
-            private Builder Button(int which, string text, IDialogInterfaceOnClickListener listener) => Button(which, text, (s, e) => listener?.OnClick((IDialogInterface)s, e.Which));
+
+            public virtual Builder SetPositiveButton(int textId, IDialogInterfaceOnClickListener listener)
+            {
+                P.Buttons.Add((Dialog.ButtonPositive, P.Context.GetString(textId), (s, e) => listener?.OnClick((IDialogInterface)s, e.Which)));
+                return this;
+            }
+
             public virtual AlertDialog Create() => P.Apply(new AlertDialog(P.Context));
             public virtual AlertDialog Show()
             {
@@ -412,7 +343,6 @@ namespace Android.App
         public string Title, Message;
         public bool Cancelable = true;
         public View View;
-        public IDialogInterfaceOnDismissListener DismissListener;
         public readonly List<(int Which, string Text, EventHandler<DialogClickEventArgs> Handler)> Buttons = new List<(int, string, EventHandler<DialogClickEventArgs>)>();
         private string[] items;
         private int checkedItem;
@@ -452,8 +382,6 @@ namespace Android.App
                         dialog.Dismiss();
                 }));
             }
-            if (DismissListener != null)
-                dialog.DismissEvent += (s, e) => DismissListener.OnDismiss(dialog);
             return dialog;
         }
     }
@@ -461,17 +389,12 @@ namespace Android.App
     public class ProgressDialog : AlertDialog
     {
         public const int ProgressStyleSpinner = 0;
-        public const int ProgressStyleHorizontal = 1;
 
         public ProgressDialog(Context context) : base(context) { }
         public ProgressDialog(Context context, int theme) : base(context, theme) { }
 
         public bool Indeterminate { get; set; }
-        public void SetProgressStyle(int style) { }
-        public void SetMessage(Java.Lang.ICharSequence message) => Message = message?.ToString();
-        public override void SetMessage(string message) => Message = message;
 
-        public static ProgressDialog Show(Context context, string title, string message) => Show(context, title, message, false);
         public static ProgressDialog Show(Context context, string title, string message, bool indeterminate)
         {
             var dialog = new ProgressDialog(context) { Title = title, Message = message, Indeterminate = indeterminate };
@@ -503,9 +426,6 @@ namespace Android.App
         {
             public DateSetEventArgs(DateTime date) { Date = date; }
             public DateTime Date { get; set; }
-            public int Year => Date.Year;
-            public int MonthOfYear => Date.Month - 1;
-            public int DayOfMonth => Date.Day;
         }
     }
 
@@ -537,7 +457,6 @@ namespace Android.App
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, requestCode, intent, 0);
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, requestCode, intent, 1);
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, requestCode, intent, 2);
 
         /// <summary>Does what the intent was made for: starts the activity or sends the broadcast.</summary>
         public void Send()
@@ -564,7 +483,6 @@ namespace Android.App
 
         public virtual void Set(AlarmType type, long triggerAtMillis, PendingIntent operation) => Schedule(type, triggerAtMillis, 0, operation);
         public virtual void SetRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation) => Schedule(type, triggerAtMillis, intervalMillis, operation);
-        public virtual void SetInexactRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation) => Schedule(type, triggerAtMillis, intervalMillis, operation);
 
         public virtual void Cancel(PendingIntent operation)
         {
@@ -594,7 +512,7 @@ namespace Android.App
                 else
                     lock (alarms)
                         alarms.Remove(entry);
-            }, delay);
+            }, delay, false);
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -603,11 +521,7 @@ namespace Android.App
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
         public string Theme { get; set; }
-        public string Icon { get; set; }
-        public string Name { get; set; }
         public string TaskAffinity { get; set; }
-        public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
         public Android.Content.PM.LaunchMode LaunchMode { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
@@ -617,9 +531,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -627,7 +538,6 @@ namespace Android.App
     {
         public bool Exported { get; set; }
         public string Permission { get; set; }
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -635,11 +545,6 @@ namespace Android.App
     {
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public string[] DataSchemes { get; set; }
-        public string DataHost { get; set; }
-        public string DataPathPrefix { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -648,6 +553,5 @@ namespace Android.App
         public MetaDataAttribute(string name) { Name = name; }
         public string Name { get; }
         public string Resource { get; set; }
-        public string Value { get; set; }
     }
 }

@@ -17,10 +17,6 @@ namespace Android.Content
         public const string AlarmService = "alarm";
         public const string ClipboardService = "clipboard";
         public const string InputMethodService = "input_method";
-        public const string LayoutInflaterService = "layout_inflater";
-        public const string ConnectivityService = "connectivity";
-        public const string LocationService = "location";
-        public const string TelephonyService = "phone";
 
         private readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
 
@@ -33,12 +29,10 @@ namespace Android.Content
         public virtual AssetManager Assets { get; } = new AssetManager();
         public virtual Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
         public virtual ContentResolver ContentResolver { get; } = new ContentResolver();
-        public virtual Resources.Theme Theme => new Resources.Theme();
 
         public string GetString(int resId) => Resources.GetString(resId);
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
         public string GetText(int resId) => Resources.GetString(resId);
-        public Java.Lang.ICharSequence GetTextFormatted(int resId) => new Java.Lang.String(Resources.GetString(resId));
 
         public TypedArray ObtainStyledAttributes(int[] attrs) => new TypedArray(null, attrs);
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray(set, attrs);
@@ -57,16 +51,12 @@ namespace Android.Content
 
         public virtual void StartActivity(Intent intent) => Engine.AndroidRuntime.StartActivity(this, intent, -1);
         public virtual void SendBroadcast(Intent intent) => Engine.AndroidRuntime.SendBroadcast(this, intent);
-        public virtual Java.IO.File FilesDir => new Java.IO.File(Plugin.Settings.CrossSettings.AppFolder);
-        public virtual Java.IO.File CacheDir => new Java.IO.File(System.IO.Path.Combine(Plugin.Settings.CrossSettings.AppFolder, "cache"));
     }
 
     public class ContextWrapper : Context
     {
         public ContextWrapper() { }
-        public ContextWrapper(Context context) { BaseContext = context; }
         protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public Context BaseContext { get; private set; }
     }
 
     public interface IDialogInterface : IJavaObject
@@ -80,11 +70,6 @@ namespace Android.Content
         void OnClick(IDialogInterface dialog, int which);
     }
 
-    public interface IDialogInterfaceOnDismissListener : IJavaObject
-    {
-        void OnDismiss(IDialogInterface dialog);
-    }
-
     public class DialogClickEventArgs : EventArgs
     {
         public DialogClickEventArgs(int which) { Which = which; }
@@ -92,17 +77,9 @@ namespace Android.Content
     }
 
     [Flags]
-    public enum ActivityFlags
-    {
-        NoHistory = 1073741824,
-        SingleTop = 536870912,
-        NewTask = 268435456,
-        ClearTop = 67108864,
-        ClearTask = 32768,
-        ReorderToFront = 131072
-    }
+    public enum ActivityFlags { SingleTop = 536870912, NewTask = 268435456, ClearTop = 67108864, ClearTask = 32768 }
 
-    public enum IntentUriType { None = 0, Scheme = 1, AndroidAppScheme = 2 }
+    public enum IntentUriType { None = 0, Scheme = 1 }
 
     public class ActivityNotFoundException : RuntimeException
     {
@@ -113,8 +90,7 @@ namespace Android.Content
     public class ComponentName : Java.Lang.Object
     {
         public ComponentName(Context pkg, Class cls) : this(pkg?.PackageName, cls.Type) { }
-        public ComponentName(Context pkg, Type type) : this(pkg?.PackageName, type) { }
-        public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; Type = Engine.ResourceTable.FindType(cls); }
+        internal ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; Type = Engine.ResourceTable.FindType(cls); }
         private ComponentName(string pkg, Type type) { PackageName = pkg; Type = type; ClassName = type.FullName; }
         public string PackageName { get; }
         public string ClassName { get; }
@@ -127,25 +103,18 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionMain = "android.intent.action.MAIN";
-        public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
-        public const string ActionPick = "android.intent.action.PICK";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ActionScreenOn = "android.intent.action.SCREEN_ON";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
-        public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
 
         public Intent() { }
         public Intent(string action) { Action = action; }
         public Intent(string action, Uri uri) { Action = action; Data = uri; }
-        public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); }
-        public Intent(Context packageContext, Class cls) : this(packageContext, cls.Type) { }
+        public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, Class.FromType(type)); }
         public Intent(Intent other)
         {
             Action = other.Action;
@@ -156,14 +125,13 @@ namespace Android.Content
             Flags = other.Flags;
             Categories.AddRange(other.Categories);
             if (other.Extras != null)
-                PutExtras(other.Extras);
+                (Extras = new Bundle()).PutAll(other.Extras);
         }
 
         public virtual string Action { get; set; }
         public virtual Uri Data { get; set; }
         public virtual string Type { get; set; }
         public virtual string Package { get; set; }
-        public virtual string DataString => Data?.ToString();
         public virtual ComponentName Component { get; set; }
         public virtual ActivityFlags Flags { get; set; }
         public Intent Selector { get; private set; }
@@ -178,29 +146,18 @@ namespace Android.Content
 
         public virtual Intent PutExtra(string name, string value) { Put(name, value); return this; }
         public virtual Intent PutExtra(string name, int value) { Put(name, value); return this; }
-        public virtual Intent PutExtra(string name, long value) { Put(name, value); return this; }
         public virtual Intent PutExtra(string name, bool value) { Put(name, value); return this; }
         public virtual Intent PutExtra(string name, int[] value) { Put(name, value); return this; }
-        public virtual Intent PutExtra(string name, string[] value) { Put(name, value); return this; }
-        public virtual Intent PutExtra(string name, Bundle value) { Put(name, value); return this; }
-        public virtual Intent PutExtra(string name, IParcelable value) { Put(name, value); return this; }
-        public virtual Intent PutExtras(Bundle extras) { (Extras ??= new Bundle()).PutAll(extras); return this; }
+        public virtual Intent PutExtra(string name, Intent value) { Put(name, value); return this; }
         public virtual void RemoveExtra(string name) => Extras?.Remove(name);
-        public virtual bool HasExtra(string name) => Extras?.ContainsKey(name) == true;
         public virtual string GetStringExtra(string name) => Extras?.GetString(name);
         public virtual int GetIntExtra(string name, int defaultValue) => Extras?.GetInt(name, defaultValue) ?? defaultValue;
-        public virtual long GetLongExtra(string name, long defaultValue) => Extras?.GetLong(name, defaultValue) ?? defaultValue;
         public virtual bool GetBooleanExtra(string name, bool defaultValue) => Extras?.GetBoolean(name, defaultValue) ?? defaultValue;
-        public virtual int[] GetIntArrayExtra(string name) => Extras?.GetIntArray(name);
-        public virtual Bundle GetBundleExtra(string name) => Extras?.GetBundle(name);
 
         public virtual Intent SetAction(string action) { Action = action; return this; }
         public virtual Intent SetData(Uri data) { Data = data; return this; }
         public virtual Intent SetType(string type) { Type = type; return this; }
-        public virtual Intent SetPackage(string package) { Package = package; return this; }
         public virtual Intent SetComponent(ComponentName component) { Component = component; return this; }
-        public virtual Intent SetClass(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); return this; }
-        public virtual Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public virtual Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public virtual Intent AddCategory(string category) { Categories.Add(category); return this; }
         public virtual void SetSelector(Intent selector) => Selector = selector;
@@ -211,8 +168,6 @@ namespace Android.Content
 
         public static Intent CreateChooser(Intent target, string title) =>
             new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
-
-        public virtual Intent PutExtra(string name, Intent value) { Put(name, value); return this; }
 
         /// <summary>Reads "intent:" URIs (intent:path#Intent;scheme=..;package=..;S.browser_fallback_url=..;end) and plain URIs.</summary>
         public static Intent ParseUri(string uri, IntentUriType flags)
@@ -282,17 +237,12 @@ namespace Android.Content
     public class ClipboardManager : Java.Lang.Object
     {
         public virtual ClipData PrimaryClip { get; set; }
-        public virtual bool HasPrimaryClip => PrimaryClip != null;
     }
 
     /// <summary>No content provider is installed here, so queries find none (Android answers null for an unknown authority).</summary>
     public class ContentResolver : Java.Lang.Object
     {
         public Android.Database.ICursor Query(Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) => null;
-
-        public System.IO.Stream OpenInputStream(Uri uri) => uri.Scheme == "file"
-            ? System.IO.File.OpenRead(uri.Path)
-            : throw new Java.IO.FileNotFoundException("No content provider: " + uri);
     }
 
     public static class ContentUris
@@ -303,16 +253,12 @@ namespace Android.Content
 
 namespace Android.OS
 {
-    public interface IParcelable : IJavaObject
-    {
-    }
-
     public interface IBinder : IJavaObject
     {
     }
 
     /// <summary>A key/value store of the values Android would parcel.</summary>
-    public sealed class Bundle : Java.Lang.Object, IParcelable
+    public sealed class Bundle : Java.Lang.Object
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
@@ -322,64 +268,34 @@ namespace Android.OS
         internal void Put(string key, object value) => values[key] = value;
         private T Get<T>(string key, T defaultValue) => values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
 
-        public int Size() => values.Count;
-        public bool IsEmpty => values.Count == 0;
-        public bool ContainsKey(string key) => values.ContainsKey(key);
         public ICollection<string> KeySet() => values.Keys.ToList();
+        public bool ContainsKey(string key) => values.ContainsKey(key);
         public void Remove(string key) => values.Remove(key);
-        public void Clear() => values.Clear();
         public Java.Lang.Object Get(string key) => values.TryGetValue(key, out var v) ? Java.Lang.Object.Wrap(v) : null;
+        internal void PutAll(Bundle bundle) { foreach (var pair in bundle.values) values[pair.Key] = pair.Value; }
 
         public void PutString(string key, string value) => Put(key, value);
         public void PutInt(string key, int value) => Put(key, value);
         public void PutLong(string key, long value) => Put(key, value);
         public void PutBoolean(string key, bool value) => Put(key, value);
-        public void PutDouble(string key, double value) => Put(key, value);
-        public void PutFloat(string key, float value) => Put(key, value);
-        public void PutIntArray(string key, int[] value) => Put(key, value);
-        public void PutStringArray(string key, string[] value) => Put(key, value);
-        public void PutBundle(string key, Bundle value) => Put(key, value);
-        public void PutParcelable(string key, IParcelable value) => Put(key, value);
-        public void PutAll(Bundle bundle) { foreach (var pair in bundle.values) values[pair.Key] = pair.Value; }
 
         public string GetString(string key) => Get<string>(key, null);
         public string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public int GetInt(string key) => Get(key, 0);
         public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-        public long GetLong(string key) => GetLong(key, 0L);
-        public long GetLong(string key, long defaultValue) => values.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt64(v) : defaultValue;
-        public bool GetBoolean(string key) => Get(key, false);
+        public long GetLong(string key) => values.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt64(v) : 0L;
         public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
-        public double GetDouble(string key) => Get(key, 0d);
-        public double GetDouble(string key, double defaultValue) => Get(key, defaultValue);
-        public float GetFloat(string key) => Get(key, 0f);
         public int[] GetIntArray(string key) => Get<int[]>(key, null);
-        public string[] GetStringArray(string key) => Get<string[]>(key, null);
-        public Bundle GetBundle(string key) => Get<Bundle>(key, null);
-        public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key, null);
     }
 
-    public enum BuildVersionCodes
-    {
-        Kitkat = 19,
-        Lollipop = 21,
-        M = 23,
-        N = 24,
-        O = 26,
-        P = 28,
-        Q = 29,
-        R = 30
-    }
+    public enum BuildVersionCodes { Kitkat = 19, Lollipop = 21, N = 24, R = 30 }
 
     public static class Build
     {
-        public static string Manufacturer => "Stand-in";
-        public static string Model => "AndroidStubs";
-
         public static class VERSION
         {
+            /// <summary>The stand-in answers as Android 11.</summary>
             public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.R;
-            public static string Release => "11";
         }
     }
 
@@ -387,30 +303,23 @@ namespace Android.OS
     {
         /// <summary>Milliseconds since the machine started.</summary>
         public static long ElapsedRealtime() => System.Environment.TickCount64;
-        public static long UptimeMillis() => System.Environment.TickCount64;
     }
 
     public static class Environment
     {
+        /// <summary>The shared storage: a folder in the app's folder.</summary>
         public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(System.IO.Path.Combine(Plugin.Settings.CrossSettings.AppFolder, "external"));
-        public const string DirectoryPictures = "Pictures";
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(ExternalStorageDirectory, type);
     }
 
     /// <summary>The main thread's loop is the stand-in's one loop (Engine.MainLoop).</summary>
     public class Looper : Java.Lang.Object
     {
         public static Looper MainLooper { get; } = new Looper();
-        public static Looper MyLooper() => Engine.MainLoop.IsMainThread ? MainLooper : null;
     }
 
     public class Handler : Java.Lang.Object
     {
-        public Handler() { }
         public Handler(Looper looper) { }
         public bool Post(Action action) { Engine.MainLoop.Instance.Enqueue(action, 0); return true; }
-        public bool Post(IRunnable runnable) => Post(runnable.Run);
-        public bool PostDelayed(Action action, long delayMillis) { Engine.MainLoop.Instance.Enqueue(action, delayMillis); return true; }
-        public bool PostDelayed(IRunnable runnable, long delayMillis) => PostDelayed(runnable.Run, delayMillis);
     }
 }

@@ -54,7 +54,6 @@ namespace Java.Lang
         private static readonly Dictionary<Type, Class> classes = new Dictionary<Type, Class>();
         public Type Type { get; private set; }
         public string Name => Type.FullName;
-        public string SimpleName => Type.Name;
 
         public static Class FromType(Type type)
         {
@@ -67,22 +66,9 @@ namespace Java.Lang
         }
     }
 
-    public interface IRunnable : Android.Runtime.IJavaObject
-    {
-        void Run();
-    }
-
-    public sealed class Runnable : Object, IRunnable
-    {
-        private readonly Action action;
-        public Runnable(Action action) { this.action = action; }
-        public void Run() => action();
-    }
-
     public static class JavaSystem
     {
         public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        public static void Gc() => GC.Collect();
     }
 
     public class IllegalStateException : RuntimeException
@@ -100,7 +86,6 @@ namespace Java.Lang
     public static class Character
     {
         public static bool IsWhitespace(char ch) => char.IsWhiteSpace(ch);
-        public static bool IsDigit(char ch) => char.IsDigit(ch);
     }
 
     public class IllegalArgumentException : RuntimeException
@@ -112,28 +97,10 @@ namespace Java.Lang
 
 namespace Java.IO
 {
-    public class FileNotFoundException : IOException
-    {
-        public FileNotFoundException() { }
-        public FileNotFoundException(string message) : base(message) { }
-    }
-
     public class File : Java.Lang.Object
     {
         public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
-        public File(File dir, string name) : this(System.IO.Path.Combine(dir.AbsolutePath, name)) { }
         public string AbsolutePath { get; }
-        public string Path => AbsolutePath;
-        public string Name => System.IO.Path.GetFileName(AbsolutePath);
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-        public bool Mkdirs() => System.IO.Directory.CreateDirectory(AbsolutePath).Exists;
-        public bool Delete()
-        {
-            if (!System.IO.File.Exists(AbsolutePath))
-                return false;
-            System.IO.File.Delete(AbsolutePath);
-            return true;
-        }
         public override string ToString() => AbsolutePath;
     }
 }

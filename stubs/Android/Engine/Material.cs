@@ -23,12 +23,14 @@ namespace Google.Android.Material.Snackbar
         public int Duration { get; set; }
         public bool IsShown => AndroidRuntime.Snackbars.Contains(this);
 
-        /// <summary>Shows the bar; like Android's SnackbarManager, a new bar replaces the one showing.</summary>
+        /// <summary>Shows the bar; like Android's SnackbarManager, a new bar replaces the one showing, and a timed one goes away after its time.</summary>
         public virtual void Show()
         {
             foreach (var other in AndroidRuntime.Snackbars.ToList())
                 other.Dismiss();
             AndroidRuntime.Snackbars.Add((Snackbar)this);
+            if (Duration != LengthIndefinite)
+                MainLoop.Instance.Enqueue(Dismiss, Duration == LengthLong ? 2750 : Duration == LengthShort ? 1500 : Duration, false);
         }
 
         public virtual void Dismiss() => AndroidRuntime.Snackbars.Remove((Snackbar)this);
@@ -45,17 +47,12 @@ namespace Google.Android.Material.Snackbar
         }
 
         public View View { get; }
-        public string Text { get; private set; }
+        public string Text { get; }
         public string ActionText { get; private set; }
         private Action<View> action;
 
         public static Snackbar Make(View view, string text, int duration) => new Snackbar(view ?? throw new Java.Lang.IllegalArgumentException("No suitable parent found from the given view. Please provide a valid view."), text, duration);
-        public static Snackbar Make(View view, int resId, int duration) => Make(view, view.Resources.GetString(resId), duration);
 
-        public Snackbar SetText(string text) { Text = text; return this; }
-        public Snackbar SetText(int resId) { Text = View.Resources.GetString(resId); return this; }
-        public Snackbar SetDuration(int duration) { Duration = duration; return this; }
-        public Snackbar SetActionTextColor(global::Android.Graphics.Color color) => this;
         public Snackbar SetAction(string text, Action<View> clickHandler) { ActionText = text; action = clickHandler; return this; }
         public Snackbar SetAction(int resId, Action<View> clickHandler) => SetAction(View.Resources.GetString(resId), clickHandler);
 
@@ -94,8 +91,6 @@ namespace Google.Android.Material.Navigation
         public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
 
         public virtual Menu Menu { get; }
-        public virtual int HeaderCount => headers.ChildCount;
-        public virtual IMenuItem CheckedItem => Menu.AllItems().FirstOrDefault(i => i.IsChecked);
 
         public virtual void InflateMenu(int resId) => new MenuInflater(Context).Inflate(resId, Menu);
         public virtual View InflateHeaderView(int res)
@@ -104,10 +99,6 @@ namespace Google.Android.Material.Navigation
             headers.AddView(view);
             return view;
         }
-
-        public virtual void AddHeaderView(View view) => headers.AddView(view);
-        public virtual View GetHeaderView(int index) => headers.GetChildAt(index);
-        public virtual void SetCheckedItem(int id) => Menu.FindItem(id)?.SetChecked(true);
 
         private bool Select(IMenuItem item)
         {
@@ -130,70 +121,15 @@ namespace Google.Android.Material.Navigation
 
 namespace Google.Android.Material.Tabs
 {
-    /// <summary>Tabs named by a ViewPager's page titles; selecting one shows its page.</summary>
+    /// <summary>Tabs named by a ViewPager's page titles (no host command selects a tab, so only the pager is kept).</summary>
     public class TabLayout : HorizontalScrollView
     {
-        private readonly List<Tab> tabs = new List<Tab>();
-        private ViewPager pager;
-
         public TabLayout(Context context) : base(context) { }
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public TabLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected TabLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public event EventHandler<TabSelectedEventArgs> TabSelected;
-
-        public int TabCount => tabs.Count;
-        public int SelectedTabPosition => tabs.FindIndex(t => t.IsSelected);
-        public Tab GetTabAt(int index) => index >= 0 && index < tabs.Count ? tabs[index] : null;
-
-        public virtual void SetupWithViewPager(ViewPager viewPager)
-        {
-            if (pager != null)
-                pager.AdapterChanged -= Rebuild;
-            pager = viewPager;
-            if (pager != null)
-            {
-                pager.AdapterChanged += Rebuild;
-                pager.PageSelected += (s, e) => { if (SelectedTabPosition != e.Position) Select(e.Position, false); };
-            }
-            Rebuild(null, EventArgs.Empty);
-        }
-
-        private void Rebuild(object sender, EventArgs e)
-        {
-            tabs.Clear();
-            var adapter = pager?.Adapter;
-            for (var i = 0; i < (adapter?.Count ?? 0); i++)
-                tabs.Add(new Tab(this, i, adapter.GetPageTitle(i)));
-            if (tabs.Count > 0)
-                Select(pager.CurrentItem, false);
-        }
-
-        internal void Select(int position, bool movePager)
-        {
-            for (var i = 0; i < tabs.Count; i++)
-                tabs[i].IsSelected = i == position;
-            if (movePager)
-                pager?.SetCurrentItem(position, true);
-            TabSelected?.Invoke(this, new TabSelectedEventArgs(tabs[position]));
-        }
-
-        public class Tab : Java.Lang.Object
-        {
-            private readonly TabLayout parent;
-            internal Tab(TabLayout parent, int position, string text) { this.parent = parent; Position = position; Text = text; }
-            public int Position { get; }
-            public string Text { get; set; }
-            public bool IsSelected { get; internal set; }
-            public void Select() => parent.Select(Position, true);
-        }
-
-        public class TabSelectedEventArgs : EventArgs
-        {
-            public TabSelectedEventArgs(Tab tab) { Tab = tab; }
-            public Tab Tab { get; }
-        }
+        public ViewPager ViewPager { get; private set; }
+        public virtual void SetupWithViewPager(ViewPager viewPager) => ViewPager = viewPager;
     }
 }
 
@@ -204,19 +140,10 @@ namespace Google.Android.Material.TextField
         private string error;
 
         public TextInputLayout(Context context) : base(context) { Orientation = Orientation.Vertical; }
-        public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-            Orientation = Orientation.Vertical;
-            if ((attrs as XmlAttributeSet)?.Get("hint") is { } hint)
-                Hint = ResourceTable.Resolve(hint);
-        }
+        public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
         protected TextInputLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public EditText EditText => Descendants().OfType<EditText>().FirstOrDefault();
-        public virtual string Hint { get; set; }
-        public virtual bool HintEnabled { get; set; } = true;
         public virtual bool ErrorEnabled { get; set; }
-        public virtual bool CounterEnabled { get; set; }
         public virtual bool PasswordVisibilityToggleEnabled { get; set; }
         public virtual int PasswordVisibilityToggleDrawable { get; private set; }
         public virtual ColorStateList PasswordVisibilityToggleTintList { get; private set; }
@@ -255,9 +182,6 @@ namespace Google.Android.Material.FloatingActionButton
         public FloatingActionButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public FloatingActionButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected FloatingActionButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
-        public virtual void Show() => Visibility = ViewStates.Visible;
-        public virtual void Hide() => Visibility = ViewStates.Gone;
     }
 }
 
@@ -268,9 +192,6 @@ namespace Google.Android.Material.AppBar
         public AppBarLayout(Context context) : base(context) { Orientation = Orientation.Vertical; }
         public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
         protected AppBarLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
-        public bool Expanded { get; private set; } = true;
-        public void SetExpanded(bool expanded) => Expanded = expanded;
     }
 }
 

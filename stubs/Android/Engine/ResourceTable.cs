@@ -101,7 +101,10 @@ namespace Engine
         public static int GetId(string kind, string name)
         {
             LoadIds();
-            return ids.TryGetValue(kind, out var map) && map.TryGetValue(name.Replace('.', '_'), out var id) ? id : 0;
+            if (!ids.TryGetValue(kind, out var map))
+                return 0;
+            name = name.Replace('.', '_');
+            return map.TryGetValue(name, out var id) ? id : map.FirstOrDefault(p => string.Equals(p.Key, name, StringComparison.OrdinalIgnoreCase)).Value;
         }
 
         public static (string Kind, string Name) GetName(int id)
@@ -218,8 +221,6 @@ namespace Engine
 
         public static string[] GetStringArray(int id) => Value(id, "array").Elements("item").Select(i => Resolve(Unescape(i.Value))).ToArray();
 
-        public static int[] GetIntArray(int id) => GetStringArray(id).Select(s => int.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-
         public static int GetColor(int id) => ParseColor(Resolve(Value(id, "color").Value.Trim()));
 
         public static int ParseColor(string text)
@@ -242,10 +243,6 @@ namespace Engine
             var v = float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
             return m.Groups[2].Value switch { "in" => v * 160, "mm" => v * 160 / 25.4f, "pt" => v * 160 / 72, _ => v };
         }
-
-        public static int GetInteger(int id) => int.Parse(Resolve(Value(id).Value.Trim()), CultureInfo.InvariantCulture);
-
-        public static bool GetBoolean(int id) => bool.Parse(Resolve(Value(id).Value.Trim()));
 
         /// <summary>The plural form for the quantity by the rules of the configured language (Russian: one, few, many; others: one, other).</summary>
         public static string GetQuantityString(int id, int quantity, string language)

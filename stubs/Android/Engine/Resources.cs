@@ -15,42 +15,20 @@ namespace Android.Content.Res
         /// <summary>The app's one set of resources.</summary>
         public static Resources Instance { get; } = new Resources();
 
-        public static Resources System => Instance;
-
         public virtual Configuration Configuration { get; } = new Configuration();
         public virtual DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
 
         public virtual string GetString(int id) => ResourceTable.GetString(id);
         public string GetString(int id, params Java.Lang.Object[] formatArgs) => ResourceTable.Format(GetString(id), formatArgs);
-        public virtual Java.Lang.ICharSequence GetText(int id) => new Java.Lang.String(GetString(id));
         public virtual string[] GetStringArray(int id) => ResourceTable.GetStringArray(id);
-        public virtual int[] GetIntArray(int id) => ResourceTable.GetIntArray(id);
-        public virtual int GetInteger(int id) => ResourceTable.GetInteger(id);
-        public virtual bool GetBoolean(int id) => ResourceTable.GetBoolean(id);
         public virtual float GetDimension(int id) => ResourceTable.GetDimension(id);
-        public virtual int GetDimensionPixelSize(int id) => (int)Math.Round(ResourceTable.GetDimension(id));
-        public virtual int GetDimensionPixelOffset(int id) => (int)ResourceTable.GetDimension(id);
         public virtual int GetColor(int id) => ResourceTable.GetColor(id);
-        public virtual int GetColor(int id, Theme theme) => ResourceTable.GetColor(id);
         public virtual ColorStateList GetColorStateList(int id) => new ColorStateList(ResourceTable.GetColor(id));
-        public virtual Drawable GetDrawable(int id) => new ResourceDrawable(id);
-        public virtual Drawable GetDrawable(int id, Theme theme) => new ResourceDrawable(id);
-        public virtual string GetResourceEntryName(int resid) => ResourceTable.NameOf(resid) ?? throw new NotFoundException($"Unable to find resource ID #0x{resid:x}");
-        public virtual string GetResourceName(int resid) => ResourceTable.GetName(resid) is var (kind, name) && name != null ? $"{ResourceTable.PackageName}:{kind}/{name}" : throw new NotFoundException($"Unable to find resource ID #0x{resid:x}");
-        public virtual int GetIdentifier(string name, string defType, string defPackage) => ResourceTable.GetId(defType, name);
 
         public virtual string GetQuantityString(int id, int quantity) => ResourceTable.GetQuantityString(id, quantity, Language);
         public string GetQuantityString(int id, int quantity, params Java.Lang.Object[] formatArgs) => ResourceTable.Format(GetQuantityString(id, quantity), formatArgs);
 
         private string Language => Configuration.Locale?.Language ?? global::System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
-
-        public virtual void UpdateConfiguration(Configuration config, DisplayMetrics metrics) { }
-
-        public class Theme : Java.Lang.Object
-        {
-            public TypedArray ObtainStyledAttributes(int[] attrs) => new TypedArray(null, attrs);
-            public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new TypedArray(set, attrs);
-        }
 
         public class NotFoundException : Java.Lang.RuntimeException
         {
@@ -62,25 +40,14 @@ namespace Android.Content.Res
     public class Configuration : Java.Lang.Object
     {
         public Java.Util.Locale Locale { get; set; }
-        public float FontScale { get; set; } = 1;
-        public int ScreenWidthDp { get; set; } = 360;
-        public int ScreenHeightDp { get; set; } = 640;
-        public void SetLocale(Java.Util.Locale locale) => Locale = locale;
     }
 
-    public sealed class AssetManager : Java.Lang.Object
-    {
-        /// <summary>Opens a file of the app's Assets folder (copied beside Resources, when the app has one).</summary>
-        public global::System.IO.Stream Open(string fileName) =>
-            global::System.IO.File.OpenRead(global::System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
-    }
+    public sealed class AssetManager : Java.Lang.Object { }
 
     public class ColorStateList : Java.Lang.Object
     {
         public ColorStateList(int color) { DefaultColor = color; }
-        public ColorStateList(int[][] states, int[] colors) { DefaultColor = colors.Length > 0 ? colors[colors.Length - 1] : 0; }
         public int DefaultColor { get; }
-        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color.ToArgb());
     }
 
     /// <summary>The values of the asked attributes, read from the view's XML attributes.</summary>
@@ -98,21 +65,10 @@ namespace Android.Content.Res
                         values[i] = xml.Get(name);
         }
 
-        public int Length() => values.Length;
-        public int IndexCount => values.Count(v => v != null);
-        public bool HasValue(int index) => Value(index) != null;
         private string Value(int index) => index >= 0 && index < values.Length ? values[index] : null;
 
         public virtual string GetString(int index) => Value(index) is { } v ? ResourceTable.Resolve(v) : null;
-        public virtual Java.Lang.ICharSequence GetText(int index) => GetString(index) is { } s ? new Java.Lang.String(s) : null;
         public virtual int GetResourceId(int index, int defValue) => ResourceTable.ParseReference(Value(index)) is var id && id != 0 ? id : defValue;
-        public virtual bool GetBoolean(int index, bool defValue) => bool.TryParse(GetString(index), out var b) ? b : defValue;
-        public virtual int GetInt(int index, int defValue) => int.TryParse(GetString(index), out var v) ? v : defValue;
-        public virtual int GetInteger(int index, int defValue) => GetInt(index, defValue);
-        public virtual float GetFloat(int index, float defValue) => float.TryParse(GetString(index), global::System.Globalization.NumberStyles.Float, global::System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : defValue;
-        public virtual float GetDimension(int index, float defValue) => GetString(index) is { } s ? ResourceTable.ParseDimension(s) : defValue;
-        public virtual int GetDimensionPixelSize(int index, int defValue) => (int)GetDimension(index, defValue);
-        public virtual int GetColor(int index, int defValue) => GetString(index) is { } s && s.StartsWith("#") ? ResourceTable.ParseColor(s) : defValue;
 
         /// <summary>The drawable of the attribute; for a theme attribute asked without XML (e.g. listDivider) a plain one-pixel divider.</summary>
         public virtual Drawable GetDrawable(int index)
@@ -120,7 +76,7 @@ namespace Android.Content.Res
             var id = ResourceTable.ParseReference(Value(index));
             if (id != 0)
                 return new ResourceDrawable(id);
-            return Value(index) == null && index < values.Length ? new ColorDrawable(Android.Graphics.Color.Gray) { IntrinsicHeightValue = 1 } : null;
+            return Value(index) == null && index < values.Length ? new ColorDrawable(new Android.Graphics.Color(unchecked((int)0xFF888888)), 1) : null;
         }
 
         public virtual void Recycle() { }
@@ -129,16 +85,8 @@ namespace Android.Content.Res
 
 namespace Android.Util
 {
-    public interface IAttributeSet : IJavaObject
-    {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
-        string GetAttributeValue(string namespaceUri, string name);
-        int GetAttributeResourceValue(string namespaceUri, string attribute, int defaultValue);
-        int GetAttributeIntValue(string namespaceUri, string attribute, int defaultValue);
-        bool GetAttributeBooleanValue(string namespaceUri, string attribute, bool defaultValue);
-    }
+    /// <summary>The attributes of a view's XML element (Android.Views.XmlAttributeSet here).</summary>
+    public interface IAttributeSet : IJavaObject { }
 
     public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3, In = 4, Mm = 5 }
 
@@ -146,23 +94,17 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 1;
-        public float ScaledDensity { get; set; } = 1;
         public int DensityDpi { get; set; } = 160;
-        public int WidthPixels { get; set; } = 360;
-        public int HeightPixels { get; set; } = 640;
-        public float Xdpi { get; set; } = 160;
-        public float Ydpi { get; set; } = 160;
     }
 
     public class TypedValue : Java.Lang.Object
     {
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => unit switch
         {
-            ComplexUnitType.Dip => value * metrics.Density,
-            ComplexUnitType.Sp => value * metrics.ScaledDensity,
-            ComplexUnitType.Pt => value * metrics.Xdpi / 72,
-            ComplexUnitType.In => value * metrics.Xdpi,
-            ComplexUnitType.Mm => value * metrics.Xdpi / 25.4f,
+            ComplexUnitType.Dip or ComplexUnitType.Sp => value * metrics.Density,
+            ComplexUnitType.Pt => value * metrics.DensityDpi / 72,
+            ComplexUnitType.In => value * metrics.DensityDpi,
+            ComplexUnitType.Mm => value * metrics.DensityDpi / 25.4f,
             _ => value
         };
     }

@@ -20,29 +20,15 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum GravityFlags
-    {
-        NoGravity = 0, Top = 48, Bottom = 80, Left = 3, Right = 5, CenterVertical = 16, CenterHorizontal = 1,
-        Center = 17, Start = 8388611, End = 8388613, FillVertical = 112, FillHorizontal = 7, Fill = 119
-    }
+    public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, CenterVertical = 16, Center = 17, Start = 8388611, End = 8388613 }
 
     public enum LayerType { None = 0, Software = 1, Hardware = 2 }
     public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
+    public enum MotionEventActions { Down = 0, Up = 1 }
     public enum OverScrollMode { Always = 0, IfContentScrolls = 1, Never = 2 }
-    public enum FocusSearchDirection { Backward = 1, Forward = 2, Left = 17, Up = 33, Right = 66, Down = 130 }
-    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4, CollapseActionView = 8 }
-
+    public enum FocusSearchDirection { Up = 33, Down = 130 }
     [Flags]
-    public enum SoftInput { StateUnspecified = 0, StateUnchanged = 1, StateHidden = 2, StateAlwaysHidden = 3, StateVisible = 4, StateAlwaysVisible = 5, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48 }
-
-    [Flags]
-    public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024, TranslucentStatus = 67108864, DrawsSystemBarBackgrounds = -2147483648 }
-
-    public interface IViewParent : IJavaObject
-    {
-        IViewParent Parent { get; }
-    }
+    public enum SoftInput { StateUnspecified = 0, StateAlwaysHidden = 3 }
 
     /// <summary>A view: keeps what is set on it and raises its events; reports property changes for bindings.</summary>
     public class View : Java.Lang.Object, INotifyPropertyChanged
@@ -50,10 +36,8 @@ namespace Android.Views
         private static readonly ViewTreeObserver observer = new ViewTreeObserver();
         private ViewStates visibility;
         private bool enabled = true;
-        private bool selected, focused;
+        private bool selected;
         private ViewGroup.LayoutParams layoutParams;
-        private readonly Dictionary<int, Java.Lang.Object> tags = new Dictionary<int, Java.Lang.Object>();
-        private IOnClickListener clickListener;
         private IOnTouchListener touchListener;
 
         public View(Context context) { Context = context; }
@@ -71,8 +55,8 @@ namespace Android.Views
 
         public Context Context { get; private set; }
         public virtual Resources Resources => Context?.Resources ?? Resources.Instance;
-        public IViewParent Parent { get; internal set; }
-        public View RootView => Parent is View p ? p.RootView : this;
+        public ViewGroup Parent { get; internal set; }
+        public View RootView => Parent?.RootView ?? this;
         public virtual int Id { get; set; } = -1;
         public virtual Java.Lang.Object Tag { get; set; }
         public virtual ViewStates Visibility
@@ -86,21 +70,10 @@ namespace Android.Views
             set { if (enabled != value) { enabled = value; RaisePropertyChanged(); } }
         }
         public virtual bool Clickable { get; set; }
-        public virtual bool LongClickable { get; set; }
-        public virtual bool Focusable { get; set; }
-        public virtual bool FocusableInTouchMode { get; set; }
         public virtual bool Selected { get => selected; set { selected = value; RaisePropertyChanged(); } }
-        public virtual bool Activated { get; set; }
-        public virtual bool IsFocused => focused;
-        public virtual bool HasFocus => FindFocus() != null;
-        public virtual float Alpha { get; set; } = 1;
         public virtual float Rotation { get; set; }
         public virtual float ScaleX { get; set; } = 1;
         public virtual float ScaleY { get; set; } = 1;
-        public virtual float TranslationX { get; set; }
-        public virtual float TranslationY { get; set; }
-        public virtual float Elevation { get; set; }
-        public virtual string ContentDescription { get; set; }
         public virtual Drawable Background { get; set; }
         public virtual OverScrollMode OverScrollMode { get; set; }
         public virtual bool HorizontalScrollBarEnabled { get; set; } = true;
@@ -129,8 +102,6 @@ namespace Android.Views
         public int Height => Bottom - Top;
         public int MeasuredWidth { get; private set; }
         public int MeasuredHeight { get; private set; }
-        public int MinimumHeight { get; set; }
-        public int MinimumWidth { get; set; }
 
         /// <summary>In a window (an activity's content or a showing dialog).</summary>
         public bool IsAttachedToWindow => RootView is ViewGroup g && g.IsWindowRoot;
@@ -139,45 +110,18 @@ namespace Android.Views
         public bool IsShown => Visibility == ViewStates.Visible && (Parent is ViewGroup p ? p.ShowsChild(this) && p.IsShown : this is ViewGroup g && g.IsWindowRoot);
 
         public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
-        public event EventHandler<TouchEventArgs> Touch;
-        public event EventHandler<FocusChangeEventArgs> FocusChange;
 
-        public virtual void SetOnClickListener(IOnClickListener l) { clickListener = l; Clickable = true; }
         public virtual void SetOnTouchListener(IOnTouchListener l) => touchListener = l;
-
-        public virtual bool HasOnClickListeners => Click != null || clickListener != null;
 
         /// <summary>Raises Click, as a tap does.</summary>
         public virtual bool PerformClick()
         {
-            if (Click == null && clickListener == null)
-                return false;
-            clickListener?.OnClick(this);
             Click?.Invoke(this, EventArgs.Empty);
-            return true;
+            return Click != null;
         }
 
-        public virtual bool PerformLongClick()
-        {
-            var e = new LongClickEventArgs(true);
-            LongClick?.Invoke(this, e);
-            return LongClick != null && e.Handled;
-        }
-
-        public virtual bool DispatchTouchEvent(MotionEvent e)
-        {
-            if (touchListener?.OnTouch(this, e) == true)
-                return true;
-            if (Touch != null)
-            {
-                var args = new TouchEventArgs(true, e);
-                Touch(this, args);
-                if (args.Handled)
-                    return true;
-            }
-            return OnTouchEvent(e);
-        }
+        /// <summary>A touch: the touch listener first, then the view's own handling (a tap's Up clicks).</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e) => touchListener?.OnTouch(this, e) == true || OnTouchEvent(e);
 
         public virtual bool OnTouchEvent(MotionEvent e)
         {
@@ -186,44 +130,14 @@ namespace Android.Views
             return Clickable;
         }
 
-        public virtual bool RequestFocus()
-        {
-            if (!Focusable && !FocusableInTouchMode && !(this is Android.Widget.EditText))
-                return false;
-            foreach (var v in RootView.Descendants().Where(v => v.focused))
-                v.SetFocus(false);
-            SetFocus(true);
-            return true;
-        }
-
-        public virtual void ClearFocus() => SetFocus(false);
-
-        private void SetFocus(bool value)
-        {
-            if (focused == value)
-                return;
-            focused = value;
-            FocusChange?.Invoke(this, new FocusChangeEventArgs(true, value));
-        }
-
-        public virtual View FindFocus() => Descendants().FirstOrDefault(v => v.focused);
-        public virtual View FocusSearch(FocusSearchDirection direction) => RootView.Descendants().FirstOrDefault(v => v != this && (v.Focusable || v is Android.Widget.EditText) && v.IsShown);
-
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
         public View FindViewById(int id) => id == -1 ? null : Descendants().FirstOrDefault(v => v.Id == id);
-        public View FindViewWithTag(Java.Lang.Object tag) => Descendants().FirstOrDefault(v => Equals(v.Tag, tag));
-        public virtual Java.Lang.Object GetTag(int key) => tags.TryGetValue(key, out var v) ? v : null;
-        public virtual void SetTag(int key, Java.Lang.Object tag) => tags[key] = tag;
 
         /// <summary>This view and every view under it, depth first.</summary>
         public virtual IEnumerable<View> Descendants()
         {
             yield return this;
         }
-
-        public bool Post(Action action) { MainLoop.Instance.Enqueue(action, 0); return true; }
-        public bool Post(Java.Lang.IRunnable action) => Post(action.Run);
-        public bool PostDelayed(Action action, long delayMillis) { MainLoop.Instance.Enqueue(action, delayMillis); return true; }
 
         public virtual void SetPadding(int left, int top, int right, int bottom)
         {
@@ -235,22 +149,15 @@ namespace Android.Views
         }
 
         public virtual void SetBackgroundResource(int resid) => Background = resid == 0 ? null : new ResourceDrawable(resid);
-        public virtual void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
-        public virtual void SetBackgroundDrawable(Drawable d) => Background = d;
         public virtual void SetLayerType(LayerType layerType, Paint paint) => LayerType = layerType;
-        public virtual void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
-        public virtual void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
-        public virtual void Invalidate() { }
         public virtual void PostInvalidate() { }
         public virtual void DestroyDrawingCache() { }
-        public virtual void BringToFront() { }
         public virtual void RequestLayout() => ViewTreeObserver.ScheduleLayout();
         public virtual void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
-        public virtual void ScrollBy(int x, int y) { ScrollX += x; ScrollY += y; }
 
         public Android.Views.Animations.Animation Animation { get; private set; }
-        public virtual void StartAnimation(Android.Views.Animations.Animation animation) { Animation = animation; animation?.Start(); }
-        public virtual void ClearAnimation() { Animation?.Cancel(); Animation = null; }
+        public virtual void StartAnimation(Android.Views.Animations.Animation animation) => Animation = animation;
+        public virtual void ClearAnimation() => Animation = null;
         public virtual ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
 
         public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
@@ -266,31 +173,6 @@ namespace Android.Views
             MeasuredHeight = measuredHeight;
         }
 
-        public void Layout(int l, int t, int r, int b)
-        {
-            var changed = l != Left || t != Top || r != Right || b != Bottom;
-            Left = l; Top = t; Right = r; Bottom = b;
-            OnLayout(changed, l, t, r, b);
-        }
-
-        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
-        protected virtual void OnFinishInflate() { }
-        protected virtual void OnAttachedToWindow() { }
-        protected virtual void OnDetachedFromWindow() { }
-        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
-        protected virtual void OnDraw(Canvas canvas) { }
-
-        internal void FinishInflate() => OnFinishInflate();
-
-        internal void DispatchAttached(bool attached)
-        {
-            foreach (var v in Descendants().ToList())
-                if (attached)
-                    v.OnAttachedToWindow();
-                else
-                    v.OnDetachedFromWindow();
-        }
-
         /// <summary>The attributes every view reads from its XML: id, visibility, enabled, padding, tag...</summary>
         protected internal virtual void ApplyAttributes(IAttributeSet attrs)
         {
@@ -304,12 +186,8 @@ namespace Android.Views
                 enabled = en != "false";
             if (set.Get("clickable") is { } cl)
                 Clickable = cl == "true";
-            if (set.Get("focusable") is { } fo)
-                Focusable = fo == "true";
             if (set.Get("tag") is { } tag)
                 Tag = ResourceTable.Resolve(tag);
-            if (set.Get("contentDescription") is { } cd)
-                ContentDescription = ResourceTable.Resolve(cd);
             if (set.Get("background") is { } bg && ResourceTable.ParseReference(bg) is var bgId && bgId != 0)
                 Background = new ResourceDrawable(bgId);
             var padding = set.GetDimension("padding");
@@ -322,34 +200,9 @@ namespace Android.Views
 
         public override string ToString() => $"{GetType().Name}#{ResourceTable.NameOf(Id) ?? Id.ToString()}";
 
-        public interface IOnClickListener : IJavaObject
-        {
-            void OnClick(View v);
-        }
-
         public interface IOnTouchListener : IJavaObject
         {
             bool OnTouch(View v, MotionEvent e);
-        }
-
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
-        }
-
-        public class TouchEventArgs : EventArgs
-        {
-            public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
-            public bool Handled { get; set; }
-            public MotionEvent Event { get; }
-        }
-
-        public class FocusChangeEventArgs : EventArgs
-        {
-            public FocusChangeEventArgs(bool handled, bool hasFocus) { Handled = handled; HasFocus = hasFocus; }
-            public bool Handled { get; set; }
-            public bool HasFocus { get; }
         }
 
         public static class MeasureSpec
@@ -362,7 +215,7 @@ namespace Android.Views
         private sealed class WindowTokenBinder : Java.Lang.Object, IBinder { }
     }
 
-    public abstract class ViewGroup : View, IViewParent
+    public abstract class ViewGroup : View
     {
         private readonly List<View> children = new List<View>();
 
@@ -372,8 +225,6 @@ namespace Android.Views
         protected ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
         protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        IViewParent IViewParent.Parent => Parent;
-
         /// <summary>The root of a window: an activity's content frame or a dialog's.</summary>
         internal bool IsWindowRoot => Parent == null && (Context is Android.App.Activity a && a.Content == this || Android.App.Dialog.IsContentOfShowing(this));
 
@@ -382,15 +233,10 @@ namespace Android.Views
 
         public virtual int ChildCount => children.Count;
         public virtual View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-        public virtual int IndexOfChild(View child) => children.IndexOf(child);
-        public bool ClipToPadding { get; set; }
-        public bool ClipChildren { get; set; }
-        public virtual bool DescendantFocusability { get; set; }
 
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters ?? GenerateDefaultLayoutParams());
         public virtual void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);
-        public virtual void AddView(View child, int width, int height) => AddView(child, -1, new LayoutParams(width, height));
 
         public virtual void AddView(View child, int index, LayoutParams @params)
         {
@@ -399,8 +245,6 @@ namespace Android.Views
             child.LayoutParameters = @params;
             child.Parent = this;
             children.Insert(index < 0 || index > children.Count ? children.Count : index, child);
-            if (IsAttachedToWindow)
-                child.DispatchAttached(true);
             OnViewAdded(child);
             RequestLayout();
         }
@@ -409,15 +253,9 @@ namespace Android.Views
         {
             if (!children.Remove(view))
                 return;
-            var attached = IsAttachedToWindow;
             view.Parent = null;
-            if (attached)
-                view.DispatchAttached(false);
-            OnViewRemoved(view);
             RequestLayout();
         }
-
-        public virtual void RemoveViewAt(int index) => RemoveView(GetChildAt(index));
 
         public virtual void RemoveAllViews()
         {
@@ -426,9 +264,7 @@ namespace Android.Views
         }
 
         public virtual void OnViewAdded(View child) { }
-        public virtual void OnViewRemoved(View child) { }
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
-        public virtual void RequestDisallowInterceptTouchEvent(bool disallowIntercept) { }
 
         public override bool DispatchTouchEvent(MotionEvent e) => OnInterceptTouchEvent(e) ? OnTouchEvent(e) : base.DispatchTouchEvent(e);
 
@@ -448,7 +284,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height) { Width = width; Height = height; }
@@ -494,10 +329,8 @@ namespace Android.Views
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }
             public int BottomMargin { get; set; }
-            public int MarginStart { get => LeftMargin; set => LeftMargin = value; }
-            public int MarginEnd { get => RightMargin; set => RightMargin = value; }
 
-            public void SetMargins(int left, int top, int right, int bottom)
+            private void SetMargins(int left, int top, int right, int bottom)
             {
                 LeftMargin = left;
                 TopMargin = top;
@@ -513,19 +346,16 @@ namespace Android.Views
         private bool scheduled;
 
         public event EventHandler GlobalLayout;
-        public event EventHandler PreDraw;
-        public bool IsAlive => true;
 
         internal void ScheduleLayout()
         {
-            if (scheduled || GlobalLayout == null && PreDraw == null)
+            if (scheduled || GlobalLayout == null)
                 return;
             scheduled = true;
             MainLoop.Instance.Enqueue(() =>
             {
                 scheduled = false;
                 GlobalLayout?.Invoke(this, EventArgs.Empty);
-                PreDraw?.Invoke(this, EventArgs.Empty);
             }, 0);
         }
     }
@@ -538,16 +368,9 @@ namespace Android.Views
         internal ViewPropertyAnimator(View view) { this.view = view; }
 
         private ViewPropertyAnimator Change(Action change) { changes.Add(change); return this; }
-        public ViewPropertyAnimator Alpha(float value) => Change(() => view.Alpha = value);
         public ViewPropertyAnimator ScaleX(float value) => Change(() => view.ScaleX = value);
         public ViewPropertyAnimator ScaleY(float value) => Change(() => view.ScaleY = value);
-        public ViewPropertyAnimator TranslationX(float value) => Change(() => view.TranslationX = value);
-        public ViewPropertyAnimator TranslationY(float value) => Change(() => view.TranslationY = value);
-        public ViewPropertyAnimator Rotation(float value) => Change(() => view.Rotation = value);
         public ViewPropertyAnimator SetDuration(long duration) => this;
-        public ViewPropertyAnimator SetStartDelay(long delay) => this;
-        public ViewPropertyAnimator SetInterpolator(Android.Animation.ITimeInterpolator interpolator) => this;
-        public ViewPropertyAnimator WithEndAction(Action action) => Change(action);
 
         /// <summary>Nothing draws, so the animation ends at once, on the main loop, with its end values.</summary>
         public void Start() => MainLoop.Instance.Enqueue(() => changes.ForEach(c => c()), 0);
@@ -555,32 +378,11 @@ namespace Android.Views
 
     public sealed class MotionEvent : Java.Lang.Object
     {
-        private float x, y;
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-            new MotionEvent { Action = action, x = x, y = y };
+        private readonly float x, y;
+        public MotionEvent(MotionEventActions action, float x, float y) { Action = action; this.x = x; this.y = y; }
         public MotionEventActions Action { get; set; }
-        public MotionEventActions ActionMasked => Action;
         public float GetX() => x;
         public float GetY() => y;
-        public float RawX => x;
-        public float RawY => y;
-        public void Recycle() { }
-    }
-
-    public class Window : Java.Lang.Object
-    {
-        public Window(Context context) { Context = context; }
-        public Context Context { get; }
-        public SoftInput SoftInputMode { get; private set; }
-        public WindowManagerFlags Flags { get; private set; }
-        public int StatusBarColor { get; private set; }
-        public View DecorView => (Context as Android.App.Activity)?.Content;
-        public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
-        public void SetStatusBarColor(Color color) => StatusBarColor = color.ToArgb();
-        public void SetBackgroundDrawableResource(int resId) { }
     }
 
     /// <summary>Builds views from the app's layout XML.</summary>
@@ -593,8 +395,6 @@ namespace Android.Views
         public Context Context { get; }
 
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
-
-        public virtual LayoutInflater CloneInContext(Context newContext) => new LayoutInflater(newContext);
 
         public virtual View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
@@ -613,7 +413,6 @@ namespace Android.Views
             var lp = root?.GenerateLayoutParams(attrs);
             if (view is ViewGroup group)
                 InflateChildren(xml, group);
-            view.FinishInflate();
             if (root != null && attachToRoot)
             {
                 root.AddView(view, lp);
@@ -654,7 +453,6 @@ namespace Android.Views
                 var lp = parent.GenerateLayoutParams(set);
                 if (view is ViewGroup group)
                     InflateChildren(xml, group);
-                view.FinishInflate();
                 parent.AddView(view, lp);
             }
         }
@@ -666,7 +464,7 @@ namespace Android.Views
         };
 
         /// <summary>The class of a tag: framework short names from Android.Widget/Android.Views/Android.Webkit (AppCompat's under an AppCompatActivity), full names by their .NET name.</summary>
-        public static Type FindViewType(string name, Context context)
+        internal static Type FindViewType(string name, Context context)
         {
             if (viewTypes == null)
                 viewTypes = ResourceTable.AppTypes().Where(t => typeof(View).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition)
@@ -738,19 +536,6 @@ namespace Android.Views
 
         public int? GetDimension(string localName) => Get(localName) is { } v ? (int)ResourceTable.ParseDimension(ResourceTable.Resolve(v)) : null;
 
-        public int AttributeCount => attributes.Count;
-        public string GetAttributeName(int index) => attributes[index].Name.LocalName;
-        public string GetAttributeValue(int index) => attributes[index].Value;
-        public string GetAttributeValue(string namespaceUri, string name) =>
-            attributes.Where(a => a.Name.LocalName == name && (namespaceUri == null || a.Name.NamespaceName == namespaceUri)).Select(a => a.Value).FirstOrDefault();
-        public int GetAttributeResourceValue(string namespaceUri, string attribute, int defaultValue) =>
-            ResourceTable.ParseReference(GetAttributeValue(namespaceUri, attribute)) is var id && id != 0 ? id : defaultValue;
-        public int GetAttributeIntValue(string namespaceUri, string attribute, int defaultValue) =>
-            int.TryParse(GetAttributeValue(namespaceUri, attribute), out var v) ? v : defaultValue;
-        public bool GetAttributeBooleanValue(string namespaceUri, string attribute, bool defaultValue) =>
-            bool.TryParse(GetAttributeValue(namespaceUri, attribute), out var v) ? v : defaultValue;
-        public string IdAttribute => Get("id");
-        public int StyleAttribute => ResourceTable.ParseReference(attributes.FirstOrDefault(a => a.Name.LocalName == "style").Value);
     }
 
     #region Menus
@@ -760,103 +545,38 @@ namespace Android.Views
         int Size();
         IMenuItem GetItem(int index);
         IMenuItem FindItem(int id);
-        IMenuItem Add(int groupId, int itemId, int order, string title);
-        ISubMenu AddSubMenu(int groupId, int itemId, int order, string title);
-        void RemoveItem(int id);
-        void Clear();
-        bool HasVisibleItems { get; }
-        void SetGroupVisible(int group, bool visible);
-        void SetGroupCheckable(int group, bool checkable, bool exclusive);
         bool PerformIdentifierAction(int id, int flags);
-    }
-
-    public interface ISubMenu : IMenu
-    {
-        IMenuItem Item { get; }
     }
 
     public interface IMenuItem : IJavaObject
     {
         int ItemId { get; }
-        int GroupId { get; }
-        int Order { get; }
-        Java.Lang.ICharSequence TitleFormatted { get; }
         bool IsChecked { get; }
         bool IsCheckable { get; }
-        bool IsVisible { get; }
-        bool IsEnabled { get; }
-        bool HasSubMenu { get; }
-        ISubMenu SubMenu { get; }
-        Drawable Icon { get; }
-        View ActionView { get; }
         IMenuItem SetChecked(bool @checked);
         IMenuItem SetCheckable(bool checkable);
-        IMenuItem SetVisible(bool visible);
-        IMenuItem SetEnabled(bool enabled);
-        IMenuItem SetIcon(int iconRes);
-        IMenuItem SetTitle(int title);
-        IMenuItem SetTitle(Java.Lang.ICharSequence title);
-        IMenuItem SetShowAsAction(ShowAsAction actionEnum);
-        bool CollapseActionView();
-        bool ExpandActionView();
-    }
-
-    public static class MenuItemExtensions
-    {
-        public static IMenuItem SetTitle(this IMenuItem item, string title) => item.SetTitle(new Java.Lang.String(title));
     }
 
     /// <summary>A menu: its items in order, as MenuInflater reads them from Resources/menu.</summary>
     public class Menu : Java.Lang.Object, IMenu
     {
         internal readonly List<MenuItem> Items = new List<MenuItem>();
-        internal readonly Dictionary<int, bool> ExclusiveGroups = new Dictionary<int, bool>();
+        internal readonly HashSet<int> ExclusiveGroups = new HashSet<int>();
         private Func<IMenuItem, bool> callback;
-
-        /// <summary>What selecting an item does (the owner's listener: a navigation view's, an activity's options).</summary>
-        internal void SetCallback(Func<IMenuItem, bool> value) => callback = value;
-
-        /// <summary>Selects the item with the id, as a tap on it does.</summary>
-        public bool PerformIdentifierAction(int id, int flags) => FindItem(id) is { } item && item.IsEnabled && callback?.Invoke(item) == true;
 
         public Menu(Context context) { Context = context; }
         public Context Context { get; }
 
         public int Size() => Items.Count;
         public IMenuItem GetItem(int index) => Items[index];
-        public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id) ?? Items.Where(i => i.SubMenu != null).Select(i => i.SubMenu.FindItem(id)).FirstOrDefault(i => i != null);
-        public IMenuItem Add(int groupId, int itemId, int order, string title)
-        {
-            var item = new MenuItem(this, groupId, itemId, order, title);
-            var index = Items.FindIndex(i => i.Order > order);
-            Items.Insert(index < 0 ? Items.Count : index, item);
-            return item;
-        }
-        public IMenuItem Add(string title) => Add(0, 0, 0, title);
-        public ISubMenu AddSubMenu(int groupId, int itemId, int order, string title)
-        {
-            var item = (MenuItem)Add(groupId, itemId, order, title);
-            item.Sub = new SubMenu(Context, item);
-            return item.Sub;
-        }
-        public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
-        public void Clear() => Items.Clear();
-        public bool HasVisibleItems => Items.Any(i => i.IsVisible);
-        public void SetGroupVisible(int group, bool visible) => Items.Where(i => i.GroupId == group).ToList().ForEach(i => i.SetVisible(visible));
-        public void SetGroupCheckable(int group, bool checkable, bool exclusive)
-        {
-            ExclusiveGroups[group] = exclusive;
-            Items.Where(i => i.GroupId == group).ToList().ForEach(i => i.SetCheckable(checkable));
-        }
+        public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
+        internal void Clear() => Items.Clear();
 
-        /// <summary>Every item, submenus included.</summary>
-        public IEnumerable<MenuItem> AllItems() => Items.SelectMany(i => new[] { i }.Concat(i.Sub?.AllItems() ?? Enumerable.Empty<MenuItem>()));
-    }
+        /// <summary>What selecting an item does (the owner's listener: a navigation view's, an activity's options).</summary>
+        internal void SetCallback(Func<IMenuItem, bool> value) => callback = value;
 
-    public class SubMenu : Menu, ISubMenu
-    {
-        public SubMenu(Context context, MenuItem item) : base(context) { Item = item; }
-        public IMenuItem Item { get; }
+        /// <summary>Selects the item with the id, as a tap on it does.</summary>
+        public bool PerformIdentifierAction(int id, int flags) => FindItem(id) is MenuItem item && item.IsEnabled && item.IsVisible && callback?.Invoke(item) == true;
     }
 
     public class MenuItem : Java.Lang.Object, IMenuItem
@@ -864,34 +584,27 @@ namespace Android.Views
         private readonly Menu menu;
         private bool @checked;
 
-        public MenuItem(Menu menu, int groupId, int itemId, int order, string title)
+        public MenuItem(Menu menu, int groupId, int itemId, string title)
         {
             this.menu = menu;
             GroupId = groupId;
             ItemId = itemId;
-            Order = order;
             Title = title;
         }
 
         public int ItemId { get; }
         public int GroupId { get; }
-        public int Order { get; }
-        public string Title { get; private set; }
-        public Java.Lang.ICharSequence TitleFormatted => Title == null ? null : new Java.Lang.String(Title);
+        public string Title { get; }
         public bool IsChecked => @checked;
         public bool IsCheckable { get; private set; }
-        public bool IsVisible { get; private set; } = true;
-        public bool IsEnabled { get; private set; } = true;
-        public bool HasSubMenu => Sub != null;
-        public ISubMenu SubMenu => Sub;
-        internal SubMenu Sub;
-        public Drawable Icon { get; private set; }
-        public View ActionView { get; set; }
-        public ShowAsAction ShowAsAction { get; private set; }
+        public bool IsVisible { get; internal set; } = true;
+        public bool IsEnabled { get; internal set; } = true;
+        public int Icon { get; internal set; }
 
+        /// <summary>Checking an item of a single-choice group unchecks the others.</summary>
         public IMenuItem SetChecked(bool value)
         {
-            if (value && menu.ExclusiveGroups.TryGetValue(GroupId, out var exclusive) && exclusive)
+            if (value && menu.ExclusiveGroups.Contains(GroupId))
                 foreach (var other in menu.Items.Where(i => i.GroupId == GroupId))
                     other.@checked = false;
             @checked = value;
@@ -899,27 +612,17 @@ namespace Android.Views
         }
 
         public IMenuItem SetCheckable(bool checkable) { IsCheckable = checkable; return this; }
-        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
-        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetIcon(int iconRes) { Icon = new ResourceDrawable(iconRes); return this; }
-        public IMenuItem SetTitle(int title) { Title = menu.Context.GetString(title); return this; }
-        public IMenuItem SetTitle(Java.Lang.ICharSequence title) { Title = title?.ToString(); return this; }
-        public IMenuItem SetShowAsAction(ShowAsAction actionEnum) { ShowAsAction = actionEnum; return this; }
-        public bool CollapseActionView() => false;
-        public bool ExpandActionView() => false;
         public override string ToString() => Title;
     }
 
     public class MenuInflater : Java.Lang.Object
     {
-        private readonly Context context;
+        public MenuInflater(Context context) { }
 
-        public MenuInflater(Context context) { this.context = context; }
-
-        /// <summary>Reads Resources/menu/x.xml: items (id, title, icon, checkable, checked, visible, enabled), groups and submenus.</summary>
+        /// <summary>Reads Resources/menu/x.xml: items (id, title, icon, checkable, checked, visible, enabled) and groups.</summary>
         public virtual void Inflate(int menuRes, IMenu menu) => Read(ResourceTable.LoadXml(menuRes), (Menu)menu, 0, false);
 
-        private void Read(XElement xml, Menu menu, int groupId, bool groupCheckable)
+        private static void Read(XElement xml, Menu menu, int groupId, bool groupCheckable)
         {
             foreach (var e in xml.Elements())
             {
@@ -929,25 +632,21 @@ namespace Android.Views
                     var id = ResourceTable.ParseReference(a.Get("id"));
                     var behavior = a.Get("checkableBehavior");
                     if (behavior == "single")
-                        menu.ExclusiveGroups[id] = true;
+                        menu.ExclusiveGroups.Add(id);
                     Read(e, menu, id, behavior == "single" || behavior == "all");
                     continue;
                 }
                 if (e.Name.LocalName != "item")
                     continue;
-                var order = int.TryParse(a.Get("orderInCategory"), out var o) ? o : 0;
-                var sub = e.Element("menu");
-                var title = ResourceTable.Resolve(a.Get("title"));
-                var itemId = ResourceTable.ParseReference(a.Get("id"));
-                var item = (MenuItem)(sub != null ? menu.AddSubMenu(groupId, itemId, order, title).Item : menu.Add(groupId, itemId, order, title));
+                var item = new MenuItem(menu, groupId, ResourceTable.ParseReference(a.Get("id")), ResourceTable.Resolve(a.Get("title")))
+                {
+                    IsVisible = a.Get("visible") != "false",
+                    IsEnabled = a.Get("enabled") != "false",
+                    Icon = ResourceTable.ParseReference(a.Get("icon"))
+                };
                 item.SetCheckable(a.Get("checkable") == "true" || groupCheckable);
                 item.SetChecked(a.Get("checked") == "true");
-                item.SetVisible(a.Get("visible") != "false");
-                item.SetEnabled(a.Get("enabled") != "false");
-                if (ResourceTable.ParseReference(a.Get("icon")) is var icon && icon != 0)
-                    item.SetIcon(icon);
-                if (sub != null)
-                    Read(sub, item.Sub, 0, false);
+                menu.Items.Add(item);
             }
         }
     }
@@ -960,20 +659,10 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
 
-    [Flags]
-    public enum ShowFlags { Implicit = 1, Forced = 2 }
-
+    /// <summary>The keyboard: there is none here, so it is never active and hiding it changes nothing.</summary>
     public sealed class InputMethodManager : Java.Lang.Object
     {
-        /// <summary>Whether the soft keyboard is up.</summary>
-        public bool IsActive { get; private set; }
-        public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags)
-        {
-            var was = IsActive;
-            IsActive = false;
-            return was;
-        }
-        public bool ShowSoftInput(View view, ShowFlags flags) => IsActive = true;
-        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) => IsActive = !IsActive;
+        public bool IsActive => false;
+        public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags) => false;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Widget (RemoteViews aside): text, buttons, checkables, images, layouts, adapter views, toasts; values kept and their events raised.
+// Stand-in for Mono.Android's Android.Widget (RemoteViews aside): text, buttons, checkables, images, layouts, adapter views; values kept and their events raised.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +15,6 @@ using Uri = Android.Net.Uri;
 
 namespace Android.Widget
 {
-    public enum ToastLength { Short = 0, Long = 1 }
     public enum Orientation { Horizontal = 0, Vertical = 1 }
     public enum LayoutRules { LeftOf = 0, ToRightOf = 1, Above = 2, Below = 3, CenterInParent = 13, CenterVertical = 15 }
 
@@ -45,7 +44,7 @@ namespace Android.Widget
             set => SetText(value?.ToString() ?? "", value);
         }
 
-        public virtual Color CurrentTextColor { get; private set; } = Color.Black;
+        public virtual Color CurrentTextColor { get; private set; }
         public virtual Typeface Typeface { get; private set; }
         public virtual TypefaceStyle TypefaceStyle { get; private set; }
         public virtual InputTypes InputType { get; set; }
@@ -255,6 +254,7 @@ namespace Android.Widget
 
         public virtual void SetImageResource(int resId) { Drawable = resId == 0 ? null : new ResourceDrawable(resId); ImageUri = null; }
         public virtual void SetImageBitmap(Bitmap bm) { Drawable = bm == null ? null : new BitmapDrawable(bm); ImageUri = null; }
+        public virtual void SetImageDrawable(Drawable drawable) { Drawable = drawable; ImageUri = null; }
         public virtual void SetImageURI(Uri uri) { ImageUri = uri; Drawable = null; }
 
         public sealed class ScaleType : Java.Lang.Object
@@ -306,8 +306,6 @@ namespace Android.Widget
         protected RadioGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
-        public int CheckedRadioButtonId => checkedId;
 
         /// <summary>Checks the button with the id (unchecking the others) and raises CheckedChange.</summary>
         public void Check(int id)

@@ -40,6 +40,19 @@ namespace CalvanixLANNORIAMobile.Tests.Remote
         }
 
         /// <summary>
+        /// Starts the server again on the same address with the seed's data.
+        /// </summary>
+        public static void Restart()
+        {
+            lock (typeof(RemoteServer))
+            {
+                _app?.StopAsync().GetAwaiter().GetResult();
+                _app = MiddleApi.Program.Create(new[] { "--urls", Url });
+                _app.StartAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        /// <summary>
         /// Starts the server once and registers the app's remote services as MainApplication does,
         /// with no one signed in.
         /// </summary>
