@@ -22,6 +22,9 @@ namespace AndroidHost
         /// <summary>Creates the Application, runs OnCreate, starts the launcher activity; returns the first screen.</summary>
         public string Start()
         {
+            // Android runs an app in its own folder; files it names without a folder land there.
+            System.IO.Directory.CreateDirectory(Plugin.Settings.CrossSettings.AppFolder);
+            Environment.CurrentDirectory = Plugin.Settings.CrossSettings.AppFolder;
             RxApp.MainThreadScheduler = AndroidRuntime.MainThreadScheduler;
             AndroidRuntime.StartApplication(typeof(MainApplication));
             AndroidRuntime.Launch();
