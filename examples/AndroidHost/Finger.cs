@@ -12,6 +12,7 @@ using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using Engine;
 using Google.Android.Material.Navigation;
+using Google.Android.Material.Tabs;
 using ReactiveUI;
 using Calvanix.LANNORIA.Mobile.Droid;
 
@@ -121,7 +122,10 @@ namespace AndroidHost
                 case AdapterView adapterView:
                     adapterView.PerformItemClick(adapterView.GetChildAt(n), n, n);
                     break;
-                case ViewGroup group when group.Descendants().OfType<RecyclerView>().FirstOrDefault() is { } inner:
+                case TabLayout tabs:
+                    (tabs.GetChildAt(n) ?? throw new InvalidOperationException($"no tab {n}")).PerformClick();
+                    break;
+                case ViewGroup group when group.Descendants().OfType<RecyclerView>().FirstOrDefault(r => r.IsShown) is { } inner:
                     Row(inner, n);
                     break;
                 default:

@@ -268,6 +268,13 @@ public class Store
     {
         var copy = service.DeepClone();
         copy["metadata"]["tariffAvailability"] = ServiceAvailable(subscriber, service);
+        if (!inList)
+        {
+            // One service is answered with its status for the subscriber (ActivationStatus: 0 can be
+            // switched on, 1 cannot, 2 not on this plan, 3 on); lists leave it to the app.
+            var on = subscriber.Services.Contains((long)service["externalId"]);
+            copy["metadata"]["activationStatus"] = on ? 3 : (bool?)Field(service, "isActivatable") != true ? 1 : ServiceAvailable(subscriber, service) ? 0 : 2;
+        }
         return Shape(copy, query, origin, inList);
     }
 

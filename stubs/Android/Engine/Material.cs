@@ -121,7 +121,7 @@ namespace Google.Android.Material.Navigation
 
 namespace Google.Android.Material.Tabs
 {
-    /// <summary>Tabs named by a ViewPager's page titles (no host command selects a tab, so only the pager is kept).</summary>
+    /// <summary>Tabs named by a ViewPager's page titles; a tap on a tab shows its page.</summary>
     public class TabLayout : HorizontalScrollView
     {
         public TabLayout(Context context) : base(context) { }
@@ -129,7 +129,19 @@ namespace Google.Android.Material.Tabs
         protected TabLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public ViewPager ViewPager { get; private set; }
-        public virtual void SetupWithViewPager(ViewPager viewPager) => ViewPager = viewPager;
+
+        public virtual void SetupWithViewPager(ViewPager viewPager)
+        {
+            ViewPager = viewPager;
+            RemoveAllViews();
+            for (var i = 0; i < (viewPager?.Adapter?.Count ?? 0); i++)
+            {
+                var position = i;
+                var tab = new TextView(Context) { Text = viewPager.Adapter.GetPageTitleFormatted(i)?.ToString() };
+                tab.Click += (s, e) => viewPager.SetCurrentItem(position, true);
+                AddView(tab);
+            }
+        }
     }
 }
 
