@@ -46,7 +46,7 @@ namespace AndroidHost
                 switch (parts[0])
                 {
                     case "screen": break;
-                    case "tap": Run(() => Find(arg).PerformClick()); break;
+                    case "tap": Run(() => Find(arg, rest == null ? 0 : int.Parse(rest)).PerformClick()); break;
                     case "type": Run(() => ((TextView)Find(arg)).Text = line.Trim().Split(' ', 3).ElementAtOrDefault(2) ?? ""); break;
                     case "check": Run(() => ((CompoundButton)Find(arg)).Checked = rest == "on"); break;
                     case "menu": Run(() => Menu(arg)); break;
@@ -55,7 +55,7 @@ namespace AndroidHost
                     case "back": AndroidRuntime.PressBack(); break;
                     case "route": Run(() => Route(arg)); break;
                     case "widget": Run(() => Widget(arg)); return Screen() + WidgetScreen(arg);
-                    default: return "commands: screen, tap <id>, type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, route <link>, widget <provider>";
+                    default: return "commands: screen, tap <id> [n], type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, route <link>, widget <provider>";
                 }
             }
             catch (Exception e) when (e is InvalidOperationException || e is InvalidCastException || e is FormatException || e is NullReferenceException)
@@ -93,10 +93,11 @@ namespace AndroidHost
                 yield return AndroidRuntime.CurrentActivity.Content;
         }
 
-        private static View Find(string name)
+        /// <summary>The <paramref name="n"/>th shown view with that id (a list's rows repeat their ids).</summary>
+        private static View Find(string name, int n = 0)
         {
             var id = Id(name);
-            return Windows().SelectMany(w => w.Descendants()).FirstOrDefault(v => v.Id == id && v.IsShown)
+            return Windows().SelectMany(w => w.Descendants()).Where(v => v.Id == id && v.IsShown).ElementAtOrDefault(n)
                 ?? throw new InvalidOperationException($"no view '{name}' on the screen");
         }
 

@@ -246,6 +246,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                         progressDialog.Dismiss();
                     }
                 }),
+                isBtn1Close: true,
                 btn2Name: GetString(Resource.String.cancel),
                 clickBtn2Handler: (s, e) => ClickEventHandler.Run(() => { }, doubleClickProtection: false));
         }

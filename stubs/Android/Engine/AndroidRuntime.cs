@@ -193,6 +193,9 @@ namespace Engine
         public static Application StartApplication(Type applicationType)
         {
             MainLoop.Instance.Attach();
+            // The app's private files folder, which Xamarin.Android gives as SpecialFolder.Personal (.NET reads it from XDG_DOCUMENTS_DIR here).
+            System.IO.Directory.CreateDirectory(Plugin.Settings.CrossSettings.AppFolder);
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Plugin.Settings.CrossSettings.AppFolder);
             var ctor = applicationType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }, null);
             Application = (Application)(ctor != null
                 ? ctor.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
@@ -228,6 +231,8 @@ namespace Engine
         internal static void StartActivity(Context from, Intent intent, int requestCode)
         {
             var type = intent.Component?.Type ?? ResolveActivity(intent)?.Type;
+            if (type == null && Pictures.Answer(from as Activity, intent, requestCode))
+                return;
             if (type == null || !typeof(Activity).IsAssignableFrom(type))
             {
                 ExternalIntents.Add(intent);

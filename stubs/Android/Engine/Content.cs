@@ -149,6 +149,7 @@ namespace Android.Content
         public virtual Intent PutExtra(string name, bool value) { Put(name, value); return this; }
         public virtual Intent PutExtra(string name, int[] value) { Put(name, value); return this; }
         public virtual Intent PutExtra(string name, Intent value) { Put(name, value); return this; }
+        internal Intent PutExtra(string name, Java.Lang.Object value) { Put(name, value); return this; }
         public virtual void RemoveExtra(string name) => Extras?.Remove(name);
         public virtual string GetStringExtra(string name) => Extras?.GetString(name);
         public virtual int GetIntExtra(string name, int defaultValue) => Extras?.GetInt(name, defaultValue) ?? defaultValue;
