@@ -52,10 +52,11 @@ namespace AndroidHost
                     case "menu": Run(() => Menu(arg)); break;
                     case "row": Run(() => Row(Find(arg), int.Parse(rest))); break;
                     case "dialog": Run(() => Press(line.Trim().Substring("dialog".Length).Trim())); break;
+                    case "date": Run(() => ((DatePickerDialog)AndroidRuntime.Dialogs.Last()).Date = DateTime.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "back": AndroidRuntime.PressBack(); break;
                     case "route": Run(() => Route(arg)); break;
                     case "widget": Run(() => Widget(arg)); return Screen() + WidgetScreen(arg);
-                    default: return "commands: screen, tap <id>, type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, route <link>, widget <provider>";
+                    default: return "commands: screen, tap <id>, type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, date <yyyy-mm-dd>, route <link>, widget <provider>";
                 }
             }
             catch (Exception e) when (e is InvalidOperationException || e is InvalidCastException || e is FormatException || e is NullReferenceException)
@@ -221,7 +222,7 @@ namespace AndroidHost
             foreach (var view in root.Descendants().Where(v => v.IsShown))
             {
                 var values = new List<string>();
-                foreach (var property in new[] { "Text", "Error", "Url" })
+                foreach (var property in new[] { "Text", "Error", "Url", "ImageUri" })
                     if (view.GetType().GetProperty(property)?.GetValue(view) is { } value && value.ToString() is { Length: > 0 } s)
                         values.Add(property == "Text" ? $"\"{s}\"" : $"{property.ToLowerInvariant()}=\"{s}\"");
                 if (view is CompoundButton button)

@@ -33,8 +33,9 @@ public static class Program
             throw new ArgumentException("The stand-in listens on loopback only: " + urls);
         }
         builder.WebHost.UseUrls(urls);
-        var app = builder.Build();
         var store = Store.Load(builder.Configuration["Seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+        builder.Services.AddSingleton(store);
+        var app = builder.Build();
         store.TokenLifetime = TimeSpan.FromSeconds(builder.Configuration.GetValue("TokenLifetime", 3600));
 
         // One request at a time: the store is plain collections.

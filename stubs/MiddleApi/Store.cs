@@ -31,6 +31,7 @@ public class Subscriber
     public JsonArray ResourceBalances { get; set; } = new();
     public List<JsonObject> Usage { get; set; } = new();
     public DateTime PasswordSentAt { get; set; }
+    public DateTime Connected { get; set; }
 }
 
 public class Store
@@ -326,7 +327,7 @@ public class Store
     /// <summary>
     /// The subscriber's charges for the month of the given date: the plan's monthly fee on the 1st,
     /// each active service's monthly fee, and the usage lines of the seed repeated every month,
-    /// none of them later than now.
+    /// none of them before the subscriber was connected or later than now.
     /// </summary>
     public JsonObject Bill(Subscriber subscriber, DateTime date)
     {
@@ -343,7 +344,7 @@ public class Store
             lines.Add(((int)usage["category"], Text(usage["categoryName"]), (long)usage["id"], Text(usage["name"]),
                 month.AddDays((int)usage["day"] - 1).Add(TimeSpan.Parse(Text(usage["time"]), Inv)), (double)usage["sum"]));
         }
-        var categories = lines.Where(x => x.At <= DateTime.Now && x.At.Month == month.Month).GroupBy(x => (x.Category, x.CategoryName)).OrderBy(x => x.Key.Category).Select(x => new JsonObject
+        var categories = lines.Where(x => x.At <= DateTime.Now && x.At >= subscriber.Connected && x.At.Month == month.Month).GroupBy(x => (x.Category, x.CategoryName)).OrderBy(x => x.Key.Category).Select(x => new JsonObject
         {
             ["idCategory"] = x.Key.Category,
             ["nameCategory"] = x.Key.CategoryName,

@@ -90,7 +90,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                     .Subscribe(detailsBillData =>
                     {
                         // Chart, list and total are rebuilt only when the reply has at least one
-                        // category; an empty reply keeps the screen hidden.
+                        // category; an empty reply hides the screen.
                         if (detailsBillData?.DetailsCategoryList.ArePresent() == true)
                         {
                             categoriesRecyclerView.SetAdapter(
@@ -103,6 +103,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                             // Invariant culture with N2 gives e.g. 1234.5 as "1,234.50 ₽" whatever
                             // the device locale.
                             plotSumView.Text = $"{ViewModel?.DetailsBillData?.SumCharges.ToString("N2", System.Globalization.CultureInfo.InvariantCulture)} ₽";
+                        }
+                        else
+                        {
+                            mainView.Visibility = ViewStates.Gone;
                         }
                     }),
             };

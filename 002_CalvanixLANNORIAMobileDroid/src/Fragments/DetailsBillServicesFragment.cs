@@ -81,13 +81,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                     .WhenAnyValue(x => x.DetailsBillData)
                     .Subscribe(detailsBillData =>
                     {
-                        // A reply with no categories leaves the view untouched; a missing category
-                        // or a null service list becomes an empty list, so the empty-state view
-                        // shows instead of a crash.
-                        if (detailsBillData?.DetailsCategoryList.ArePresent() == true)
+                        // A reply with no categories, a missing category or a null service list
+                        // becomes an empty list, so the empty-state view shows instead of a crash.
+                        if (detailsBillData != null)
                         {
                             List<DetailsService> list =
-                                ViewModel?.DetailsBillData?.DetailsCategoryList.Find(x =>
+                                ViewModel?.DetailsBillData?.DetailsCategoryList?.Find(x =>
                                     x.IdCategory == ViewModel.CurrentCategoryId)?.DetailsServiceList;
 
                             if (list == null)

@@ -29,6 +29,11 @@ namespace CalvanixLANNORIAMobile.Tests.Remote
 
         public static string Url { get; private set; }
 
+        /// <summary>
+        /// The server's data as the requests have left it.
+        /// </summary>
+        public static MiddleApi.Store Store => (MiddleApi.Store)_app.Services.GetService(typeof(MiddleApi.Store));
+
         [ModuleInitializer]
         internal static void Initialize()
         {
