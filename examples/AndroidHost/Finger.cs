@@ -121,7 +121,10 @@ namespace AndroidHost
                 case AdapterView adapterView:
                     adapterView.PerformItemClick(adapterView.GetChildAt(n), n, n);
                     break;
-                case ViewGroup group when group.Descendants().OfType<RecyclerView>().FirstOrDefault() is { } inner:
+                case Google.Android.Material.Tabs.TabLayout tabs when tabs.ViewPager != null:
+                    tabs.ViewPager.SetCurrentItem(n, true);
+                    break;
+                case ViewGroup group when group.Descendants().OfType<RecyclerView>().FirstOrDefault(r => r.IsShown) is { } inner:
                     Row(inner, n);
                     break;
                 default:

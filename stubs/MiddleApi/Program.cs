@@ -390,16 +390,28 @@ public static class Program
                 .Select(x => Store.Shape(x, context.Request.Query, Origin(context), true))));
         });
 
+        // One plan as the account sees it: with its status (3 the subscriber's, 0 open to switch
+        // to, 1 archived), as the app's ActivationStatus counts them.
+        JsonObject WithStatus(JsonObject plan, int status)
+        {
+            if (plan["metadata"] is JsonObject metadata)
+            {
+                metadata["activationStatus"] = status;
+            }
+            return plan;
+        }
+
         account.MapGet("/plans/{id:long}", (long id, HttpContext context) =>
         {
             var subscriber = Current(context);
             var userPlan = store.UserPlan(subscriber, context.Request.Query, Origin(context));
             if (id == 0 || id == (long)userPlan["id"])
             {
-                return Json(userPlan);
+                return Json(WithStatus(userPlan, 3));
             }
             return store.Content["tariffs"].FirstOrDefault(x => (long)x["id"] == id) is JsonNode plan
-                ? Json(Store.Shape(plan, context.Request.Query, Origin(context), false)) : Reason("Тариф не найден", 404);
+                ? Json(WithStatus(Store.Shape(plan, context.Request.Query, Origin(context), false), (bool?)Store.Field(plan, "active") == false ? 1 : 0))
+                : Reason("Тариф не найден", 404);
         });
 
         // Changing the plan costs its activation price, resets the criteria and switches off the

@@ -191,7 +191,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                     {
                         // Only values changed since the initial set are sent.
                         await ChangeCriteriaAsync(_planView.GetSelectedValuesIgnoreInitialSet());
-                    }, true));
+                    }, true), true);
             }
         }
 

@@ -46,9 +46,13 @@ namespace CalvanixLANNORIAMobile.Tests.Remote
         {
             lock (typeof(RemoteServer))
             {
-                _app?.StopAsync().GetAwaiter().GetResult();
-                _app = MiddleApi.Program.Create(new[] { "--urls", Url });
-                _app.StartAsync().GetAwaiter().GetResult();
+                // Off the phone's main thread: its loop does not run while this waits.
+                Task.Run(async () =>
+                {
+                    await (_app?.StopAsync() ?? Task.CompletedTask);
+                    _app = MiddleApi.Program.Create(new[] { "--urls", Url });
+                    await _app.StartAsync();
+                }).GetAwaiter().GetResult();
             }
         }
 
