@@ -73,14 +73,35 @@ namespace Android.Provider
 
 namespace Android.Telephony
 {
-    /// <summary>Formats the number as it is typed; here the text is left as typed.</summary>
+    /// <summary>Formats the number as it is typed, by libphonenumber's as-you-type formatter for the country, as Android's does.</summary>
     public class PhoneNumberFormattingTextWatcher : Java.Lang.Object, ITextWatcher
     {
-        public PhoneNumberFormattingTextWatcher(string countryCode) => CountryCode = countryCode;
+        private readonly PhoneNumbers.AsYouTypeFormatter formatter;
+        private bool selfChange;
+
+        public PhoneNumberFormattingTextWatcher(string countryCode)
+        {
+            CountryCode = countryCode;
+            formatter = PhoneNumbers.PhoneNumberUtil.GetInstance().GetAsYouTypeFormatter(countryCode);
+        }
 
         public string CountryCode { get; }
 
-        public virtual void AfterTextChanged(IEditable s) { }
+        public virtual void AfterTextChanged(IEditable s)
+        {
+            if (selfChange)
+                return;
+            formatter.Clear();
+            string formatted = null;
+            foreach (var c in s.ToString())
+                if (char.IsDigit(c) || c == '+' || c == '*' || c == '#')
+                    formatted = formatter.InputDigit(c);
+            if (formatted == null || formatted == s.ToString())
+                return;
+            selfChange = true;
+            s.Replace(0, s.Length(), new Java.Lang.String(formatted));
+            selfChange = false;
+        }
         public virtual void BeforeTextChanged(ICharSequence s, int start, int count, int after) { }
         public virtual void OnTextChanged(ICharSequence s, int start, int before, int count) { }
     }

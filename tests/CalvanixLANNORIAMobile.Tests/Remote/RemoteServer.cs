@@ -53,6 +53,21 @@ namespace CalvanixLANNORIAMobile.Tests.Remote
         }
 
         /// <summary>
+        /// Takes the server down, as when the phone cannot reach it; Restart brings it back.
+        /// </summary>
+        public static void Stop()
+        {
+            lock (typeof(RemoteServer))
+            {
+                // Off the app's main thread, whose loop the stop would otherwise wait on.
+                var app = _app;
+                _app = null;
+                if (app != null)
+                    Task.Run(() => app.StopAsync()).GetAwaiter().GetResult();
+            }
+        }
+
+        /// <summary>
         /// Starts the server once and registers the app's remote services as MainApplication does,
         /// with no one signed in.
         /// </summary>
