@@ -53,9 +53,12 @@ namespace AndroidHost
                     case "row": Run(() => Row(Find(arg), int.Parse(rest))); break;
                     case "dialog": Run(() => Press(line.Trim().Substring("dialog".Length).Trim())); break;
                     case "back": AndroidRuntime.PressBack(); break;
+                    case "pull": Run(() => ((AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout)Find(arg)).Pull()); break;
+                    case "scroll": Run(() => ((AndroidX.Core.Widget.NestedScrollView)Find(arg)).FullScroll(FocusSearchDirection.Down)); break;
+                    case "date": Run(() => ((DatePickerDialog)AndroidRuntime.Dialogs.Last()).Date = DateTime.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "route": Run(() => Route(arg)); break;
                     case "widget": Run(() => Widget(arg)); return Screen() + WidgetScreen(arg);
-                    default: return "commands: screen, tap <id>, type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, route <link>, widget <provider>";
+                    default: return "commands: screen, tap <id>, type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, pull <refresh layout id>, scroll <scroll view id>, date <yyyy-mm-dd>, route <link>, widget <provider>";
                 }
             }
             catch (Exception e) when (e is InvalidOperationException || e is InvalidCastException || e is FormatException || e is NullReferenceException)
@@ -96,8 +99,17 @@ namespace AndroidHost
         private static View Find(string name)
         {
             var id = Id(name);
-            return Windows().SelectMany(w => w.Descendants()).FirstOrDefault(v => v.Id == id && v.IsShown)
+            return Windows().SelectMany(w => w.Descendants()).Where(v => v.Id == id && v.IsShown).OrderBy(Covered).FirstOrDefault()
                 ?? throw new InvalidOperationException($"no view '{name}' on the screen");
+        }
+
+        /// <summary>A view of a fragment that a fragment added later to the same container lies over.</summary>
+        private static bool Covered(View view)
+        {
+            for (var child = view; child.Parent is ViewGroup parent; child = parent)
+                if (parent.Id == Id("fragmentContainer") && parent.GetChildAt(parent.ChildCount - 1) != child)
+                    return true;
+            return false;
         }
 
         private static void Menu(string name)
@@ -123,6 +135,15 @@ namespace AndroidHost
                     break;
                 case ViewGroup group when group.Descendants().OfType<RecyclerView>().FirstOrDefault() is { } inner:
                     Row(inner, n);
+                    break;
+                case AndroidX.ViewPager.Widget.ViewPager pager:
+                    if (n >= (pager.Adapter?.Count ?? 0))
+                        throw new InvalidOperationException($"no page {n}");
+                    pager.SetCurrentItem(n, true);
+                    Enumerable.Range(0, pager.ChildCount).Select(pager.GetChildAt).First(v => v.IsShown).PerformClick();
+                    break;
+                case ViewGroup group when group.Descendants().OfType<AndroidX.ViewPager.Widget.ViewPager>().FirstOrDefault() is { } pager:
+                    Row(pager, n);
                     break;
                 default:
                     throw new InvalidOperationException("not a list");

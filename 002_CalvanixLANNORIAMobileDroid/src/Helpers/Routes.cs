@@ -29,7 +29,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
         {
             _routes.Add(new Route
             {
-                Regex = new Regex("volnaapp://content/" + route + "/(?<id>[0-9]+)(\\?externalId=(?<externalId>[0-9]+))?(\\?type=(?<type>.+))?", RegexOptions.IgnoreCase),
+                Regex = new Regex("volnaapp://content/" + route + "(/(?<id>[0-9]+))?(\\?externalId=(?<externalId>[0-9]+))?(\\?type=(?<type>.+))?", RegexOptions.IgnoreCase),
                 Accessibility = accessibility,
                 CreateFragment = bundle => new T { Arguments = bundle },
             });
@@ -50,6 +50,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
     
                 if (!match.Success)
                     continue;
+
+                // A route without an id (a list screen) opens with an empty bundle.
+                if (!match.Groups["id"].Success)
+                    return routeDescriptor.CreateFragment(CreateEmptyBundle(match));
                 
                 // The id is made only of digits, but a value too large for a long makes long.Parse
                 // throw.

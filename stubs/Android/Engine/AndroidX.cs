@@ -808,10 +808,19 @@ namespace AndroidX.SwipeRefreshLayout.Widget
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected SwipeRefreshLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        /// <summary>Raised by the user's pull-down (no host command pulls).</summary>
+        /// <summary>Raised by the user's pull-down (the host's pull command).</summary>
         public event EventHandler Refresh;
 
         public virtual bool Refreshing { get => refreshing; set { refreshing = value; RaisePropertyChanged(); } }
+
+        /// <summary>The user's pull-down: unless disabled or already refreshing, the spinner shows and the listener hears it.</summary>
+        public void Pull()
+        {
+            if (!Enabled || refreshing)
+                return;
+            Refreshing = true;
+            Refresh?.Invoke(this, EventArgs.Empty);
+        }
     }
 }
 
