@@ -54,8 +54,9 @@ namespace AndroidHost
                     case "dialog": Run(() => Press(line.Trim().Substring("dialog".Length).Trim())); break;
                     case "back": AndroidRuntime.PressBack(); break;
                     case "route": Run(() => Route(arg)); break;
-                    case "widget": Run(() => Widget(arg)); return Screen() + WidgetScreen(arg);
-                    default: return "commands: screen, tap <id>, type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, route <link>, widget <provider>";
+                    case "network": Plugin.Connectivity.CrossConnectivity.SetConnected(arg == "on"); break;
+                    case "widget": Run(() => Widget(arg, rest)); return Screen() + WidgetScreen(arg);
+                    default: return "commands: screen, tap <id>, type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, route <link>, network on|off, widget <provider> [tap <view id> | row <n>]";
                 }
             }
             catch (Exception e) when (e is InvalidOperationException || e is InvalidCastException || e is FormatException || e is NullReferenceException)
@@ -118,6 +119,9 @@ namespace AndroidHost
                 case Spinner spinner:
                     spinner.SetSelection(n);
                     break;
+                case Android.Gms.Maps.MapView map:
+                    map.Map.ClickMarker(map.Map.Markers.Where(m => m.Visible).ElementAtOrDefault(n) ?? throw new InvalidOperationException($"no marker {n}"));
+                    break;
                 case AdapterView adapterView:
                     adapterView.PerformItemClick(adapterView.GetChildAt(n), n, n);
                     break;
@@ -155,16 +159,41 @@ namespace AndroidHost
         private static Type Provider(string name) =>
             ResourceTable.AppTypes().FirstOrDefault(t => t.Name == name || t.FullName == name) ?? throw new InvalidOperationException($"no provider '{name}'");
 
-        /// <summary>The system's update of a home-screen widget; the widget is placed first when it isn't yet.</summary>
-        private static void Widget(string name)
+        /// <summary>
+        /// The system's update of a home-screen widget; the widget is placed first when it isn't yet, and the launcher opens
+        /// its configuration activity, if it has one, and takes the widget away again when that is cancelled.
+        /// "tap &lt;view id&gt;" presses a button of the widget, "row &lt;n&gt;" a row of its list.
+        /// </summary>
+        private static void Widget(string name, string touch)
         {
             var app = AndroidRuntime.Application;
-            var provider = new ComponentName(app, Java.Lang.Class.FromType(Provider(name)));
+            var type = Provider(name);
+            var provider = new ComponentName(app, Java.Lang.Class.FromType(type));
             var manager = AppWidgetManager.GetInstance(app);
             var ids = manager.GetAppWidgetIds(provider);
+            if (touch != null)
+            {
+                var views = ids.Length == 0 ? null : manager.GetAppWidgetViews(ids[0]);
+                var what = touch.Split(' ', 2);
+                if (what[0] == "tap")
+                {
+                    (views?.ClickIntents.GetValueOrDefault(Id(what.ElementAtOrDefault(1))) ?? throw new InvalidOperationException($"no button '{what.ElementAtOrDefault(1)}' on the widget")).Send();
+                    return;
+                }
+                var list = views?.Rows.Keys.FirstOrDefault() ?? throw new InvalidOperationException("no list on the widget");
+                var row = views.Rows[list].ElementAtOrDefault(int.Parse(what.ElementAtOrDefault(1) ?? "")) ?? throw new InvalidOperationException($"no row {what.ElementAtOrDefault(1)}");
+                views.IntentTemplates[list].Send(app, Result.Ok, row.FillInIntents.Values.First());
+                return;
+            }
             if (ids.Length == 0)
             {
-                manager.BindAppWidgetIdIfAllowed(++widgets, provider);
+                var id = ++widgets;
+                manager.BindAppWidgetIdIfAllowed(id, provider);
+                var info = type.GetCustomAttributes(typeof(MetaDataAttribute), false).OfType<MetaDataAttribute>().First(m => m.Name == "android.appwidget.provider");
+                var configure = ResourceTable.FindType((string)ResourceTable.LoadXml(ResourceTable.ParseReference(info.Resource)).Attribute(ResourceTable.AndroidNs + "configure"));
+                if (configure != null)
+                    AndroidRuntime.StartActivityForResult(new Intent(AppWidgetManager.ActionAppwidgetConfigure).SetComponent(new ComponentName(app, Java.Lang.Class.FromType(configure))).PutExtra(AppWidgetManager.ExtraAppwidgetId, id).AddFlags(ActivityFlags.NewTask),
+                        (result, data) => { if (result != Result.Ok) manager.DeleteAppWidgetId(id); });
                 return;
             }
             var intent = new Intent(AppWidgetManager.ActionAppwidgetUpdate).SetComponent(provider).PutExtra(AppWidgetManager.ExtraAppwidgetIds, ids);
@@ -183,7 +212,7 @@ namespace AndroidHost
                 if (views == null)
                     continue;
                 foreach (var pair in views.Texts)
-                    text.AppendLine($"  {Name(pair.Key)}: {pair.Value}");
+                    text.AppendLine($"  {Name(pair.Key)}: {pair.Value}" + (views.TextColors.TryGetValue(pair.Key, out var color) ? $" ({color})" : ""));
                 foreach (var pair in views.Visibilities.Where(p => p.Value != ViewStates.Visible))
                     text.AppendLine($"  {Name(pair.Key)} {pair.Value.ToString().ToLowerInvariant()}");
                 foreach (var pair in views.Rows)
@@ -229,7 +258,7 @@ namespace AndroidHost
                 if (!view.Enabled)
                     values.Add("disabled");
                 if (view.GetType().GetProperty("Map")?.GetValue(view) is Android.Gms.Maps.GoogleMap map)
-                    values.AddRange(map.Markers.Where(m => m.Visible).Select(m => $"marker {m.Position?.Latitude},{m.Position?.Longitude}"));
+                    values.AddRange(map.Markers.Where(m => m.Visible).Select(m => $"marker {m.Position?.Latitude},{m.Position?.Longitude}").Prepend($"camera {map.CameraPosition.Target.Latitude},{map.CameraPosition.Target.Longitude}"));
                 if (view.Id == -1 && values.Count == 0)
                     continue;
                 text.AppendLine($"{indent}{Name(view.Id) ?? "-"} {view.GetType().Name} {string.Join(" ", values)}".TrimEnd());

@@ -192,14 +192,14 @@ public class Store
     }
 
     /// <summary>
-    /// A copy of an item as it is sent: without its description in lists unless asked, without
+    /// A copy of an item as it is sent: without its description in lists unless asked (or withAll), without
     /// metadata when not asked, without the excluded and the server's own ("_") metadata fields,
     /// and with a site-relative image made absolute.
     /// </summary>
     public static JsonObject Shape(JsonNode item, IQueryCollection query, string origin, bool inList)
     {
         var copy = item.DeepClone().AsObject();
-        if (inList && !Flag(query, "includeDescription", false))
+        if (inList && !Flag(query, "includeDescription", false) && !Flag(query, "withAll", false))
         {
             copy.Remove("description");
         }

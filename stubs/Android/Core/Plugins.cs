@@ -1,4 +1,4 @@
-// Stand-in for Plugin.Connectivity (always connected here) and Plugin.Settings (values kept in a JSON file in the app's folder, as SharedPreferences would keep them).
+// Stand-in for Plugin.Connectivity (connected unless the host turns the network off) and Plugin.Settings (values kept in a JSON file in the app's folder, as SharedPreferences would keep them).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,10 +19,13 @@ namespace Plugin.Connectivity
     {
         private class Connectivity : Abstractions.IConnectivity
         {
-            public bool IsConnected => true;
+            public bool IsConnected { get; set; } = true;
         }
 
         public static Abstractions.IConnectivity Current { get; } = new Connectivity();
+
+        /// <summary>Turns the phone's network off or on, as airplane mode does (the host's command).</summary>
+        public static void SetConnected(bool connected) => ((Connectivity)Current).IsConnected = connected;
     }
 }
 
@@ -117,7 +120,8 @@ namespace Plugin.Settings
             public void Clear(string fileName = null)
             {
                 lock (sync)
-                    File.Delete(PathOf(fileName));
+                    if (File.Exists(PathOf(fileName)))
+                        File.Delete(PathOf(fileName));
             }
 
             public bool Contains(string key, string fileName = null)

@@ -225,6 +225,15 @@ namespace Engine
         /// <summary>The system back button.</summary>
         public static void PressBack() => Run(() => CurrentActivity?.OnBackPressed());
 
+        private static readonly Dictionary<Intent, Action<Result, Intent>> hostRequests = new Dictionary<Intent, Action<Result, Intent>>();
+
+        /// <summary>Starts an activity for the host, as the launcher starts a widget's configuration; <paramref name="onResult"/> hears the result it finishes with.</summary>
+        public static void StartActivityForResult(Intent intent, Action<Result, Intent> onResult)
+        {
+            hostRequests[intent] = onResult;
+            StartActivity(Application, intent, -1);
+        }
+
         internal static void StartActivity(Context from, Intent intent, int requestCode)
         {
             var type = intent.Component?.Type ?? ResolveActivity(intent)?.Type;
@@ -246,7 +255,8 @@ namespace Engine
             var top = CurrentActivity;
             var singleTop = top != null && top == existing && (mode == Android.Content.PM.LaunchMode.SingleTop || intent.Flags.HasFlag(ActivityFlags.SingleTop));
             var clearTop = existing != null && (mode == Android.Content.PM.LaunchMode.SingleTask || mode == Android.Content.PM.LaunchMode.SingleInstance || intent.Flags.HasFlag(ActivityFlags.ClearTop));
-            if (singleTop || clearTop)
+            // NEW_TASK with CLEAR_TASK empties the task first, whatever the launch mode, so a new instance starts.
+            if ((singleTop || clearTop) && !intent.Flags.HasFlag(ActivityFlags.NewTask | ActivityFlags.ClearTask))
             {
                 var recreate = !singleTop && mode == Android.Content.PM.LaunchMode.Multiple && !intent.Flags.HasFlag(ActivityFlags.SingleTop);
                 var finishing = activities.Skip(activities.IndexOf(existing) + (recreate ? 0 : 1)).Reverse().ToList();
@@ -275,6 +285,8 @@ namespace Engine
             activity.Intent = intent;
             activity.Caller = caller;
             activity.RequestCode = requestCode;
+            if (hostRequests.Remove(intent, out var onResult))
+                activity.HostResult = onResult;
             activities.Add(activity);
             activity.Lifecycle(Activity.State.Resumed);
             if (previous != null && activities.Contains(previous))
@@ -296,6 +308,7 @@ namespace Engine
                 next.Lifecycle(Activity.State.Resumed);
             }
             activity.Lifecycle(Activity.State.Destroyed);
+            activity.HostResult?.Invoke((Result)activity.ResultCode, activity.ResultData);
             if (activities.Count == 0)
                 Dialogs.Clear();
         }

@@ -103,6 +103,7 @@ namespace Android.App
         internal int RequestCode = -1;
         internal int ResultCode;
         internal Intent ResultData;
+        internal Action<Result, Intent> HostResult;
         internal bool IsResumed => state == State.Resumed;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
@@ -459,12 +460,16 @@ namespace Android.App
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, requestCode, intent, 1);
 
         /// <summary>Does what the intent was made for: starts the activity or sends the broadcast.</summary>
-        public void Send()
+        public void Send() => Send(null, Result.Canceled, null);
+
+        /// <summary>Sends it with the extras of <paramref name="intent"/> filled in, as a tap on a widget's collection row fills in the list's template.</summary>
+        public void Send(Context context, Result code, Intent intent)
         {
+            var filled = intent == null ? Intent : new Intent(Intent).PutExtras(intent);
             if (Kind == 0)
-                AndroidRuntime.StartActivity(Context, new Intent(Intent).AddFlags(ActivityFlags.NewTask), -1);
+                AndroidRuntime.StartActivity(Context, new Intent(filled).AddFlags(ActivityFlags.NewTask), -1);
             else if (Kind == 1)
-                AndroidRuntime.SendBroadcast(Context, Intent);
+                AndroidRuntime.SendBroadcast(Context, filled);
         }
 
         // Two pending intents are the same when kind, request code, action, data and component match (extras do not count).

@@ -149,6 +149,7 @@ namespace Android.Content
         public virtual Intent PutExtra(string name, bool value) { Put(name, value); return this; }
         public virtual Intent PutExtra(string name, int[] value) { Put(name, value); return this; }
         public virtual Intent PutExtra(string name, Intent value) { Put(name, value); return this; }
+        public virtual Intent PutExtras(Intent src) { if (src.Extras != null) (Extras ??= new Bundle()).PutAll(src.Extras); return this; }
         public virtual void RemoveExtra(string name) => Extras?.Remove(name);
         public virtual string GetStringExtra(string name) => Extras?.GetString(name);
         public virtual int GetIntExtra(string name, int defaultValue) => Extras?.GetInt(name, defaultValue) ?? defaultValue;

@@ -48,7 +48,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
         }
 
         /// <summary>Runs the commands in turn and returns the last screen.</summary>
-        public static string Do(params string[] commands) => commands.Select(_finger.Execute).LastOrDefault();
+        public static string Do(params string[] commands) => commands.Select(_finger.Execute).ToList().LastOrDefault();
     }
 
     [CollectionDefinition(nameof(Phone), DisableParallelization = true)]
