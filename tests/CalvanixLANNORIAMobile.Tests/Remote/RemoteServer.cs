@@ -42,6 +42,8 @@ namespace CalvanixLANNORIAMobile.Tests.Remote
             Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
             listener.Stop();
             Environment.SetEnvironmentVariable("CALVANIX_SERVER_URL", Url);
+            // The server is started anew for every test; it needs no watch on its settings files.
+            Environment.SetEnvironmentVariable("DOTNET_hostBuilder__reloadConfigOnChange", "false");
         }
 
         /// <summary>
@@ -54,7 +56,11 @@ namespace CalvanixLANNORIAMobile.Tests.Remote
                 // Off the phone's main thread: its loop does not run while this waits.
                 Task.Run(async () =>
                 {
-                    await (_app?.StopAsync() ?? Task.CompletedTask);
+                    if (_app != null)
+                    {
+                        await _app.StopAsync();
+                        await _app.DisposeAsync();
+                    }
                     _app = MiddleApi.Program.Create(new[] { "--urls", Url });
                     await _app.StartAsync();
                 }).GetAwaiter().GetResult();
@@ -72,7 +78,11 @@ namespace CalvanixLANNORIAMobile.Tests.Remote
                 var app = _app;
                 _app = null;
                 if (app != null)
-                    Task.Run(() => app.StopAsync()).GetAwaiter().GetResult();
+                    Task.Run(async () =>
+                    {
+                        await app.StopAsync();
+                        await app.DisposeAsync();
+                    }).GetAwaiter().GetResult();
             }
         }
 
