@@ -121,7 +121,13 @@ namespace AndroidHost
                 case AdapterView adapterView:
                     adapterView.PerformItemClick(adapterView.GetChildAt(n), n, n);
                     break;
-                case ViewGroup group when group.Descendants().OfType<RecyclerView>().FirstOrDefault() is { } inner:
+                case AndroidX.ViewPager.Widget.ViewPager pager:
+                    if (n >= (pager.Adapter?.Count ?? 0))
+                        throw new InvalidOperationException($"no page {n}");
+                    pager.SetCurrentItem(n, true);
+                    pager.Descendants().Skip(1).First(v => v.IsShown).PerformClick();
+                    break;
+                case ViewGroup group when group.Descendants().FirstOrDefault(v => v is RecyclerView || v is AndroidX.ViewPager.Widget.ViewPager) is { } inner:
                     Row(inner, n);
                     break;
                 default:
@@ -221,7 +227,7 @@ namespace AndroidHost
             foreach (var view in root.Descendants().Where(v => v.IsShown))
             {
                 var values = new List<string>();
-                foreach (var property in new[] { "Text", "Error", "Url" })
+                foreach (var property in new[] { "Text", "Error", "Url", "ImageUri" })
                     if (view.GetType().GetProperty(property)?.GetValue(view) is { } value && value.ToString() is { Length: > 0 } s)
                         values.Add(property == "Text" ? $"\"{s}\"" : $"{property.ToLowerInvariant()}=\"{s}\"");
                 if (view is CompoundButton button)

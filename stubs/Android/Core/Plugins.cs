@@ -117,7 +117,8 @@ namespace Plugin.Settings
             public void Clear(string fileName = null)
             {
                 lock (sync)
-                    File.Delete(PathOf(fileName));
+                    if (File.Exists(PathOf(fileName)))
+                        File.Delete(PathOf(fileName));
             }
 
             public bool Contains(string key, string fileName = null)

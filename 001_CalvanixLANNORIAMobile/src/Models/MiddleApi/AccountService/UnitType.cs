@@ -8,11 +8,11 @@ namespace Calvanix.LANNORIA.Mobile.Models.MiddleApi.AccountService
     Minutes = 1,
     Messages,
     Megabytes,
-    Bytes,
-    Seconds,
-    Money,
-    Sms,
-    Traffic,
-    Time
+    Bytes = Megabytes,
+    Seconds = Minutes,
+    Money = 4,
+    Sms = Messages,
+    Traffic = Megabytes,
+    Time = Minutes
   }
 }
