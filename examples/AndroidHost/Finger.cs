@@ -12,6 +12,7 @@ using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using Engine;
 using Google.Android.Material.Navigation;
+using Google.Android.Material.Tabs;
 using ReactiveUI;
 using Calvanix.LANNORIA.Mobile.Droid;
 
@@ -46,16 +47,17 @@ namespace AndroidHost
                 switch (parts[0])
                 {
                     case "screen": break;
-                    case "tap": Run(() => Find(arg).PerformClick()); break;
+                    case "tap": Run(() => Find(arg, rest == null ? 0 : int.Parse(rest)).PerformClick()); break;
                     case "type": Run(() => ((TextView)Find(arg)).Text = line.Trim().Split(' ', 3).ElementAtOrDefault(2) ?? ""); break;
                     case "check": Run(() => ((CompoundButton)Find(arg)).Checked = rest == "on"); break;
                     case "menu": Run(() => Menu(arg)); break;
                     case "row": Run(() => Row(Find(arg), int.Parse(rest))); break;
                     case "dialog": Run(() => Press(line.Trim().Substring("dialog".Length).Trim())); break;
+                    case "date": Run(() => ((DatePickerDialog)AndroidRuntime.Dialogs.Last()).Date = DateTime.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "back": AndroidRuntime.PressBack(); break;
                     case "route": Run(() => Route(arg)); break;
                     case "widget": Run(() => Widget(arg)); return Screen() + WidgetScreen(arg);
-                    default: return "commands: screen, tap <id>, type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, route <link>, widget <provider>";
+                    default: return "commands: screen, tap <id> [n], type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, date <yyyy-mm-dd>, route <link>, widget <provider>";
                 }
             }
             catch (Exception e) when (e is InvalidOperationException || e is InvalidCastException || e is FormatException || e is NullReferenceException)
@@ -93,10 +95,11 @@ namespace AndroidHost
                 yield return AndroidRuntime.CurrentActivity.Content;
         }
 
-        private static View Find(string name)
+        /// <summary>The <paramref name="n"/>th shown view with that id (a list's rows repeat their ids).</summary>
+        private static View Find(string name, int n = 0)
         {
             var id = Id(name);
-            return Windows().SelectMany(w => w.Descendants()).FirstOrDefault(v => v.Id == id && v.IsShown)
+            return Windows().SelectMany(w => w.Descendants()).Where(v => v.Id == id && v.IsShown).ElementAtOrDefault(n)
                 ?? throw new InvalidOperationException($"no view '{name}' on the screen");
         }
 
@@ -127,7 +130,10 @@ namespace AndroidHost
                     pager.SetCurrentItem(n, true);
                     pager.Descendants().Skip(1).First(v => v.IsShown).PerformClick();
                     break;
-                case ViewGroup group when group.Descendants().FirstOrDefault(v => v is RecyclerView || v is AndroidX.ViewPager.Widget.ViewPager) is { } inner:
+                case TabLayout tabs:
+                    (tabs.GetChildAt(n) ?? throw new InvalidOperationException($"no tab {n}")).PerformClick();
+                    break;
+                case ViewGroup group when (group.Descendants().OfType<RecyclerView>().FirstOrDefault(r => r.IsShown) ?? (View)group.Descendants().OfType<AndroidX.ViewPager.Widget.ViewPager>().FirstOrDefault()) is { } inner:
                     Row(inner, n);
                     break;
                 default:
