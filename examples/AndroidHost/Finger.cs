@@ -124,17 +124,20 @@ namespace AndroidHost
                 case AdapterView adapterView:
                     adapterView.PerformItemClick(adapterView.GetChildAt(n), n, n);
                     break;
+                case TabLayout tabs:
+                    (tabs.GetChildAt(n) ?? throw new InvalidOperationException($"no tab {n}")).PerformClick();
+                    break;
+                case ViewGroup group when group.Descendants().OfType<RecyclerView>().FirstOrDefault(r => r.IsShown) is { } inner:
+                    Row(inner, n);
+                    break;
                 case AndroidX.ViewPager.Widget.ViewPager pager:
                     if (n >= (pager.Adapter?.Count ?? 0))
                         throw new InvalidOperationException($"no page {n}");
                     pager.SetCurrentItem(n, true);
                     pager.Descendants().Skip(1).First(v => v.IsShown).PerformClick();
                     break;
-                case TabLayout tabs:
-                    (tabs.GetChildAt(n) ?? throw new InvalidOperationException($"no tab {n}")).PerformClick();
-                    break;
-                case ViewGroup group when (group.Descendants().OfType<RecyclerView>().FirstOrDefault(r => r.IsShown) ?? (View)group.Descendants().OfType<AndroidX.ViewPager.Widget.ViewPager>().FirstOrDefault()) is { } inner:
-                    Row(inner, n);
+                case ViewGroup group when group.Descendants().OfType<AndroidX.ViewPager.Widget.ViewPager>().FirstOrDefault() is { } pager:
+                    Row(pager, n);
                     break;
                 default:
                     throw new InvalidOperationException("not a list");

@@ -284,7 +284,8 @@ public class Store
 
     /// <summary>
     /// Conversion offers: mode 1 gives minutes away for traffic, mode 2 traffic for minutes, at the
-    /// seed's rate; an offer is enabled while the balance it takes from covers it.
+    /// seed's rate; a mode's offers are enabled while the balance it takes from covers each of them
+    /// (the app reads one mode's offers as enabled or disabled together).
     /// </summary>
     public JsonArray ConversionsFor(Subscriber subscriber)
     {
@@ -292,7 +293,7 @@ public class Store
         foreach (var offer in Conversions)
         {
             int mode = (int)offer["mode"], value = (int)offer["value"];
-            var enough = (double?)Resource(subscriber, mode == 1 ? 1 : 3)?["value"] >= value;
+            var enough = (double?)Resource(subscriber, mode == 1 ? 1 : 3)?["value"] >= Conversions.Where(x => (int)x["mode"] == mode).Max(x => (int)x["value"]);
             var text = mode == 1 ? $"{value} мин → {value * MegabytesPerMinute} МБ" : $"{value} МБ → {value / MegabytesPerMinute} мин";
             result.Add(new JsonObject
             {

@@ -34,6 +34,14 @@ namespace Calvanix.LANNORIA.Mobile.Services.MiddleApi
             HttpResponseMessage response = await SendAsync(requestMessage, cancellationToken);
             if (!response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.NotModified)
             {
+                if (authenticationType == AuthenticationType.Bearer && response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    // The server no longer accepts the tokens: the session ends as a refused
+                    // refresh ends it, so the screens' restart leads to signing in again.
+                    Settings.Authorization = null;
+                    Settings.CurrentUser = null;
+                    Settings.CurrentUsername = null;
+                }
                 throw await ApiException.CreateAsync(requestMessage.RequestUri, requestMessage.Method, response, null, authenticationType);
             }
             return response;
