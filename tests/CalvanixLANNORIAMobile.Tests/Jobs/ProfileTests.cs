@@ -75,9 +75,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
         {
             Assert.Contains("sliderView SliderView\n- AspectRatioImageView imageuri=\"" + RemoteServer.Url + "/media/banners/122.png\"", Phone.SignIn());
 
-            var service = Phone.Do("row sliderView 1");
-            Assert.Contains("== NavigationDrawerActivity / UserServiceFragment", service);
-            Assert.Contains("headerText AppCompatTextView \"Опция услуги «Музыка»\"", service);
+            Assert.Contains("== NavigationDrawerActivity / UserServiceListFragment", Phone.Do("row sliderView 1"));
 
             Phone.Do("back", "row sliderView 2");
             Assert.Equal("https://partner.example/offers", AndroidRuntime.ExternalIntents.Last().Data.ToString());

@@ -51,9 +51,28 @@ namespace CalvanixLANNORIAMobile.Tests.Remote
         {
             lock (typeof(RemoteServer))
             {
-                _app?.StopAsync().GetAwaiter().GetResult();
-                _app = MiddleApi.Program.Create(new[] { "--urls", Url });
-                _app.StartAsync().GetAwaiter().GetResult();
+                // Off the phone's main thread: its loop does not run while this waits.
+                Task.Run(async () =>
+                {
+                    await (_app?.StopAsync() ?? Task.CompletedTask);
+                    _app = MiddleApi.Program.Create(new[] { "--urls", Url });
+                    await _app.StartAsync();
+                }).GetAwaiter().GetResult();
+            }
+        }
+
+        /// <summary>
+        /// Takes the server down, as when the phone cannot reach it; Restart brings it back.
+        /// </summary>
+        public static void Stop()
+        {
+            lock (typeof(RemoteServer))
+            {
+                // Off the app's main thread, whose loop the stop would otherwise wait on.
+                var app = _app;
+                _app = null;
+                if (app != null)
+                    Task.Run(() => app.StopAsync()).GetAwaiter().GetResult();
             }
         }
 
