@@ -59,7 +59,7 @@ namespace AndroidHost
                     case "date": Run(() => ((DatePickerDialog)AndroidRuntime.Dialogs.Last()).Date = DateTime.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "route": Run(() => Route(arg)); break;
                     case "network": Plugin.Connectivity.CrossConnectivity.SetConnected(arg == "on"); break;
-                    case "widget": Run(() => Widget(arg, rest)); return Screen() + WidgetScreen(arg);
+                    case "widget": Run(() => Widget(arg, rest)); return Screen() + Environment.NewLine + WidgetScreen(arg);
                     default: return "commands: screen, tap <id> [n], type <id> <text>, check <id> on|off, menu <item id>, row <list id> <n>, dialog <button>, back, pull <refresh layout id>, scroll <scroll view id>, date <yyyy-mm-dd>, route <link>, network on|off, widget <provider> [tap <view id> | row <n>]";
                 }
             }
