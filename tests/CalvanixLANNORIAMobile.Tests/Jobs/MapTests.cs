@@ -11,8 +11,6 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
     {
         public void Dispose() => Phone.Do("network on");
 
-        private static string LastIntent() => AndroidRuntime.ExternalIntents.LastOrDefault()?.Data?.ToString();
-
         [Fact]
         public void StoresShowOnTheMapByCityAndTypeAndAMarkerLeadsTheWayToItsStore()
         {
@@ -30,7 +28,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("markerDescription SpannableTextView \"Центр обслуживания в Ялте, ежедневно 9:00–20:00\"", screen);
 
             Phone.Do("tap floatingActionButton");
-            Assert.Equal("geo:44.496,34.168", LastIntent());
+            Assert.Equal("geo:44.496,34.168", Phone.LastOpened());
         }
 
         [Fact]
@@ -45,7 +43,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             screen = Phone.Do("row mapView 2");
             Assert.Contains("markerTitle AppCompatTextView \"Терминал на автостанции\"", screen);
             Phone.Do("tap floatingActionButton");
-            Assert.Equal("geo:44.605,33.53", LastIntent());
+            Assert.Equal("geo:44.605,33.53", Phone.LastOpened());
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
         private static string Opened(string command)
         {
             Phone.Do(command);
-            return AndroidRuntime.ExternalIntents.Last().Data.ToString();
+            return Phone.LastOpened();
         }
 
         private static JsonObject[] BillingRequests => RemoteServer.Store.BillingRequests.ToArray();

@@ -47,6 +47,9 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             return finger.Execute("tap loginButton");
         }
 
+        /// <summary>The address of the last link the app handed to another app (browser, dialer, maps).</summary>
+        public static string LastOpened() => Engine.AndroidRuntime.ExternalIntents.LastOrDefault()?.Data?.ToString();
+
         /// <summary>Runs the commands in turn and returns the last screen.</summary>
         public static string Do(params string[] commands) => commands.Select(_finger.Execute).ToList().LastOrDefault();
     }

@@ -25,8 +25,6 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.True(client.PostAsync(RemoteServer.Url + path, new StringContent(json, Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
         }
 
-        private static string LastOpened() => AndroidRuntime.ExternalIntents.LastOrDefault()?.Data?.ToString();
-
         [Fact]
         public void GuestSeesTheActivePlansAndOpensOneWithItsLinks()
         {
@@ -43,9 +41,9 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("collapsibleCardHeaderTextView SpannableTextView \"Звонки\"", plan);
 
             Phone.Do("tap siteUrl");
-            Assert.Equal("https://operator-portal.example/tariffs/1002", LastOpened());
+            Assert.Equal("https://operator-portal.example/tariffs/1002", Phone.LastOpened());
             Phone.Do("tap button");
-            Assert.Equal("https://operator-portal.example/tariffs", LastOpened());
+            Assert.Equal("https://operator-portal.example/tariffs", Phone.LastOpened());
         }
 
         [Theory]

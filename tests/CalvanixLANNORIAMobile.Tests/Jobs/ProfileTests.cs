@@ -78,7 +78,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("== NavigationDrawerActivity / UserServiceListFragment", Phone.Do("row sliderView 1"));
 
             Phone.Do("back", "row sliderView 2");
-            Assert.Equal("https://partner.example/offers", AndroidRuntime.ExternalIntents.Last().Data.ToString());
+            Assert.Equal("https://partner.example/offers", Phone.LastOpened());
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("button AppCompatButton \"Отключить\"", screen);
 
             Phone.Do("tap siteUrl");
-            Assert.Equal("https://operator-portal.example/services/2001", AndroidRuntime.ExternalIntents.Last().Data.ToString());
+            Assert.Equal("https://operator-portal.example/services/2001", Phone.LastOpened());
         }
 
         [Fact]

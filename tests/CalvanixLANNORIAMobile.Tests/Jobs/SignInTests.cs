@@ -219,7 +219,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("Приложение предоставляется абонентам сети бесплатно.", WebViewHtml());
 
             Phone.Do("back", "tap howToJoinLink");
-            Assert.Equal("https://operator-portal.example/join", AndroidRuntime.ExternalIntents.Last().Data.ToString());
+            Assert.Equal("https://operator-portal.example/join", Phone.LastOpened());
 
             Assert.Contains("== NavigationDrawerActivity / TermsOfUseFragment", Phone.Do("route volnaapp://content/termsOfUse/0"));
             Assert.Contains("Приложение предоставляется абонентам сети бесплатно.", WebViewHtml());
