@@ -1,7 +1,8 @@
 namespace Calvanix.LANNORIA.Mobile.Models
 {
   /// <summary>
-  /// AdditiveMinutes is -1 and sits outside the positive sequence of server codes.
+  /// AdditiveMinutes is -1 and sits outside the positive sequence of server codes. A name that
+  /// stands for the same kind of package as Messages or Megabytes takes that code.
   /// </summary>
   public enum PackageType
   {
@@ -16,23 +17,23 @@ namespace Calvanix.LANNORIA.Mobile.Models
     Unknown = 0,
     Voice = 8,
     Voice_Base,
-    Data,
-    Data_Base,
-    SMS,
-    Currency,
+    Data = Megabytes,
+    Data_Base = 11,
+    SMS = Messages,
+    Currency = 13,
     BonusCurrency,
-    MBytes,
-    Smart,
+    MBytes = Megabytes,
+    Smart = 16,
     MinuteIncoming,
     MbyteDay,
     MbyteMonth,
     Kbyte,
     Byte,
-    TrafficAll,
-    TrafficOthers,
+    TrafficAll = Megabytes,
+    TrafficOthers = 23,
     OwnBrandVoice,
-    TextMessages,
-    OutgoingMultimediaMessages,
+    TextMessages = Messages,
+    OutgoingMultimediaMessages = 26,
     IncomingMultimediaMessages,
     Megabytes,
     FreeResourceMegabytes,
