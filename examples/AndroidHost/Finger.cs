@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Android.App;
 using Android.Appwidget;
 using Android.Content;
@@ -24,6 +25,8 @@ namespace AndroidHost
         public string Start()
         {
             RxApp.MainThreadScheduler = AndroidRuntime.MainThreadScheduler;
+            // The phone is set to Russian, as the app's texts are.
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
             AndroidRuntime.StartApplication(typeof(MainApplication));
             AndroidRuntime.Launch();
             return Screen();
@@ -73,6 +76,9 @@ namespace AndroidHost
         private static int widgets;
 
         private static DateTime lastTouch;
+
+        /// <summary>The last link handed to another app that a screen printed.</summary>
+        private static Intent lastOpened;
 
         /// <summary>Runs a touch on the main thread; a finger needs a moment between two touches (the app ignores a second one within 500 ms).</summary>
         private static void Run(Action action)
@@ -268,7 +274,18 @@ namespace AndroidHost
             }
             foreach (var snackbar in AndroidRuntime.Snackbars)
                 text.AppendLine($"== snackbar: {snackbar.Text}" + (snackbar.ActionText != null ? $" [{snackbar.ActionText}]" : ""));
+            var opened = AndroidRuntime.ExternalIntents;
+            foreach (var intent in opened.Skip(opened.LastIndexOf(lastOpened) + 1))
+                text.AppendLine($"== opened: {intent.Action} {intent.Data}".TrimEnd());
+            lastOpened = opened.LastOrDefault();
             return text.ToString().TrimEnd();
+        }
+
+        /// <summary>The words a web view shows: the HTML without its styles, scripts and tags.</summary>
+        private static string PlainText(string html)
+        {
+            html = Regex.Replace(html, @"<(style|script)\b.*?</\1>|<!--.*?-->", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            return Regex.Replace(System.Net.WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")), @"\s+", " ").Trim();
         }
 
         private static void Describe(ViewGroup root, StringBuilder text, string indent)
@@ -279,12 +296,14 @@ namespace AndroidHost
                 foreach (var property in new[] { "Text", "Error", "Url", "ImageUri" })
                     if (view.GetType().GetProperty(property)?.GetValue(view) is { } value && value.ToString() is { Length: > 0 } s)
                         values.Add(property == "Text" ? $"\"{s}\"" : $"{property.ToLowerInvariant()}=\"{s}\"");
+                if (view is Android.Webkit.WebView { Data: { } html })
+                    values.Add($"page=\"{PlainText(html)}\"");
                 if (view is CompoundButton button)
                     values.Add(button.Checked ? "on" : "off");
                 if (!view.Enabled)
                     values.Add("disabled");
                 if (view.GetType().GetProperty("Map")?.GetValue(view) is Android.Gms.Maps.GoogleMap map)
-                    values.AddRange(map.Markers.Where(m => m.Visible).Select(m => $"marker {m.Position?.Latitude},{m.Position?.Longitude}").Prepend($"camera {map.CameraPosition.Target.Latitude},{map.CameraPosition.Target.Longitude}"));
+                    values.AddRange(map.Markers.Where(m => m.Visible).Select(m => FormattableString.Invariant($"marker {m.Position?.Latitude},{m.Position?.Longitude}")).Prepend(FormattableString.Invariant($"camera {map.CameraPosition.Target.Latitude},{map.CameraPosition.Target.Longitude}")));
                 if (view.Id == -1 && values.Count == 0)
                     continue;
                 text.AppendLine($"{indent}{Name(view.Id) ?? "-"} {view.GetType().Name} {string.Join(" ", values)}".TrimEnd());

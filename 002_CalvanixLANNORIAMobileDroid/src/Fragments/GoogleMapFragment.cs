@@ -210,7 +210,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 if (_selectedMarker != null)
                 {
                     // A geo: URI lets any installed navigation app handle the location.
-                    Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse($"geo:{_selectedMarker.Position.Latitude},{_selectedMarker.Position.Longitude}"));
+                    Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(FormattableString.Invariant($"geo:{_selectedMarker.Position.Latitude},{_selectedMarker.Position.Longitude}")));
                     Context.StartActivity(intent);
                 }
             }, false, false);

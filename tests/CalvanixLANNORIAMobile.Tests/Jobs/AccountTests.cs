@@ -42,6 +42,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             var screen = Phone.Do("menu menu_user_accounts");
             Assert.Contains("nameTextView AppCompatTextView \"Мой номер\"\nphoneTextView AppCompatTextView \"+7 (978) 000-00-01\"\nphoneMainTextView", screen);
             Assert.Contains("nameTextView AppCompatTextView \"Мама\"\nphoneTextView AppCompatTextView \"+7 (978) 000-00-02\"", screen);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", screen);
             Assert.Equal(new[] { TypefaceStyle.Bold, TypefaceStyle.Normal }, Views<TextView>("phoneTextView").Select(v => v.TypefaceStyle));
 
             // The profile of the other number comes from the server for that number.
@@ -85,7 +86,9 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
         public void RenamingSavesTheNameOnTheServerAndTheListShowsIt()
         {
             Phone.SignIn();
-            Assert.Contains("accountNameView AppCompatEditText \"Мама\"", Phone.Do("menu menu_user_accounts", "tap accountEditImageView 1"));
+            var number = Phone.Do("menu menu_user_accounts", "tap accountEditImageView 1");
+            Assert.Contains("accountNameView AppCompatEditText \"Мама\"", number);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", number);
             Assert.Contains("accountNameView AppCompatEditText\n", Phone.Do("tap btnDeleteAccountName"));
 
             var screen = Phone.Do("type accountNameView Мама Маша", "tap btnDone");

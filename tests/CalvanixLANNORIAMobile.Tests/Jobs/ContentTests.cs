@@ -6,9 +6,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Android.Webkit;
 using CalvanixLANNORIAMobile.Tests.Remote;
-using Engine;
 using Xunit;
 
 namespace CalvanixLANNORIAMobile.Tests.Jobs
@@ -45,16 +43,13 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
                 Phone.Do("back");
             }
 
-            AndroidRuntime.ExternalIntents.Clear();
-            Phone.Do("tap tvJoin", "tap imageViewSocialVKontakte", "tap imageViewSocialFacebook", "tap imageViewSocialInstagram",
-                "tap imageViewSocialYouTube", "row advantagesSliderView 2");
-            Assert.Equal(
-                new[]
-                {
-                    "https://operator-portal.example/join", "https://vk.example/operator", "https://facebook.example/operator",
-                    "https://instagram.example/operator", "https://youtube.example/operator", "https://operator-portal.example/calls",
-                },
-                AndroidRuntime.ExternalIntents.Select(x => x.Data.ToString()));
+            foreach (var (command, link) in new[]
+            {
+                ("tap tvJoin", "https://operator-portal.example/join"), ("tap imageViewSocialVKontakte", "https://vk.example/operator"),
+                ("tap imageViewSocialFacebook", "https://facebook.example/operator"), ("tap imageViewSocialInstagram", "https://instagram.example/operator"),
+                ("tap imageViewSocialYouTube", "https://youtube.example/operator"), ("row advantagesSliderView 2", "https://operator-portal.example/calls"),
+            })
+                Assert.Contains(Phone.Opened + link, Phone.Do(command));
         }
 
         [Fact]
@@ -80,6 +75,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Equal(32, Rows(list));
             Assert.StartsWith("Сеть 4G запущена в Бахчисарае", list.Split("titleTextView AppCompatTextView \"")[1]);
             Assert.Contains("Архив 28\"", list);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", list);
             Assert.Equal(34, Rows(Phone.Do("scroll articles_scroll_view_container")));
             Assert.Contains("Архив 30\"", Phone.Do("scroll articles_scroll_view_container"));
 
@@ -87,10 +83,8 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             var article = Phone.Do("row articles_recycler_view 0");
             Assert.Contains("article_title_text_view AppCompatTextView \"Сеть 4G запущена в Бахчисарае\"", article);
             Assert.Contains($"article_brief_description_text_view AppCompatTextView \"{DateTime.Today.AddDays(-1).ToString("d MMMM yyyy", new System.Globalization.CultureInfo("ru-RU"))}\"", article);
-            Assert.Contains("<p>Сеть 4G запущена в Бахчисарае.</p>", Page("article_description_web_view"));
-            AndroidRuntime.ExternalIntents.Clear();
-            Phone.Do("tap article_clickable_source_text_view");
-            Assert.Equal("https://operator-portal.example/news/201", AndroidRuntime.ExternalIntents.Single().Data.ToString());
+            Assert.Contains("article_description_web_view WebView url=\"file:///android_asset/\" page=\"Сеть 4G запущена в Бахчисарае.\"", article);
+            Assert.Contains(Phone.Opened + "https://operator-portal.example/news/201", Phone.Do("tap article_clickable_source_text_view"));
         }
 
         [Fact]
@@ -99,13 +93,14 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Phone.Start();
             var news = Phone.Do("menu menu_common_about", "tap newsLayout", "row articles_recycler_view 1");
             Assert.Contains("article_title_text_view AppCompatTextView \"Курортный сезон начнётся раньше\"", news);
-            Assert.Contains("<p>Курортный сезон начнётся раньше.</p>", Page("article_description_web_view"));
+            Assert.Contains("article_description_web_view WebView url=\"file:///android_asset/\" page=\"Курортный сезон начнётся раньше.\"", news);
 
             // From today on: the festival still running, not the evening ten days ago.
             var events = Phone.Do("back", "back", "tap eventsLayout");
             Assert.Contains("Фестиваль вина", events);
             Assert.Contains("Ярмарка ремёсел", events);
             Assert.DoesNotContain("Джазовый вечер", events);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", events);
 
             var day = Phone.Do("tap select_date_layout", "date " + DateTime.Today.AddDays(2).ToString("yyyy-MM-dd"), "dialog OK");
             Assert.Contains("Фестиваль вина", day);
@@ -121,6 +116,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             var landmark = Phone.Do("back", "tap landmarksLayout", "row recyclerView 0");
             Assert.Contains("article_brief_description_text_view AppCompatTextView \"пгт Гаспра, Алупкинское ш., 9А\"", landmark);
             Assert.Contains("article_source_text_view AppCompatTextView \"Источник: https://crimea-guide.example/401\"", landmark);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", landmark);
         }
 
         [Fact]
@@ -136,7 +132,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
 
             var answer = Phone.Do("row support_questions_recycler_view 1");
             Assert.Contains("question_title_text_view AppCompatTextView \"Почему низкая скорость?\"", answer);
-            Assert.Contains("Проверьте остаток пакета", Page("question_answer_web_view"));
+            Assert.Contains("question_answer_web_view WebView url=\"file:///android_asset/\" page=\"Проверьте остаток пакета", answer);
 
             Assert.StartsWith(Top + "FeedbackFormFragment", Phone.Do("tap fragment_button"));
         }
@@ -165,14 +161,13 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
         public void LandmarkFallsBackToItsCityAndOpensOnlyAnAbsoluteSource(int row, string brief, string source, string opened)
         {
             Start(("articles", "{\"id\": 404, \"title\": \"Мыс Фиолент\", \"description\": \"<p>Мыс.</p>\", \"metadata\": {\"sourceLink\": \"crimea-guide.example/404\"}}"));
-            AndroidRuntime.ExternalIntents.Clear();
 
             var shown = Phone.Do("menu menu_common_about", "tap landmarksLayout", $"row recyclerView {row}");
-            Phone.Do("tap article_source_text_view");
+            var tapped = Phone.Do("tap article_source_text_view");
 
             Assert.Contains("article_brief_description_text_view AppCompatTextView" + (brief == null ? "\n" : $" \"{brief}\""), shown);
             Assert.Contains($"article_source_text_view AppCompatTextView \"{source}\"", shown);
-            Assert.Equal(opened, AndroidRuntime.ExternalIntents.SingleOrDefault()?.Data.ToString());
+            Assert.Equal(opened != null, tapped.Contains(Phone.Opened + opened));
         }
 
         /// <summary>Starts as Phone.Start does, with the given items added to the server's content.</summary>
@@ -216,9 +211,5 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
 
         private static string[] Texts(string screen, string id) =>
             Regex.Matches(screen, $"^{id} AppCompatTextView \"(.*)\"$", RegexOptions.Multiline).Select(x => x.Groups[1].Value).ToArray();
-
-        /// <summary>The HTML that the shown web view holds.</summary>
-        private static string Page(string id) =>
-            AndroidRuntime.CurrentActivity.Content.Descendants().OfType<WebView>().Last(x => x.IsShown && x.Id == ResourceTable.GetId("id", id)).Data;
     }
 }

@@ -27,8 +27,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("markerTitle AppCompatTextView \"Центр обслуживания в Ялте\"", screen);
             Assert.Contains("markerDescription SpannableTextView \"Центр обслуживания в Ялте, ежедневно 9:00–20:00\"", screen);
 
-            Phone.Do("tap floatingActionButton");
-            Assert.Equal("geo:44.496,34.168", Phone.LastOpened());
+            Assert.Contains(Phone.Opened + "geo:44.496,34.168", Phone.Do("tap floatingActionButton"));
         }
 
         [Fact]
@@ -42,8 +41,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
 
             screen = Phone.Do("row mapView 2");
             Assert.Contains("markerTitle AppCompatTextView \"Терминал на автостанции\"", screen);
-            Phone.Do("tap floatingActionButton");
-            Assert.Equal("geo:44.605,33.53", Phone.LastOpened());
+            Assert.Contains(Phone.Opened + "geo:44.605,33.53", Phone.Do("tap floatingActionButton"));
         }
 
         [Fact]

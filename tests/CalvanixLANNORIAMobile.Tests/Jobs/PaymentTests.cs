@@ -12,12 +12,6 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
     [Collection(nameof(Phone))]
     public class PaymentTests
     {
-        private static string Opened(string command)
-        {
-            Phone.Do(command);
-            return Phone.LastOpened();
-        }
-
         private static JsonObject[] BillingRequests => RemoteServer.Store.BillingRequests.ToArray();
 
         [Fact]
@@ -28,9 +22,9 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
 
             Assert.Contains("== NavigationDrawerActivity / PaymentFragment", screen);
             Assert.Contains($"viewPagerImages SliderView\n- AspectRatioImageView imageuri=\"{RemoteServer.Url}/media/banners/131.png\"", screen);
-            Assert.Equal("https://pay.operator-portal.example/card", Opened("tap btnCarMenu"));
-            Assert.Equal("https://qiwi.example/operator", Opened("tap btnQiwiMenu"));
-            Assert.Equal("https://pay.operator-portal.example/transfer", Opened("tap btnTransferMenu"));
+            Assert.Contains(Phone.Opened + "https://pay.operator-portal.example/card", Phone.Do("tap btnCarMenu"));
+            Assert.Contains(Phone.Opened + "https://qiwi.example/operator", Phone.Do("tap btnQiwiMenu"));
+            Assert.Contains(Phone.Opened + "https://pay.operator-portal.example/transfer", Phone.Do("tap btnTransferMenu"));
             Assert.Contains("/ BillingFragment", Phone.Do("tap btnBillsMenu"));
             Assert.Contains("/ DetailsBillCategoriesFragment", Phone.Do("back", "tap btnDetailsMenu"));
             Assert.Contains("/ TerminalsMapFragment", Phone.Do("back", "tap btnTerminalsMenu"));
@@ -99,7 +93,10 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             var month = DateTime.Today.AddMonths(-1);
             var screen = Phone.Do("menu menu_common_payment", "tap btnDetailsMenu", "tap layoutPeriodSpinner", "row periodView 1");
 
+            var caption = month.ToString("MMMM yyyy", new System.Globalization.CultureInfo("ru-RU"));
+            Assert.Contains($"textViewCaption AppCompatTextView \"{char.ToUpper(caption[0])}{caption[1..]}\"", screen);
             Assert.Contains("plotSumView AppCompatTextView \"514.50 ₽\"", screen);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", screen);
             Assert.Contains("nameView AppCompatTextView \"Звонки\"\nsumView AppCompatTextView \"36.50 ₽\"", screen);
             var chart = (PieSeries)AndroidRuntime.CurrentActivity.Content.Descendants().OfType<PlotView>().Single(x => x.IsShown).Model.Series.Single();
             Assert.Equal(new[] { 350, 80, 36.5, 3, 45 }, chart.Slices.Select(x => x.Value));
@@ -120,6 +117,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             var screen = Phone.Do("tap layoutPeriodSpinner", "row periodView 5");
 
             Assert.Contains("noDataInListView AppCompatTextView \"Нет данных за период\"", screen);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", screen);
             Assert.DoesNotContain("Мобильный интернет+", screen);
             Assert.DoesNotContain("Абонентская плата", screen);
             Assert.DoesNotContain("plotSumView", Phone.Do("back"));

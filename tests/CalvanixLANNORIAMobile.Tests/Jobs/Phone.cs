@@ -47,8 +47,8 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             return finger.Execute("tap loginButton");
         }
 
-        /// <summary>The address of the last link the app handed to another app (browser, dialer, maps).</summary>
-        public static string LastOpened() => Engine.AndroidRuntime.ExternalIntents.LastOrDefault()?.Data?.ToString();
+        /// <summary>What the host prints for a link the app handed to another app (browser, maps), before its address.</summary>
+        public const string Opened = "== opened: android.intent.action.VIEW ";
 
         /// <summary>Runs the commands in turn and returns the last screen.</summary>
         public static string Do(params string[] commands) => commands.Select(_finger.Execute).ToList().LastOrDefault();

@@ -35,15 +35,15 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("\"Волна Смарт\"", list);
             Assert.Contains("valueTextView AppCompatTextView \"25 ГБ\"", list);
             Assert.DoesNotContain("Волна Классик", list);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", list);
 
             var plan = Phone.Do("row guest_plan_list_recycler_view 1");
             Assert.Contains("== NavigationDrawerActivity / GuestPlanFragment", plan);
             Assert.Contains("collapsibleCardHeaderTextView SpannableTextView \"Звонки\"", plan);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", plan);
 
-            Phone.Do("tap siteUrl");
-            Assert.Equal("https://operator-portal.example/tariffs/1002", Phone.LastOpened());
-            Phone.Do("tap button");
-            Assert.Equal("https://operator-portal.example/tariffs", Phone.LastOpened());
+            Assert.Contains(Phone.Opened + "https://operator-portal.example/tariffs/1002", Phone.Do("tap siteUrl"));
+            Assert.EndsWith(Phone.Opened + "https://operator-portal.example/tariffs", Phone.Do("tap button"));
         }
 
         [Theory]
@@ -68,6 +68,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("- TextView \"Волна Старт\"", mine);
             Assert.Contains("button AppCompatButton \"Текущий тариф\"", mine);
             Assert.Contains("criteriaSwitch SilentSwitch on", mine);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", mine);
 
             var all = Phone.Do("row tabsLayout 1");
             Assert.Contains("itemview_plan_TextView_headline AppCompatTextView \"Волна Старт\"\nitemview_plan_TextView_shortDescription AppCompatTextView \"Минуты и интернет на каждый день\"\nitemview_plan_LinearLayout_userTariffPlan", all);
@@ -77,6 +78,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("== NavigationDrawerActivity / UserPlanFragment", plan);
             Assert.Contains("- TextView \"Волна Макс\"", plan);
             Assert.Contains("button AppCompatButton \"Подключить\"", plan);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", plan);
         }
 
         [Fact]

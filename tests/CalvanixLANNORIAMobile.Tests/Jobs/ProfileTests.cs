@@ -77,8 +77,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
 
             Assert.Contains("== NavigationDrawerActivity / UserServiceListFragment", Phone.Do("row sliderView 1"));
 
-            Phone.Do("back", "row sliderView 2");
-            Assert.Equal("https://partner.example/offers", Phone.LastOpened());
+            Assert.Contains(Phone.Opened + "https://partner.example/offers", Phone.Do("back", "row sliderView 2"));
         }
 
         [Fact]

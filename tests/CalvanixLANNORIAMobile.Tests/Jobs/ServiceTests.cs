@@ -1,6 +1,4 @@
 using System.Linq;
-using Android.Webkit;
-using Engine;
 using Xunit;
 
 namespace CalvanixLANNORIAMobile.Tests.Jobs
@@ -8,9 +6,6 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
     [Collection(nameof(Phone))]
     public class ServiceTests
     {
-        private static string Description() => AndroidRuntime.CurrentActivity.Content.Descendants().OfType<WebView>()
-            .Last(x => x.IsShown && x.Id == Calvanix.LANNORIA.Mobile.Resource.Id.serviceDescription).Data;
-
         [Fact]
         public void GuestBrowsesServicesByCategoryAndActivatingOneAsksToSignInAndComesBack()
         {
@@ -28,7 +23,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             // The list leaves the description out; the service screen fetches it.
             screen = Phone.Do("row servicePreviewListView 1");
             Assert.Contains("headerText AppCompatTextView \"Опция услуги «Музыка»\"", screen);
-            Assert.Contains("<p>Миллионы песен без рекламы.</p>", Description());
+            Assert.Contains("serviceDescription WebView url=\"file:///android_asset/\" page=\"Миллионы песен без рекламы.\"", screen);
             Assert.Contains("guestCaption AppCompatTextView \"Войдите, чтобы подключить\"", screen);
 
             Assert.Contains("/ AuthorizationFragment", Phone.Do("tap button"));
@@ -58,11 +53,10 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             screen = Phone.Do("row servicePreviewListView 0");
             Assert.Contains("== NavigationDrawerActivity / UserServiceFragment", screen);
             Assert.Contains("valueTextView AppCompatTextView \"50 ₽/мес\"", screen);
-            Assert.Contains("<p>Дополнительные 5 ГБ каждый месяц.</p>", Description());
+            Assert.Contains("serviceDescription WebView url=\"file:///android_asset/\" page=\"Дополнительные 5 ГБ каждый месяц.\"", screen);
             Assert.Contains("button AppCompatButton \"Отключить\"", screen);
 
-            Phone.Do("tap siteUrl");
-            Assert.Equal("https://operator-portal.example/services/2001", Phone.LastOpened());
+            Assert.Contains(Phone.Opened + "https://operator-portal.example/services/2001", Phone.Do("tap siteUrl"));
         }
 
         [Fact]

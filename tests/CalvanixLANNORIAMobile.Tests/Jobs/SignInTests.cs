@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using Android.Appwidget;
 using Android.Content;
-using Android.Webkit;
 using Calvanix.LANNORIA.Mobile.Droid.Widget;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using CalvanixLANNORIAMobile.Tests.Remote;
@@ -216,16 +215,17 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Phone.Start();
             var screen = Phone.Do("menu menu_guest_login", "tap userAgreementLink");
             Assert.Contains("== NavigationDrawerActivity / TermsOfUseFragment", screen);
-            Assert.Contains("Приложение предоставляется абонентам сети бесплатно.", WebViewHtml());
+            const string terms = "webView WebView url=\"file:///android_asset/\" page=\"Условия использования Приложение предоставляется абонентам сети бесплатно.\"";
+            Assert.Contains(terms, screen);
 
-            Phone.Do("back", "tap howToJoinLink");
-            Assert.Equal("https://operator-portal.example/join", Phone.LastOpened());
+            screen = Phone.Do("back", "tap howToJoinLink");
+            Assert.Contains(Phone.Opened + "https://operator-portal.example/join", screen);
+            Assert.DoesNotContain("== opened", Phone.Do("screen"));
 
-            Assert.Contains("== NavigationDrawerActivity / TermsOfUseFragment", Phone.Do("route volnaapp://content/termsOfUse/0"));
-            Assert.Contains("Приложение предоставляется абонентам сети бесплатно.", WebViewHtml());
+            screen = Phone.Do("route volnaapp://content/termsOfUse");
+            Assert.Contains("== NavigationDrawerActivity / TermsOfUseFragment", screen);
+            Assert.Contains(terms, screen);
+            Assert.DoesNotContain("recoverableExceptionRetryButton", screen);
         }
-
-        private static string WebViewHtml() =>
-            AndroidRuntime.CurrentActivity.Content.Descendants().OfType<WebView>().Single(x => x.IsShown).Data;
     }
 }

@@ -1,5 +1,4 @@
 using System.Linq;
-using Engine;
 using CalvanixLANNORIAMobile.Tests.Remote;
 using Xunit;
 
@@ -65,10 +64,8 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             var screen = Phone.Do("menu menu_common_feedback_form", "tap about_app_layout");
 
             Assert.Contains("versionTextView AppCompatTextView \"Версия 1.0\"", screen);
-            Phone.Do("tap calvanixImageView");
-            Assert.Equal("https://partner.example", AndroidRuntime.ExternalIntents.Last().Data.ToString());
-            Phone.Do("tap gismeteoImageView");
-            Assert.Equal("https://gismeteo.example/crimea", AndroidRuntime.ExternalIntents.Last().Data.ToString());
+            Assert.EndsWith(Phone.Opened + "https://partner.example", Phone.Do("tap calvanixImageView"));
+            Assert.Contains(Phone.Opened + "https://gismeteo.example/crimea", Phone.Do("tap gismeteoImageView"));
             Assert.Contains("tv_predefined_theme AppCompatTextView \"Отзыв о приложении\"", Phone.Do("tap feedbackCardView"));
         }
     }

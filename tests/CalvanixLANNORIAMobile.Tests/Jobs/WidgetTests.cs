@@ -35,6 +35,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("widgetUserNumber: +7 978 000-00-01", screen);
             Assert.Contains("widgetUserBalance: 350.75", screen);
             Assert.Contains("widgetListDiscountValueDefault1: По тарифу", screen);
+            Assert.Contains("widgetListDiscountValue2: 5.0\n  widgetListDiscountUnit2: ГБ", screen);
             Assert.Matches(@"lastUpdateDateTextView: \d\d\.\d\d\.\d\d \d\d:\d\d \(#FF9A0007\)", screen);
 
             screen = Phone.Do("network off", "widget AppWidget tap refreshLayout");
