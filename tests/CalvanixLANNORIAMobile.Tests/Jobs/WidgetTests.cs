@@ -3,6 +3,7 @@ using Android.Appwidget;
 using Android.Content;
 using Calvanix.LANNORIA.Mobile.Droid.Widget;
 using Calvanix.LANNORIA.Mobile.Helpers;
+using CalvanixLANNORIAMobile.Tests.Remote;
 using Engine;
 using Xunit;
 
@@ -36,6 +37,8 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("widgetUserBalance: 350.75", screen);
             Assert.Contains("widgetListDiscountValueDefault1: По тарифу", screen);
             Assert.Contains("widgetListDiscountValue2: 5.0\n  widgetListDiscountUnit2: ГБ", screen);
+            RemoteServer.Store.Find(Phone.Number).PrepaidPackages[2]["remainingValue"] = 800;
+            Assert.Contains("widgetListDiscountValue2: 800 \n  widgetListDiscountUnit2: МБ", Phone.Do("widget AppWidget tap refreshLayout"));
             Assert.Matches(@"lastUpdateDateTextView: \d\d\.\d\d\.\d\d \d\d:\d\d \(#FF9A0007\)", screen);
 
             screen = Phone.Do("network off", "widget AppWidget tap refreshLayout");
