@@ -2,6 +2,7 @@ using ReactiveUI;
 using Square.Picasso;
 using System;
 using System.Collections.Generic;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 using Calvanix.LANNORIA.Mobile.ViewModels;
@@ -14,7 +15,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         /// <summary>
         /// Resets the error and switch flags on every start, so a value left from an earlier visit
-        /// does not fire again when the subscriptions below are created.
+        /// does not fire again when the subscriptions below are created. They end in OnStop.
         /// </summary>
         public override void OnStart()
         {
@@ -23,7 +24,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             ViewModel.ExceptionThrown = null;
             ViewModel.IsSwitchToMainUser = false;
 
-            Subscriptions.Add
+            _startSubscriptions.Add
             (
                 ViewModel.WhenAnyValue(vm => vm.IsSwitchToMainUser).Subscribe(isSwitchToMainUser =>
                 {
@@ -34,7 +35,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 }
             ));
 
-            Subscriptions.Add
+            _startSubscriptions.Add
             (
                 ViewModel.WhenAnyValue(vm => vm.AppException)
                 .Subscribe(appException =>
@@ -47,12 +48,18 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             );
         }
 
+        public override void OnStop()
+        {
+            base.OnStop();
+            _startSubscriptions.Clear();
+        }
+
         public override void OnDestroy()
         {
             base.OnDestroy();
             ViewModel.ExceptionThrown = null;
 
-            // Subscriptions added anywhere in the fragment are disposed only here.
+            // Subscriptions added anywhere else in the fragment are disposed only here.
             Unsubscribe();
         }
 
@@ -95,6 +102,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         private T _viewModel;
         private List<IDisposable> _subscriptions;
+        private readonly CompositeDisposable _startSubscriptions = new CompositeDisposable();
 
         #endregion
     }

@@ -23,7 +23,7 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             AndroidRuntime.CurrentActivity.Content.Descendants().Where(v => v.Id == ResourceTable.GetId("id", id) && v.IsShown).Cast<T>().ToList();
 
         /// <summary>The main number's linked numbers and names as the server holds them, asked as another phone would.</summary>
-        private static Dictionary<string, string> Server(string unlink = null)
+        internal static Dictionary<string, string> Server(string unlink = null)
         {
             using var http = new HttpClient { BaseAddress = new Uri(RemoteServer.Url) };
             var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["client_id"] = "mobile-app.client", ["grant_type"] = "password", ["username"] = Phone.Number, ["password"] = Phone.Password });

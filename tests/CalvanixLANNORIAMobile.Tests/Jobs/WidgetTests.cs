@@ -28,6 +28,18 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
         }
 
         [Fact]
+        public void ConfiguringAWidgetOverALinkedNumbersProfileOffersTheMainNumberOnce()
+        {
+            Phone.SignIn();
+            Phone.Do("menu menu_user_accounts", "row accountList 1", "widget AppWidget", "row account_list 0");
+            AccountTests.Server(unlink: "9780000002");
+
+            var screen = Phone.Do("tap refreshButton");
+            Assert.Equal(2, screen.Split("== dialog").Length);
+            Assert.Contains("toolbar_title AppCompatTextView \"+7 (978) 000-00-01\"", Phone.Do("tap btn_dialog_1"));
+        }
+
+        [Fact]
         public void RegularWidgetShowsTheBalanceOfItsNumberAndRefreshesOnItsButton()
         {
             Phone.SignIn();
