@@ -8,7 +8,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
     {
         public bool Verify(string hostname, ISSLSession session)
         {
-            return true;
+            return HttpsURLConnection.DefaultHostnameVerifier.Verify(hostname, session);
         }
     }
 }

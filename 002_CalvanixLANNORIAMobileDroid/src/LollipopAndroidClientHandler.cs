@@ -25,7 +25,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
                 {
                     if (!AppBuildSettings.isUseSert)
                     {
-                        urlConnection.SSLSocketFactory = SSLCertificateSocketFactory.GetInsecure(1000,
+                        urlConnection.SSLSocketFactory = SSLCertificateSocketFactory.GetDefault(1000,
                            null);
                     }
                 }

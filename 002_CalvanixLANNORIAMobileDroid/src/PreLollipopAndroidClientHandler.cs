@@ -26,7 +26,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
                     }
                     else
                     {
-                        urlConnection.SSLSocketFactory = SSLCertificateSocketFactory.GetInsecure(1000,
+                        urlConnection.SSLSocketFactory = SSLCertificateSocketFactory.GetDefault(1000,
                         null);
                     }
                 }

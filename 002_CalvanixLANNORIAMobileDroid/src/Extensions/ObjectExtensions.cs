@@ -50,6 +50,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Extensions
                     // Prefers an installed locale with the same language code, else builds a new
                     // one.
                     @this.Configuration.Locale = Java.Util.Locale.GetAvailableLocales().FirstOrDefault(x => x.Language == language) ?? new Java.Util.Locale(language);
+                    @this.UpdateConfiguration(@this.Configuration, @this.DisplayMetrics);
                 }
                 catch
                 {

@@ -87,8 +87,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Extensions
         CalligraphyConfig.Get().FontPath);
       editText.SetTypeface(tf, TypefaceStyle.Normal);
       // Replaces the whole input type, so any flags set earlier in the layout are dropped;
-      // characters are masked by the transformation method below, not by the input type.
-      editText.InputType = InputTypes.TextFlagNoSuggestions;
+      // characters are masked by the transformation method below.
+      editText.InputType = InputTypes.ClassText | InputTypes.TextVariationPassword | InputTypes.TextFlagNoSuggestions;
       editText.TransformationMethod = PasswordTransformationMethod.Instance;
     }
 

@@ -284,11 +284,11 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
 
                     case "market":
                         {
-                            // Only the package from the parsed uri is used, rebuilt as a market
-                            // details link for that package.
+                            // Only the package named by the parsed uri's id is used, rebuilt as a
+                            // market details link for that package.
                             var intent = Android.Content.Intent.ParseUri(urlAsString, Android.Content.IntentUriType.Scheme);
 
-                            var marketIntent = new Android.Content.Intent(Android.Content.Intent.ActionView).SetData(Uri.Parse($"market://details?id={intent.Package}"));
+                            var marketIntent = new Android.Content.Intent(Android.Content.Intent.ActionView).SetData(Uri.Parse($"market://details?id={intent.Data.GetQueryParameter("id")}"));
 
                             if (marketIntent.ResolveActivity(Activity.PackageManager) != null)
                             {

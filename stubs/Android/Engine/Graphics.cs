@@ -111,6 +111,10 @@ namespace Android.Net
         public abstract IList<string> PathSegments { get; }
         public virtual string LastPathSegment => PathSegments.LastOrDefault();
 
+        /// <summary>The first decoded value of the query parameter, or null when the query lacks it.</summary>
+        public virtual string GetQueryParameter(string key) => (Query ?? "").Split('&').Select(p => p.Split('=', 2))
+            .Where(p => System.Uri.UnescapeDataString(p[0]) == key).Select(p => System.Uri.UnescapeDataString(p.ElementAtOrDefault(1) ?? "")).FirstOrDefault();
+
         public override bool Equals(object obj) => obj is Uri u && u.ToString() == ToString();
         public override int GetHashCode() => ToString().GetHashCode();
 

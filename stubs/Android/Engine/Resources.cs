@@ -28,6 +28,8 @@ namespace Android.Content.Res
         public virtual string GetQuantityString(int id, int quantity) => ResourceTable.GetQuantityString(id, quantity, Language);
         public string GetQuantityString(int id, int quantity, params Java.Lang.Object[] formatArgs) => ResourceTable.Format(GetQuantityString(id, quantity), formatArgs);
 
+        public virtual void UpdateConfiguration(Configuration config, DisplayMetrics metrics) => Configuration.Locale = config.Locale;
+
         private string Language => Configuration.Locale?.Language ?? global::System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
 
         public class NotFoundException : Java.Lang.RuntimeException

@@ -109,6 +109,14 @@ namespace Javax.Net.Ssl
 
         public virtual SSLSocketFactory SSLSocketFactory { get; set; } = (SSLSocketFactory)SSLSocketFactory.Default;
         public virtual IHostnameVerifier HostnameVerifier { get; set; }
+
+        /// <summary>The platform's check; it is asked only where .NET found the host not named by the certificate.</summary>
+        public static IHostnameVerifier DefaultHostnameVerifier { get; } = new StrictVerifier();
+
+        private sealed class StrictVerifier : Java.Lang.Object, IHostnameVerifier
+        {
+            public bool Verify(string hostname, ISSLSession session) => false;
+        }
     }
 }
 
@@ -120,12 +128,8 @@ namespace Android.Net
 
     public class SSLCertificateSocketFactory : Java.Lang.Object
     {
-        /// <summary>A factory that accepts any certificate.</summary>
-        public static SSLSocketFactory GetInsecure(int handshakeTimeoutMillis, SSLSessionCache cache) => new InsecureFactory();
-
-        internal sealed class InsecureFactory : SSLSocketFactory.DefaultFactory
-        {
-        }
+        /// <summary>The platform's factory, checking certificates as usual.</summary>
+        public static SSLSocketFactory GetDefault(int handshakeTimeoutMillis, SSLSessionCache cache) => (SSLSocketFactory)SSLSocketFactory.Default;
     }
 }
 
@@ -158,8 +162,6 @@ namespace Xamarin.Android.Net
                     return true;
                 if (!request.Options.TryGetValue(connectionKey, out var connection))
                     return false;
-                if (connection.SSLSocketFactory is global::Android.Net.SSLCertificateSocketFactory.InsecureFactory)
-                    return true;
                 return errors == SslPolicyErrors.RemoteCertificateNameMismatch && connection.HostnameVerifier?.Verify(request.RequestUri.Host, null) == true;
             };
         }
