@@ -66,7 +66,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             _mapView = view.FindViewById<MapView>(Resource.Id.mapView);
             // MapView needs every lifecycle call forwarded by hand; this and the
-            // OnResume/OnPause/OnLowMemory/OnDestroyView overrides below do that.
+            // OnStart/OnResume/OnPause/OnStop/OnLowMemory/OnDestroyView overrides below do that.
             _mapView.OnCreate(savedInstanceState);
             // The map arrives later in OnMapReady, so _map is null until then and nothing here may
             // touch it.
@@ -83,6 +83,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         public override void OnStart()
         {
             base.OnStart();
+            _mapView.OnStart();
 
             // Handlers are attached in OnStart and removed in OnStop, so a stopped fragment never
             // reacts to clicks and handlers are not added twice after a restart.
@@ -94,6 +95,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         public override void OnStop()
         {
             base.OnStop();
+            _mapView.OnStop();
 
             _citySpinner.Click -= CitySpinner_Click;
             _floatingActionButton.Click -= FloatingActionButton_Click;
@@ -362,11 +364,11 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         /// <summary>
         /// Returning true consumes the touch, so the sheet's content only scrolls while the sheet
-        /// is expanded.
+        /// is expanded; a collapsed sheet lets the tap through, so that its click expands it.
         /// </summary>
         public bool OnTouch(View v, MotionEvent e)
         {
-            return !_bottomSheetScrollViewEnabled;
+            return !_bottomSheetScrollViewEnabled && _bottomSheetBehavior.State != BottomSheetBehavior.StateCollapsed;
         }
 
         #endregion

@@ -193,8 +193,10 @@ namespace Android.Gms.Maps
         public virtual void GetMapAsync(IOnMapReadyCallback callback) =>
             new Handler(Looper.MainLooper).Post(() => callback.OnMapReady(Map ??= new GoogleMap()));
 
+        public void OnStart() { }
         public void OnResume() { }
         public void OnPause() { }
+        public void OnStop() { }
         public void OnLowMemory() { }
         public void OnDestroy() { }
     }

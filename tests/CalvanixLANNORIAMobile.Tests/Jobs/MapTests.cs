@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using Android.Views;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using Engine;
+using Google.Android.Material.BottomSheet;
 using Xunit;
 
 namespace CalvanixLANNORIAMobile.Tests.Jobs
@@ -28,6 +30,24 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains("markerDescription SpannableTextView \"Центр обслуживания в Ялте, ежедневно 9:00–20:00\"", screen);
 
             Assert.Contains(Phone.Opened + "geo:44.496,34.168", Phone.Do("tap floatingActionButton"));
+        }
+
+        [Fact]
+        public void ATapOnTheCollapsedSheetOfAStoreExpandsIt()
+        {
+            Phone.Start().Execute("menu menu_retail_stores");
+            Phone.Do("row mapView 0");
+            var sheet = AndroidRuntime.CurrentActivity.Content.Descendants().Single(v => v.Id == ResourceTable.GetId("id", "bottomSheet"));
+            Assert.Equal(BottomSheetBehavior.StateCollapsed, BottomSheetBehavior.From(sheet).State);
+
+            System.Threading.Thread.Sleep(600);
+            AndroidRuntime.Run(() =>
+            {
+                sheet.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 0, 0));
+                sheet.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 0, 0));
+            });
+
+            Assert.Equal(BottomSheetBehavior.StateExpanded, BottomSheetBehavior.From(sheet).State);
         }
 
         [Fact]
