@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using Engine;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using CalvanixLANNORIAMobile.Tests.Remote;
@@ -30,6 +31,19 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
 
             Subscriber().Balance = 99.5;
             Assert.Contains("balanceTextView AppCompatTextView \"99.50₽\"", Phone.Do("tap refreshButton"));
+        }
+
+        [Fact]
+        public void TrafficListedAsTextIsInGigabytesFrom1024MegabytesAndInMegabytesBelow()
+        {
+            Phone.SignIn();
+            Subscriber().ResourceBalances.Add(JsonNode.Parse("{\"id\": 4, \"title\": \"Трафик\", \"metadata\": {\"unitType\": 3, \"value\": 2048, \"displayType\": 0}}"));
+            Subscriber().ResourceBalances.Add(JsonNode.Parse("{\"id\": 5, \"title\": \"Трафик\", \"metadata\": {\"unitType\": 3, \"value\": 512, \"displayType\": 0}}"));
+
+            var screen = Phone.Do("tap refreshButton");
+
+            Assert.Contains("valueTextView AppCompatTextView \"2 \"\nunitTextView AppCompatTextView \"ГБ\"", screen);
+            Assert.Contains("valueTextView AppCompatTextView \"512 \"\nunitTextView AppCompatTextView \"МБ\"", screen);
         }
 
         [Fact]
