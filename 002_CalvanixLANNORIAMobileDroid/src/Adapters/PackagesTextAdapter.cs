@@ -75,6 +75,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                     return;
                 }
 
+                _balanceLeftTextView.Visibility = ViewStates.Visible;
+
                 // Types not listed leave value and unit as set for the row this view showed
                 // before.
                 switch (package.Type)
