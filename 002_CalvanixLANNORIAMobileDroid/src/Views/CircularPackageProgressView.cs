@@ -72,7 +72,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
                 case PackageType.Megabytes:
                 case PackageType.FreeResourceMegabytes:
                     // Values of 1024 KB or more are shown in MB: initial 2048, remaining 1536
-                    // becomes 2 and 1.5, shown as "1.5".
+                    // becomes 2 and 1.5, shown as "1.5"; the package gets its values back after.
                     if (package.InitialValue >= 1024)
                     {
                         package.RemainingValue /= 1024;
@@ -80,6 +80,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
                         // Whole numbers show no decimal point and others show one digit, e.g. 3.0
                         // shows "3" and 2.25 shows "2.3".
                         Set(package, package.RemainingValue == (int)package.RemainingValue ? "N0" : "N1", x => Context.Resources.GetString(Mobile.Resource.String.SMSmb));
+                        package.RemainingValue *= 1024;
+                        package.InitialValue *= 1024;
                     }
                     else
                         Set(package, package.RemainingValue == (int)package.RemainingValue ? "N0" : "N1", x => Context.Resources.GetString(Mobile.Resource.String.SMSkb));

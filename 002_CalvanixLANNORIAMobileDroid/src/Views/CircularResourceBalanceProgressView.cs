@@ -94,9 +94,9 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
                 case UnitType.Bytes:
                     {
                         // Data values are megabytes and switch to gigabytes at 1024. The value is
-                        // overwritten in place, so the passed balance holds gigabytes afterwards.
-                        // Examples: 1536 becomes 1.5 and is shown with N1 as "1.5"; 2048 becomes 2
-                        // and is shown with N0 as "2".
+                        // divided for the texts and put back afterwards, so the passed balance
+                        // keeps its megabytes. Examples: 1536 becomes 1.5 and is shown with N1 as
+                        // "1.5"; 2048 becomes 2 and is shown with N0 as "2".
                         if (resourceBalance.Metadata.Value >= 1024d)
                         {
                             resourceBalance.Metadata.Value = resourceBalance.Metadata.Value / 1024d;
@@ -107,6 +107,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
                                 resourceBalance.Metadata.Value == (int)resourceBalance.Metadata.Value ? "N0" : "N1",
                                 (x) => base.Context.Resources.GetString(Resource.String.unit_gigabytes)
                             );
+
+                            resourceBalance.Metadata.Value = resourceBalance.Metadata.Value * 1024d;
                         }
                         else
                         {

@@ -68,10 +68,9 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
 
                 case PackageType.MBitPerSec:
                 case PackageType.KBitPerSec:
-                    // Speed values of 1024 or more are divided by 1024 in place, so the caller's
-                    // Package is changed, and the unit text becomes Mbit/s. For example, 2048 and
-                    // 1536 become 2 and 1.5, shown as "2" and "1.5". Calling Set twice on the same
-                    // package divides again.
+                    // Speed values of 1024 or more are divided by 1024 for the texts and put back
+                    // afterwards, and the unit text becomes Mbit/s. For example, 2048 and 1536 are
+                    // shown as "2" and "1.5".
                     if (package.InitialValue >= 1024)
                     {
                         package.RemainingValue /= 1024;
@@ -82,6 +81,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
                             package.RemainingValue == (int)package.RemainingValue ? "N0" : "N1",
                             package.InitialValue == (int)package.InitialValue ? "N0" : "N1",
                             x => Resources.GetString(Resource.String.MbitPerSecTitle));
+                        package.RemainingValue *= 1024;
+                        package.InitialValue *= 1024;
                     }
                     else
                     {

@@ -90,9 +90,9 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
                     }
                 case UnitType.Bytes:
                     {
-                        // Megabytes at or above 1024 are converted in place to gigabytes. Example:
-                        // 3072 becomes 3 and is shown as "3"; 1280 becomes 1.25 and is shown as
-                        // "1.3" with N1.
+                        // Megabytes at or above 1024 are shown in gigabytes and put back afterwards.
+                        // Example: 3072 becomes 3 and is shown as "3"; 1280 becomes 1.25 and is
+                        // shown as "1.3" with N1.
                         if (resourceBalance.Metadata.Value >= 1024d)
                         {
                             resourceBalance.Metadata.Value = resourceBalance.Metadata.Value / 1024d;
@@ -104,6 +104,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
                                 resourceBalance.Metadata.Value == (int)resourceBalance.Metadata.Value ? "N0" : "N1",
                                 (x) => base.Context.Resources.GetString(Resource.String.unit_gigabytes)
                             );
+
+                            resourceBalance.Metadata.Value = resourceBalance.Metadata.Value * 1024d;
                         }
                         else
                         {
