@@ -41,6 +41,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
                 else if (isDownloadsDocument(uri))
                 {
                     var id = DocumentsContract.GetDocumentId(uri);
+                    // Newer versions prefix the id: "raw:" and the file's path, or "msf:" and the
+                    // picture's media store id.
+                    if (id.StartsWith("raw:"))
+                        return id.Substring(4);
+                    if (id.StartsWith("msf:"))
+                        return GetDataColumn(context, MediaStore.Images.Media.ExternalContentUri, "_id=?", new[] { id.Substring(4) });
                     Uri contentUri = ContentUris.WithAppendedId(
                         Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
                     return GetDataColumn(context, contentUri, null, null);

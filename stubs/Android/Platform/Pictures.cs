@@ -28,12 +28,16 @@ namespace Engine
             }
             else if (file != null && File.Exists(file))
             {
-                // The documents UI hands back a document of the shared storage ("primary:" + its path there).
-                var name = "Pictures/" + System.IO.Path.GetFileName(file);
+                // The documents UI hands back a document of the shared storage ("primary:" + its path there);
+                // a picture from a Download folder comes from the downloads provider ("raw:" + its full path).
+                var download = System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(file)) == "Download";
+                var name = (download ? "Download/" : "Pictures/") + System.IO.Path.GetFileName(file);
                 var copy = System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, name);
                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
                 File.Copy(file, copy, true);
-                data = new Intent().SetData(Uri.Parse("content://com.android.externalstorage.documents/document/" + System.Uri.EscapeDataString("primary:" + name)));
+                data = new Intent().SetData(Uri.Parse(download
+                    ? "content://com.android.providers.downloads.documents/document/" + System.Uri.EscapeDataString("raw:" + copy)
+                    : "content://com.android.externalstorage.documents/document/" + System.Uri.EscapeDataString("primary:" + name)));
             }
             MainLoop.Instance.Enqueue(() => caller.DeliverResult(requestCode, (int)(data != null ? Result.Ok : Result.Canceled), data), 0);
             return true;

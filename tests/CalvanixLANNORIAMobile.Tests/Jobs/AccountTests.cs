@@ -116,11 +116,13 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
         }
 
         [Theory]
-        [InlineData("Выбрать фото")]
-        [InlineData("Снять фото")]
-        public void TheChosenAvatarIsKeptForThatNumberAndShownAgain(string source)
+        [InlineData("Выбрать фото", "")]
+        [InlineData("Снять фото", "")]
+        [InlineData("Выбрать фото", "Download")]
+        public void TheChosenAvatarIsKeptForThatNumberAndShownAgain(string source, string folder)
         {
-            var picture = System.IO.Path.GetTempFileName();
+            var picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), folder, System.IO.Path.GetRandomFileName());
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(picture));
             File.WriteAllBytes(picture, new byte[] { 0xFF, 0xD8, 0x11, 0xFF, 0xD9 });
             Environment.SetEnvironmentVariable("ANDROID_PICTURE", picture);
             try
