@@ -33,6 +33,14 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         private EventHandler<global::Calvanix.LANNORIA.Mobile.Droid.Helpers.EventArgs<Content<City>>> _itemSelectedEventHandler;
 
+        /// <summary>
+        /// Used by the system when it recreates the fragment; the list and callback are gone then,
+        /// so the picker shows no cities.
+        /// </summary>
+        public LocationFragment() : this(null, new System.Collections.Generic.List<Content<City>>(), null)
+        {
+        }
+
         public LocationFragment(Content<City> selection, System.Collections.Generic.List<Content<City>> items, EventHandler<global::Calvanix.LANNORIA.Mobile.Droid.Helpers.EventArgs<Content<City>>> eventHandler)
         {
             _selection = selection;
