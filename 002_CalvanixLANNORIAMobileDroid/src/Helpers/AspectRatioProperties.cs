@@ -42,9 +42,9 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
             {
                 var viewHeight = view.MeasuredHeight;
 
-                // The width is also the height divided by the ratio, so with Height dominant the
-                // result is narrower than it is tall for any ratio above 1.
-                return ((int)(viewHeight / AspectRatio), viewHeight);
+                // The width is the height times the ratio, e.g. a height of 606 gives a width of
+                // (int)(606 * 1.78) = 1078.
+                return ((int)(viewHeight * AspectRatio), viewHeight);
             }
         }
     }
