@@ -103,8 +103,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
             var client = new InterceptingWebViewClient();
             // Tapping cannot expand the card before the content has rendered. Until then nothing
             // is subscribed to the header click, so the measured height would not yet be
-            // meaningful.
-            client.Rendered += ((s, e) => _headerView.Click += HeaderView_Click);
+            // meaningful. A later render (Set) leaves it subscribed once.
+            client.Rendered += ((s, e) => { _headerView.Click -= HeaderView_Click; _headerView.Click += HeaderView_Click; });
 
             _bodyWebView.UseDefaultSettings(client, false);
             _bodyWebView.Render(description);
@@ -120,7 +120,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
             {
                 // Measures the collapsed body to find the full height it wants. That height
                 // becomes the end value of the expand animation.
-                _bodyView.Measure(LayoutParams.MatchParent, LayoutParams.WrapContent);
+                _bodyView.Measure(MeasureSpec.MakeMeasureSpec(_bodyView.Width, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
                 var animator = CreateAnimator(0, 1, _bodyView.MeasuredHeight, 300);
 
                 animator.Start();
