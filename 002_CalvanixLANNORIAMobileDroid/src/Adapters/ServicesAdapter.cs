@@ -139,7 +139,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                 new ServicePreviewViewHolder(view);
 
             /// <summary>
-            /// Picks exactly one trailing control per row; the services list marks the service as
+            /// Picks at most one trailing control per row; the services list marks the service as
             /// non-activatable or always-on with a disclosure arrow, as off with a switch or a
             /// disabled switch, and as on with a switch.
             /// </summary>
@@ -147,8 +147,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
             {
                 Service = service;
                 
-                // A status that matches none of the branches leaves the controls from the row's
-                // previous binding visible.
+                // A status that matches none of the branches shows no control.
                 if (!service.Metadata.IsActivatable || service.Metadata.ActivationStatus == ActivationStatus.AlwaysOn)
                     UseDisclosureIndicator();
                 else if (service.Metadata.ActivationStatus == ActivationStatus.CanBeActivated)
@@ -160,6 +159,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                 }
                 else if (service.Metadata.ActivationStatus == ActivationStatus.Activated)
                     UseSwitch(true, service.Metadata.IsButton);
+                else
+                    UseNothing();
                 
                 // Option services have their title wrapped in a string resource that takes the
                 // title as its argument.
