@@ -51,12 +51,13 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Services
                     .SetFastestInterval(5 * 1000)
                     .SetPriority(Android.Gms.Location.LocationRequest.PriorityHighAccuracy);
 
-                // A null client yields a null task, and awaiting it throws; the catch then resets
-                // the flag.
+                // A null client yields a null task, and awaiting it throws; the catch then logs it
+                // and resets the flag.
                 await _client?.RequestLocationUpdatesAsync(locationRequest, this, null);
             }
-            catch
+            catch (Exception e)
             {
+                Log.Error("org.example.accountapp", "GooglePlayLocationService: " + e.Message);
                 Interlocked.Exchange(ref _locationUpdatesStarted, 0);
             }
         }
