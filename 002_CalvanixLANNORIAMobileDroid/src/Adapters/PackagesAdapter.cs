@@ -124,15 +124,15 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                         }
                     case UnitType.Bytes:
                         {
-                            // At or above 1024 the value is divided by 1024 and labelled in
-                            // gigabytes, e.g. 1536 gives "1.5 " and 2048 gives "2 ".
+                            // At or above 1024 the value is divided by 1024 and labelled with the
+                            // first (gigabyte) string, e.g. 1536 gives "1.5 " and 2048 gives "2 ".
                             if (resourceBalance.Metadata.Value >= 1024)
                             {
                                 var kilobytes = resourceBalance.Metadata.Value / 1024;
                                 // One decimal place only when the quotient is not whole; N1
                                 // rounds, so 1100 / 1024 shows "1.1".
                                 _valueTextView.Text = kilobytes.ToString(kilobytes == (int)kilobytes ? "N0" : "N1", CultureInfo.InvariantCulture) + " ";
-                                _unitTextView.Text = ItemView.Context.Resources.GetString(Resource.String.cellular_megabytes2);
+                                _unitTextView.Text = ItemView.Context.Resources.GetString(Resource.String.cellular_megabytes);
                             }
                             else
                             {
@@ -149,15 +149,16 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                                     // Values below 1024 are shown as they stand with a one-decimal
                                     // format when fractional, e.g. 512 shows "512 ".
                                     _valueTextView.Text = resourceBalance.Metadata.Value.ToString(resourceBalance.Metadata.Value == (int)resourceBalance.Metadata.Value ? "N0" : "N1", CultureInfo.InvariantCulture) + " ";
-                                    // Zero is labelled in gigabytes and any other small value in
-                                    // megabytes, so the unit depends on whether the count is zero.
+                                    // Zero uses the first (gigabyte) string and any other small
+                                    // value the second (megabyte) one, as the other data views
+                                    // label zero in gigabytes.
                                     if (resourceBalance.Metadata.Value == 0)
                                     {
-                                        _unitTextView.Text = ItemView.Context.Resources.GetString(Resource.String.cellular_megabytes2);
+                                        _unitTextView.Text = ItemView.Context.Resources.GetString(Resource.String.cellular_megabytes);
                                     }
                                     else
                                     {
-                                        _unitTextView.Text = ItemView.Context.Resources.GetString(Resource.String.cellular_megabytes);
+                                        _unitTextView.Text = ItemView.Context.Resources.GetString(Resource.String.cellular_megabytes2);
                                     }
                                 }
                             }
