@@ -42,8 +42,8 @@ namespace Calvanix.LANNORIA.Mobile.Services
 				{
 					entity = databaseConnection.Get<T>(id);
 					// A read bumps LastAccessed so entries in use survive the age-based cleanup;
-					// date('now') keeps only the day.
-					databaseConnection.Execute($"UPDATE {typeof(T).Name} SET {nameof(IDatabaseEntity.LastAccessed)} = date('now') WHERE {nameof(IDatabaseEntity.Id)} = {entity.Id}");
+					// the bound DateTimeOffset is stored as ticks, as the column holds it.
+					databaseConnection.Execute($"UPDATE {typeof(T).Name} SET {nameof(IDatabaseEntity.LastAccessed)} = ? WHERE {nameof(IDatabaseEntity.Id)} = {entity.Id}", DateTimeOffset.Now);
                 }
                 catch (InvalidOperationException e) // Nothing was found
 				{
@@ -65,7 +65,7 @@ namespace Calvanix.LANNORIA.Mobile.Services
 				try
 				{
 					entity = databaseConnection.Get<T>(x => x.Key == key);
-					databaseConnection.Execute($"UPDATE {typeof(T).Name} SET {nameof(IDatabaseEntity.LastAccessed)} = date('now') WHERE {nameof(IDatabaseEntity.Id)} = {entity.Id}");
+					databaseConnection.Execute($"UPDATE {typeof(T).Name} SET {nameof(IDatabaseEntity.LastAccessed)} = ? WHERE {nameof(IDatabaseEntity.Id)} = {entity.Id}", DateTimeOffset.Now);
                 }
                 catch (InvalidOperationException e) // Nothing was found
 				{
@@ -82,9 +82,9 @@ namespace Calvanix.LANNORIA.Mobile.Services
 			{
 				databaseConnection.CreateTable<T>();
 				databaseConnection.Commit();
-				// InsertOrReplace returns the number of affected rows, not the row key, so Id ends
-				// up as 1 on success.
-				entity.Id = databaseConnection.InsertOrReplace(entity);
+				// InsertOrReplace returns the number of affected rows, not the row key; it sets Id to
+				// the stored row's key itself.
+				databaseConnection.InsertOrReplace(entity);
 			});
 			return entity;
 		}

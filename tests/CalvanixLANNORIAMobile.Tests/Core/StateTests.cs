@@ -80,6 +80,35 @@ namespace CalvanixLANNORIAMobile.Tests.Core
             Assert.Equal(new long[] { 0, 2 }, categories[0].Select(x => x.Id));
         }
 
+        public class StoredEntity : IDatabaseEntity
+        {
+            [SQLite.PrimaryKey, SQLite.AutoIncrement]
+            public int? Id { get; set; }
+            public string Key { get; set; }
+            public DateTimeOffset LastAccessed { get; set; }
+            public string Content { get; set; }
+        }
+
+        [Fact]
+        public async Task StoredEntriesKeepTheirIdAndTheTimeOfTheirLastReadAndAgeOut()
+        {
+            var storage = new SQLiteStorageService();
+            await storage.DeleteAllAsync<StoredEntity>();
+            var first = await storage.CreateOrUpdateAsync(new StoredEntity { Key = "first", Content = "1", LastAccessed = DateTimeOffset.Now });
+            var second = await storage.CreateOrUpdateAsync(new StoredEntity { Key = "second", Content = "2", LastAccessed = DateTimeOffset.Now });
+            Assert.Equal("1", (await storage.GetAsync<StoredEntity>(first.Id.Value))?.Content);
+            Assert.Equal("2", (await storage.GetAsync<StoredEntity>(second.Id.Value))?.Content);
+
+            // Each read above and below marks the entry as read now.
+            var read = await storage.GetAsync<StoredEntity>("first");
+            Assert.InRange(read.LastAccessed, DateTimeOffset.Now.AddMinutes(-1), DateTimeOffset.Now);
+            Assert.InRange((await storage.GetAsync<StoredEntity>("first")).LastAccessed, DateTimeOffset.Now.AddMinutes(-1), DateTimeOffset.Now);
+
+            await storage.DeleteAllAsync<StoredEntity>(TimeSpan.Zero);
+            Assert.Null(await storage.GetAsync<StoredEntity>("first"));
+            Assert.Null(await storage.GetAsync<StoredEntity>("second"));
+        }
+
         private static HttpResponseMessage Tokens(string accessToken, int expiresIn) => new HttpResponseMessage(HttpStatusCode.OK)
         {
             Content = new StringContent($"{{\"access_token\":\"{accessToken}\",\"refresh_token\":\"{accessToken}-refresh\",\"expires_in\":{expiresIn},\"token_type\":\"Bearer\"}}")
