@@ -54,10 +54,10 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
 
         public string Username
         {
-            // Keeps only digits, then strips every leading '7' and '8', not just one. For example
-            // "+7 (912) 345-67-89" gives "9123456789", but a national number that itself starts
-            // with 7 or 8 loses those digits too.
-            get => new Regex(@"[^\d]+").Replace(PhoneNumber ?? "", "").TrimStart('7', '8');
+            // Keeps only digits, then strips the one leading '7' or '8' of the country code. For
+            // example "+7 (912) 345-67-89" gives "9123456789", and "+7 (812) 345-67-89" gives
+            // "8123456789".
+            get => new Regex(@"^[78]").Replace(new Regex(@"[^\d]+").Replace(PhoneNumber ?? "", ""), "");
         }
 
         public string Password
@@ -103,10 +103,9 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
                 // timeout is 0.
                 var delta = DateTime.Now.ToUniversalTime() - Settings.PasswordSentAt.ToUniversalTime();
 
-                // TimeSpan.Seconds is only the seconds part (0–59), not TotalSeconds. With the
-                // one-minute interval, a delta of 0.5 s leaves 59.5 s and yields 59, and a delta
-                // of exactly 0 leaves a full minute and yields 0, so the cooldown does not block.
-                return delta > _passwordRequestInterval ? 0 : (_passwordRequestInterval - delta).Seconds;
+                // Whole seconds left, truncated. With the one-minute interval, a delta of 0.5 s
+                // leaves 59.5 s and yields 59, and a delta of exactly 0 yields 60.
+                return delta > _passwordRequestInterval ? 0 : (int)(_passwordRequestInterval - delta).TotalSeconds;
             }
         }
 

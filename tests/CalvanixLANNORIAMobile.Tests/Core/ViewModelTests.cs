@@ -43,6 +43,14 @@ namespace CalvanixLANNORIAMobile.Tests.Core
             Assert.Equal("9781234567", viewModel.Username);
         }
 
+        [Theory]
+        [InlineData("+7 (812) 345-67-89", "8123456789")]
+        [InlineData("8 (778) 123-45-67", "7781234567")]
+        public void OnlyTheCountryCodeIsStrippedFromTheNumber(string phoneNumber, string username)
+        {
+            Assert.Equal(username, new AuthorizationViewModel { PhoneNumber = phoneNumber }.Username);
+        }
+
         [Fact]
         public async Task ItemListLoadsPageAfterPageUntilTheTotal()
         {
