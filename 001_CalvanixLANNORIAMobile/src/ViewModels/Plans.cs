@@ -175,7 +175,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
 
             // Content is fetched only when the cached list entry is incomplete. A complete entry
             // is returned as it is, with no request made.
-            return plan.IsComplete() ? plan : plan.CompleteWith(await _contentService.GetByIdAsync<Plan>("tariffs", planId));
+            return plan.IsComplete() ? plan : plan.CompleteWith(await _contentService.GetByIdAsync<Plan>("tariffs", planId, cancellationToken: cancellationToken));
         }
 
         public override void HandleThrownException(Exception exception, Dictionary<HttpStatusCode, string> exceptionMessagesByStatusCode = null)
@@ -262,7 +262,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
                 // Load in all metadata if not doing so already
                 if (plan.Id != 0 && plan.Metadata.Features.AreMissing())
                 {
-                    plan = plan.CompleteWith(await _contentService.GetByIdAsync<Plan>("tariffs", planId));
+                    plan = plan.CompleteWith(await _contentService.GetByIdAsync<Plan>("tariffs", planId, cancellationToken: cancellationToken));
                 }
 
                 // A status already set by the list refresh is kept. Only plans without one are
@@ -307,8 +307,10 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
                 return;
             }
 
-            // Update the current user tariff as well as the top level tariff
+            // Update the current user tariff as well as the top level tariff, then this plan from
+            // the reloaded list
             await InnerViewModel.RefreshAsync(cancellationToken);
+            await RefreshAsync(Plan.Id, cancellationToken);
         }
 
         public async Task<List<ActionResult>> ChangeCriteriaAsync(Dictionary<int, int> listCriteria, CancellationToken cancellationToken = default)

@@ -116,6 +116,16 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
         }
 
         [Fact]
+        public void ThePlanChangedToShowsAsCurrentWithItsCriteriaEditor()
+        {
+            Phone.SignIn("9780000002", "222222");
+
+            var done = Phone.Do("menu menu_user_plans", "row tabsLayout 1", "row tabsViewPager 1", "tap button", "tap btn_dialog_1");
+            Assert.Contains("button AppCompatButton \"Текущий тариф\" disabled", done);
+            Assert.Contains("btn_submit AppCompatButton \"Применить\"", done);
+        }
+
+        [Fact]
         public void ServerRefusalShowsItsReason()
         {
             Phone.SignIn("9780000003", "333333");
