@@ -1,6 +1,7 @@
 using ReactiveUI;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Threading;
 using System.Reactive;
@@ -137,10 +138,10 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
                     EditUsername,
                     cancellationToken);
                 // Find returns null for an unknown phone, and Remove(null) then returns false, so
-                // nothing is stored.
+                // nothing is stored. A copy is assigned, so the change is raised.
                 if (_accounts.Remove(_accounts.Find(x => x.PhoneAdditional == this.EditUsername)))
                 {
-                    this.Accounts = _accounts;
+                    this.Accounts = _accounts.ToList();
                 }
                 // Deleting the account currently in use switches the session back to the main
                 // user.

@@ -9,6 +9,7 @@ using System.Text.Json;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
+using Calvanix.LANNORIA.Mobile.ViewModels;
 using CalvanixLANNORIAMobile.Tests.Remote;
 using Engine;
 using Xunit;
@@ -113,6 +114,20 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
             Assert.Contains(shown, screen);
             Assert.DoesNotContain("+7 (978) 000-00-02", screen);
             Assert.Empty(Server());
+        }
+
+        [Fact]
+        public void UnlinkingTellsTheListsObserversOfTheShorterList()
+        {
+            Phone.SignIn();
+            var viewModel = new AccountViewModel { EditUsername = "9780000002" };
+            viewModel.RefreshAsync(Phone.Number).Wait();
+            var raised = new List<string>();
+            viewModel.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            viewModel.DeleteAccountAsync().Wait();
+            Assert.Contains(nameof(AccountViewModel.Accounts), raised);
+            Assert.Equal(new[] { Phone.Number }, viewModel.Accounts.Select(x => x.PhoneAdditional));
         }
 
         [Theory]
