@@ -64,21 +64,26 @@ namespace Calvanix.LANNORIA.Mobile.Exceptions
     )
     {
       var content = await response.Content.ReadAsStringAsync();
-      var raw = JsonConvert.DeserializeAnonymousType(
-        content,
-        new
-        {
-          Error = "",
-          ErrorDescription = "",
-          Message = ""
-        },
-        jsonSerializerSettings
-      );
+      var raw = new
+      {
+        Error = "",
+        ErrorDescription = "",
+        Message = ""
+      };
+      try
+      {
+        raw = JsonConvert.DeserializeAnonymousType(content, raw, jsonSerializerSettings);
+      }
+      catch (JsonException)
+      {
+        // A body that is not JSON carries no code and no message.
+        raw = null;
+      }
 
-      // A missing or unknown "error" value becomes code 0 and does not throw.
-      var code = ParseCode(raw.Error);
+      // A missing or unknown "error" value, or an empty body, becomes code 0 and does not throw.
+      var code = ParseCode(raw?.Error);
 
-      return new AuthorizationException(code, raw.Message);
+      return new AuthorizationException(code, raw?.Message);
     }
 
     #endregion

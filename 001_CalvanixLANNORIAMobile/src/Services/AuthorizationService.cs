@@ -157,8 +157,8 @@ namespace Calvanix.LANNORIA.Mobile.Services
 		public async Task<AuthenticationHeaderValue> GetAuthenticationHeaderAsync(CancellationToken cancellationToken = default(CancellationToken))
 		{
 			Models.AuthorizationService.Authorization authorization = Helpers.Settings.Authorization;
-			// Captured before the refresh; they are written back after a successful refresh so the
-			// selected user survives it.
+			// Captured before the refresh, and again once the gate is taken; they are written back
+			// after a successful refresh so the selected user survives it.
 			Models.User currentUser = Helpers.Settings.CurrentUser;
 			string currentUsername = Helpers.Settings.CurrentUsername;
 
@@ -181,6 +181,8 @@ namespace Calvanix.LANNORIA.Mobile.Services
 				// Re-read after acquiring the gate: a caller that waited may find another caller
 				// already refreshed or signed out.
 				authorization = Helpers.Settings.Authorization;
+				currentUser = Helpers.Settings.CurrentUser;
+				currentUsername = Helpers.Settings.CurrentUsername;
 				if (authorization == null)
 				{
 					throw new AuthorizationException();
@@ -221,7 +223,7 @@ namespace Calvanix.LANNORIA.Mobile.Services
 		{
 			var requestMessage = new HttpRequestMessageBuilder()
 			.Method(HttpMethod.Get)
-			.Uri(BaseAddress + "/external/sendnewpassword?login=" + username);
+			.Uri(BaseAddress + "/external/sendnewpassword?login=" + Uri.EscapeDataString(username));
 
 			HttpResponseMessage response = await SendAsync(requestMessage, cancellationToken);
 			if (!response.IsSuccessStatusCode)
@@ -434,6 +436,10 @@ namespace Calvanix.LANNORIA.Mobile.Services
 			{
 				LogHelper.E(TAG, "Error: " + _stringResources.GeneralServerErrorWarning + "\n" + e.ToString());
 				throw new NetworkConnectionException(_stringResources.GeneralServerErrorWarning, e);
+			}
+			catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+			{
+				throw;
 			}
 			catch (Exception e)
 			{
