@@ -140,16 +140,18 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             }
             else
             {
+                var previousItems = _adapter.Items;
                 var previousItemCount = _adapter.ItemCount;
 
                 _adapter.Items = events;
 
                 var nextItemCount = _adapter.ItemCount;
 
-                // A longer list is treated as a page appended by LoadMoreAsync, so only the new
-                // tail is announced. For example, going from 20 to 30 items inserts 10 at position
-                // 20. A shrink or equal count, as after a refresh, redraws everything.
-                if (previousItemCount < nextItemCount)
+                // A longer list that starts with the shown items is a page appended by
+                // LoadMoreAsync, so only the new tail is announced. For example, going from 20 to
+                // 30 items inserts 10 at position 20. Any other list, as after a refresh or a
+                // change of day, redraws everything.
+                if (previousItemCount < nextItemCount && events.Take(previousItemCount).SequenceEqual(previousItems))
                 {
                     _adapter.NotifyItemRangeInserted(previousItemCount, nextItemCount - previousItemCount);
                 }

@@ -903,6 +903,26 @@ namespace AndroidX.RecyclerView.Widget
             }
         }
 
+        /// <summary>Makes and binds holders for the inserted positions only; the rows already shown keep what they were bound to, as on Android.</summary>
+        internal void InsertRange(int positionStart, int itemCount)
+        {
+            if (layoutScheduled || adapter == null || layout == null || positionStart > holders.Count)
+            {
+                ScheduleLayout();
+                return;
+            }
+            for (var position = positionStart; position < positionStart + itemCount; position++)
+            {
+                var holder = adapter.OnCreateViewHolder(this, 0);
+                holders.Insert(position, holder);
+                AddView(holder.ItemView, position, holder.ItemView.LayoutParameters ?? new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent));
+            }
+            for (var position = 0; position < holders.Count; position++)
+                holders[position].Position = position;
+            for (var position = positionStart; position < positionStart + itemCount; position++)
+                adapter.OnBindViewHolder(holders[position], position);
+        }
+
         public virtual int GetChildLayoutPosition(View child) => holders.FirstOrDefault(h => h.ItemView == child)?.Position ?? NoPosition;
         public virtual int GetChildAdapterPosition(View child) => GetChildLayoutPosition(child);
         internal ViewHolder HolderAt(int position) => position >= 0 && position < holders.Count ? holders[position] : null;
@@ -919,7 +939,7 @@ namespace AndroidX.RecyclerView.Widget
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
 
             public void NotifyDataSetChanged() { foreach (var r in Attached) r.ScheduleLayout(); }
-            public void NotifyItemRangeInserted(int positionStart, int itemCount) => NotifyDataSetChanged();
+            public void NotifyItemRangeInserted(int positionStart, int itemCount) { foreach (var r in Attached) r.InsertRange(positionStart, itemCount); }
         }
 
         public abstract class ViewHolder : Java.Lang.Object

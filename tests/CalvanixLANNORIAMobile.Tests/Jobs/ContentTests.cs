@@ -120,6 +120,17 @@ namespace CalvanixLANNORIAMobile.Tests.Jobs
         }
 
         [Fact]
+        public void ClearingTheChosenDayListsEveryEventFromTodayInOrder()
+        {
+            Phone.Start();
+            Phone.Do("menu menu_common_about", "tap eventsLayout", "tap select_date_layout", "date " + DateTime.Today.AddDays(2).ToString("yyyy-MM-dd"), "dialog OK");
+
+            var cleared = Phone.Do("tap cancel_date_button");
+
+            Assert.Equal(new[] { "Фестиваль вина", "Концерт органной музыки", "Парад яхт", "Ярмарка ремёсел" }, Texts(cleared, "titleTextView"));
+        }
+
+        [Fact]
         public void FaqShowsCategoriesThenQuestionsThenTheAnswerAndLeadsToTheFeedbackForm()
         {
             Phone.Start();
