@@ -173,6 +173,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
                     // The accounts screen replaces this fragment rather than being added on top of
                     // it, which is different from the other navigation targets.
+                    _toolbar_title_layout.Click -= NavigationButtonAccounts_Click;
                     _toolbar_title_layout.Click += NavigationButtonAccounts_Click;
                     _toolbar_title_layout.Clickable = true;
                     _toolbar_title_arrow_down.Visibility = ViewStates.Visible;
@@ -196,6 +197,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                         {
                             _promotionButtonText0.Text = promoteButtons.ElementAt(0).Metadata.Label;
                             _promotionButtonLayout0.Visibility = ViewStates.Visible;
+                            _promotionButtonLayout0.Click -= PromoteButtom0_Click;
                             _promotionButtonLayout0.Click += PromoteButtom0_Click;
                         }
 
@@ -203,6 +205,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                         {
                             _promotionButtonText1.Text = promoteButtons.ElementAt(1).Metadata.Label;
                             _promotionButtonLayout1.Visibility = ViewStates.Visible;
+                            _promotionButtonLayout1.Click -= PromoteButtom1_Click;
                             _promotionButtonLayout1.Click += PromoteButtom1_Click;
                         }
 
@@ -210,6 +213,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                         {
                             _promotionButtonText2.Text = promoteButtons.ElementAt(2).Metadata.Label;
                             _promotionButtonLayout2.Visibility = ViewStates.Visible;
+                            _promotionButtonLayout2.Click -= PromoteButtom2_Click;
                             _promotionButtonLayout2.Click += PromoteButtom2_Click;
                         }
 
@@ -333,7 +337,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 // list opens nothing.
                 if (resourceBalancesConversions.Where(c => c.Metadata.Enabled == 1).Count() > 0)
                 {
-                    ShowDialogConvertionUnit(Activity.GetString(Resource.String.conversion_trafficToMinutes), resourceBalancesConversions);
+                    ShowDialogConvertionUnit(Activity.GetString(Resource.String.conversion_minutesToTraffic), resourceBalancesConversions);
                 }
             }
         }
@@ -360,7 +364,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             {
                 if (resourceBalancesConversions.Where(c => c.Metadata.Enabled == 1).Count() > 0)
                 {
-                    ShowDialogConvertionUnit(Activity.GetString(Resource.String.conversion_minutesToTraffic), resourceBalancesConversions);
+                    ShowDialogConvertionUnit(Activity.GetString(Resource.String.conversion_trafficToMinutes), resourceBalancesConversions);
                 }
             }
         }
@@ -506,6 +510,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             catch (Exception ex) when (ex.IsUnauthorized())
             {
                 Router.RestartActivity();
+            }
+            catch (ApiException ex)
+            {
+                DialogBuilder.ShowDialogOneButtonOK(Activity.GetString(Resource.String.error_with_sending_datat), ex.GetDeserializedContentOrDefault<Failure>()?.Reason, Activity.GetString(Resource.String.close), null);
             }
             catch
             {
@@ -676,7 +684,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             if (user.PrepaidPackages.AreMissing())
             {
-                _indicatorsPlaceholder.Visibility = ViewStates.Gone;
+                _indicatorsPlaceholder.Visibility = ViewStates.Visible;
             }
             else
             {
