@@ -281,7 +281,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
             // position and phone number so that tapping the row opens that account.
             Intent fillInIntent = new Intent();
             fillInIntent.PutExtra(AppWidgetLarge.ITEM_POSITION, position);
-            fillInIntent.PutExtra(AppWidgetLarge.ITEM_USERNAME, profile.TelephoneNumber);
+            fillInIntent.PutExtra(AppWidgetLarge.ITEM_USERNAME, profile?.TelephoneNumber);
             rowView.SetOnClickFillInIntent(Resource.Id.layout_profile, fillInIntent);
 
             return rowView;
