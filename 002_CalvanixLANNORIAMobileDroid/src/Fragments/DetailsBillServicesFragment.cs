@@ -42,11 +42,11 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             var layout = inflater.Inflate(Resource.Layout.fragment_detailservices_bill, container, false);
     
-            // Title is the name of the selected category; Find returns null if no category
-            // matches, and .NameCategory then throws.
+            // Title is the name of the selected category; if no category matches, the title is
+            // left as the layout declares it.
             SetSupportActionBar(
                 layout,
-                ViewModel?.DetailsBillData?.DetailsCategoryList.Find(x => x.IdCategory == ViewModel.CurrentCategoryId).NameCategory);
+                ViewModel?.DetailsBillData?.DetailsCategoryList?.Find(x => x.IdCategory == ViewModel.CurrentCategoryId)?.NameCategory);
 
             var mainView = layout.FindViewById(Resource.Id.scrollView);
             // Content stays hidden until data arrives, so a blank or stale list is not shown while
