@@ -12,6 +12,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
     /// </summary>
     public class LandmarkFragment : ArticleFragment<LandmarkViewModel, Landmark>
     {
+        private EventHandler _sourceClick;
+
         public LandmarkFragment() : base(Resource.String.landmark)
         {
 
@@ -36,11 +38,13 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 _sourceTextView.Text = "Источник: " + landmark.Metadata.SourceLink;
                 // The handler is attached only for absolute, well-formed URIs; any other source
                 // text is shown but does nothing when tapped.
+                _sourceTextView.Click -= _sourceClick;
                 if (Uri.IsWellFormedUriString(landmark.Metadata.SourceLink, UriKind.Absolute))
                 {
-                    // Each SetItem call adds another handler, so several refreshes of the same
-                    // view open the link once per call.
-                    _sourceTextView.Click += (s, e) => Open(landmark.Metadata.SourceLink);
+                    // The handler of an earlier SetItem call was removed above, so a tap opens
+                    // only the current link, once.
+                    _sourceClick = (s, e) => Open(landmark.Metadata.SourceLink);
+                    _sourceTextView.Click += _sourceClick;
                 }
                 _sourceTextView.Visibility = Android.Views.ViewStates.Visible;
             }

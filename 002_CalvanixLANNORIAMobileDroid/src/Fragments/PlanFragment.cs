@@ -371,7 +371,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                     _planView.ChangeCriteriaButton.SetText(Resource.String.plan_state_criteria_current);
 
                     DialogBuilder.ShowDialogOneButtonOK(Activity.GetString(Resource.String.message_success_criteria),
-                        result.FirstOrDefault(x => x.ResultCode == 0)?.ResultMessage ?? Activity.GetString(
+                        result?.FirstOrDefault(x => x.ResultCode == 0)?.ResultMessage ?? Activity.GetString(
                             Resource.String.msg_change_tariff_criteria_on_activating),
                         Activity.GetString(Resource.String.action_OK),
                         async (sender, args) => { await RefreshCurrentPlanAsync(); });
