@@ -11,6 +11,7 @@ using ReactiveUI;
 using System.Collections.Generic;
 using System;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using Calvanix.LANNORIA.Mobile.Extensions;
 using Calvanix.LANNORIA.Mobile.Helpers;
 using Calvanix.LANNORIA.Mobile.Models;
@@ -102,10 +103,11 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             // Two-way binding, so clearing or editing the text field changes EditAccountName,
             // which the done button saves.
-            this.Bind(ViewModel, vm => vm.EditAccountName, v => v.AccountName.Text);
+            var accountNameBinding = this.Bind(ViewModel, vm => vm.EditAccountName, v => v.AccountName.Text);
             Subscriptions = new List<IDisposable>
             {
-                ViewModel.WhenAnyValue(x => x.Accounts).Subscribe(accounts => { accountLayout.Visibility = ViewStates.Visible;}),
+                accountNameBinding,
+                ViewModel.WhenAnyValue(x => x.Accounts).Skip(1).Subscribe(accounts => { accountLayout.Visibility = ViewStates.Visible;}),
                 ViewModel.SubscribeOnRefresh(progressBar),
                 ViewModel.SubscribeOnExceptionThrown(exceptionView, () => accountLayout.Visibility)
             };

@@ -57,20 +57,24 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             UpdatePasswordButton = view.FindViewById<AppCompatButton>(Resource.Id.settings_update_password_button);
 
             // Bindings
-            this.Bind(ViewModel, vm => vm.PhoneNumber, v => v.PhoneNumberTextView.Text);
+            var phoneNumberBinding = this.Bind(ViewModel, vm => vm.PhoneNumber, v => v.PhoneNumberTextView.Text);
             // Two-way bindings, so typed passwords and the switch state reach the view model
             // without any extra event handlers.
-            this.Bind(ViewModel, vm => vm.RememberUser, v => v.AutomaticLoginSwitch.Checked);
-            this.Bind(ViewModel, vm => vm.CurrentPassword, v => v.CurrentPasswordInput.Text);
-            this.Bind(ViewModel, vm => vm.NewPassword, v => v.NewPasswordInput.Text);
+            var rememberUserBinding = this.Bind(ViewModel, vm => vm.RememberUser, v => v.AutomaticLoginSwitch.Checked);
+            var currentPasswordBinding = this.Bind(ViewModel, vm => vm.CurrentPassword, v => v.CurrentPasswordInput.Text);
+            var newPasswordBinding = this.Bind(ViewModel, vm => vm.NewPassword, v => v.NewPasswordInput.Text);
             // Validation messages from the view model show up as the error text under each input
             // layout.
             this.BindError(vm => vm.CurrentPasswordValidationMessage, CurrentPasswordInputLayout);
             this.BindError(vm => vm.NewPasswordValidationMessage, NewPasswordInputLayout);
-            // Only the exception subscription is tracked here; the bindings above are not added to
-            // this list.
+            // The bindings above are tracked with the exception subscription, so they are disposed
+            // with it.
             Subscriptions = new List<IDisposable>
             {
+                phoneNumberBinding,
+                rememberUserBinding,
+                currentPasswordBinding,
+                newPasswordBinding,
                 ViewModel.SubscribeOnExceptionThrown()
             };
 
