@@ -99,6 +99,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
 
             ViewModel.ExceptionThrown = null;
 
+            _cancellationTokenSource?.Cancel();
             Unsubscribe();
         }
 
@@ -117,9 +118,12 @@ namespace Calvanix.LANNORIA.Mobile.Droid
                 _widgetActivityHost = extra.GetString(EXTRA_VALUE_ACTIVITY_HOST);
             }
             // An id of 0 means the launcher gave no widget id. Finish only schedules closing, so
-            // the rest of OnCreate still runs with id 0.
+            // OnCreate returns at once.
             if (_widgetId == 0)
+            {
                 Finish();
+                return;
+            }
 
             resultValue = new Intent();
             resultValue.PutExtra("appWidgetId", _widgetId);
@@ -129,14 +133,19 @@ namespace Calvanix.LANNORIA.Mobile.Droid
             this.SetResult(Result.Canceled, resultValue);
 
             var auth = Settings.Authorization;
-            // Without a signed-in user there are no accounts to list. As above, Finish does not
-            // stop the code that follows.
+            // Without a signed-in user there are no accounts to list. Finish does not stop the
+            // code that follows.
             if (auth is null || auth.Username.IsMissing())
                 Finish();
 
             // The account list is loaded before the stored number is read, so the Accounts
             // subscription made in Init sees the current selection.
             await RefreshAsync();
+
+            // A screen closed during the load makes no subscriptions, since OnDestroy has already
+            // released them.
+            if (IsDestroyed)
+                return;
 
             // The host extra picks which widget type's settings keys to use. A missing or unknown
             // host falls back to the large widget's keys.
