@@ -11,6 +11,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
     /// </summary>
     public class EventFragment : ArticleFragment<EventViewModel, Event>
     {
+        private System.EventHandler _sourceClick;
+
         public EventFragment() : base(Resource.String.event_fragment)
         {
 
@@ -28,9 +30,11 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             _briefDescriptionTextView.Text = @event.Metadata.Place;
             if (@event.Metadata.SourceUrl.IsPresent())
             {
-                // Like the landmark screen, this handler is added on every SetItem call and is
-                // never removed.
-                _clickableSourceTextView.Click += (s, e) => Router.Open(@event.Metadata.SourceUrl);
+                // Like the landmark screen, the handler of an earlier SetItem call is removed
+                // first, so a tap opens only the current link, once.
+                _clickableSourceTextView.Click -= _sourceClick;
+                _sourceClick = (s, e) => Router.Open(@event.Metadata.SourceUrl);
+                _clickableSourceTextView.Click += _sourceClick;
                 _clickableSourceTextView.Visibility = Android.Views.ViewStates.Visible;
             }
         }

@@ -13,6 +13,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
     public class NewsArticleFragment<TViewModel> : ArticleFragment<TViewModel, Article>
         where TViewModel : ItemViewModel<Article>, new()
     {
+        private System.EventHandler _sourceClick;
+
         public NewsArticleFragment(int fragmentTitleResourceId) : base(fragmentTitleResourceId)
         {
 
@@ -38,9 +40,11 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             
             if (article.Metadata.SourceLink.IsPresent())
             {
-                // The handler is added on every SetItem, so repeated updates stack up handlers;
-                // the link opens through the router.
-                _clickableSourceTextView.Click += (s, e) => Router.Open(article.Metadata.SourceLink);
+                // The handler of an earlier SetItem call is removed first, so repeated updates
+                // keep one; the link opens through the router.
+                _clickableSourceTextView.Click -= _sourceClick;
+                _sourceClick = (s, e) => Router.Open(article.Metadata.SourceLink);
+                _clickableSourceTextView.Click += _sourceClick;
                 _clickableSourceTextView.Visibility = Android.Views.ViewStates.Visible;
             }
         }
