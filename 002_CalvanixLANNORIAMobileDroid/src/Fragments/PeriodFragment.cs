@@ -33,6 +33,14 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
         private readonly ILinkService _linkService = ServiceLocator.Instance.Get<ILinkService>();
 
+        /// <summary>
+        /// Used by the system when it recreates the fragment; the list and callback are gone then,
+        /// so the picker shows no periods.
+        /// </summary>
+        public PeriodFragment() : this(default, new List<DateTime>(), null)
+        {
+        }
+
         public PeriodFragment(DateTime selection, List<DateTime> items, EventHandler<EventArgs<DateTime>> eventHandler)
         {
             _selection = selection;
