@@ -65,8 +65,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // true.
             ViewModel.EditUsername = Arguments.GetString("account", ViewModel.MainUsername);
 
-            // This runs as async void, so the view may be created before the refresh finishes; the
-            // Accounts subscription shows the layout once data arrives.
+            // This runs as async void, so the refresh may end before or after the view is created;
+            // the Accounts subscription shows the layout once data arrives.
             await RefreshAsync();
         }
 
@@ -107,7 +107,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             Subscriptions = new List<IDisposable>
             {
                 accountNameBinding,
-                ViewModel.WhenAnyValue(x => x.Accounts).Skip(1).Subscribe(accounts => { accountLayout.Visibility = ViewStates.Visible;}),
+                // The stored list is skipped only while the first load runs or after it failed.
+                ViewModel.WhenAnyValue(x => x.Accounts).Skip(ViewModel.IsRefreshing || ViewModel.ExceptionThrown.IsPresent() ? 1 : 0).Subscribe(accounts => { accountLayout.Visibility = ViewStates.Visible;}),
                 ViewModel.SubscribeOnRefresh(progressBar),
                 ViewModel.SubscribeOnExceptionThrown(exceptionView, () => accountLayout.Visibility)
             };
