@@ -31,7 +31,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
         /// <summary>
         /// Flattens the categories back into one sequence; null until the first load succeeds.
         /// </summary>
-        public IEnumerable<Content<Service>> AllServices => AllServicesByCategory?.SelectMany(x => (IEnumerable<Content<Service>>) x);
+        public IEnumerable<Content<Service>> AllServices => AllServicesByCategory?.SelectMany(x => x);
 
         public async Task RefreshAsync(CancellationToken cancellationToken = default)
         {
