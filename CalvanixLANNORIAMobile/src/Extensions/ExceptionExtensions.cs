@@ -19,9 +19,9 @@ namespace Calvanix.LANNORIA.Mobile.Extensions
                 return true;
             }
 
-            if (exception is ApiException apiException2)
+            if (exception is ApiException apiException)
             {
-                return apiException2.IsUnauthorized();
+                return apiException.IsUnauthorized();
             }
 
             if (exception is AuthorizationException)
