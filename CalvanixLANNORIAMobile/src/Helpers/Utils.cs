@@ -18,12 +18,10 @@ namespace Calvanix.LANNORIA.Mobile.Helpers
         {
             try
             {
-                var tmpRequest = request;
-
                 return "REQUEST:\n"
-                    + (tmpRequest?.ToString() ?? "null")
+                    + (request?.ToString() ?? "null")
                     + "\nContent:\n"
-                    + (tmpRequest?.Content?.ReadAsStringAsync()?.Result ?? "null");
+                    + (request?.Content?.ReadAsStringAsync()?.Result ?? "null");
             }
             catch (Exception e)
             {
@@ -35,14 +33,13 @@ namespace Calvanix.LANNORIA.Mobile.Helpers
         {
             try
             {
-                var tmpResponse = response;
-                var responseContent = tmpResponse?.Content?.ReadAsStringAsync()?.Result;
+                var responseContent = response?.Content?.ReadAsStringAsync()?.Result;
                 // Non-JSON or empty content makes Parse throw, which drops to the fallback that
                 // prints the raw content unformatted.
                 var jsonObject = JToken.Parse(responseContent);
 
                 return $"RESPONSE for request: {request?.RequestUri?.ToString() ?? "null"}\n"
-                    + (tmpResponse?.ToString() ?? "null")
+                    + (response?.ToString() ?? "null")
                     + "\nContent:\n"
                     + (jsonObject?.ToString(Formatting.Indented) ?? "null");
             }
