@@ -150,9 +150,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
         {
             // There is no try/catch here, unlike in RefreshAsync. Every failure, including
             // authorization errors, reaches the caller.
-            var actionResults = await _accountService.ChangeCriteriaAsync(Username, listCriteria, cancellationToken);
-
-            return actionResults;
+            return await _accountService.ChangeCriteriaAsync(Username, listCriteria, cancellationToken);
         }
     }
 
@@ -316,9 +314,7 @@ namespace Calvanix.LANNORIA.Mobile.ViewModels
         public async Task<List<ActionResult>> ChangeCriteriaAsync(Dictionary<int, int> listCriteria, CancellationToken cancellationToken = default)
         {
             // Failures are not caught here; they propagate to the caller as they are.
-            var actionResults = await _accountService.ChangeCriteriaAsync(Username, listCriteria, cancellationToken);
-
-            return actionResults;
+            return await _accountService.ChangeCriteriaAsync(Username, listCriteria, cancellationToken);
         }
     }
 }
