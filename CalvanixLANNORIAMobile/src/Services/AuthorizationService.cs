@@ -282,8 +282,7 @@ namespace Calvanix.LANNORIA.Mobile.Services
 			DateTimeOffset tokensIssuedAt = DateTimeOffset.Now;
 			HttpResponseMessage response = await SendAsync(requestMessage, cancellationToken);
 			await EnsureSuccessStatusCodeAsync(response);
-			var auth = await Models.AuthorizationService.Authorization.CreateAsync(username, tokensIssuedAt, response, _jsonSerializerSettings);
-			return auth;
+			return await Models.AuthorizationService.Authorization.CreateAsync(username, tokensIssuedAt, response, _jsonSerializerSettings);
 		}
 		
 		private async Task<Models.AuthorizationService.Authorization> RefreshTokensAsync(Models.AuthorizationService.Authorization authorization, CancellationToken cancellationToken = default(CancellationToken))
@@ -377,12 +376,10 @@ namespace Calvanix.LANNORIA.Mobile.Services
 			HttpResponseMessage response = await RequestHandler.MakeRequestAsync(requestMessage, AuthenticationType.Bearer, cancellationToken);
 			
 			string content = await response.Content.ReadAsStringAsync();
-			T result = JsonConvert.DeserializeObject<T>(content,new JsonSerializerSettings()
+			return JsonConvert.DeserializeObject<T>(content,new JsonSerializerSettings()
 			{
 				Converters = { new DoubleJsonConverter()}
 			});
-			
-			return result;
 		}
 
 		private async Task<T> PostAsync<T>(Uri uri, object obj, CancellationToken cancellationToken = default(CancellationToken))
@@ -397,12 +394,10 @@ namespace Calvanix.LANNORIA.Mobile.Services
 			// Only the status line and headers are logged; the content is read on the next line.
 			LogHelper.D(TAG, "response = " + response.ToString());
 			string content = await response.Content.ReadAsStringAsync();
-			T result = JsonConvert.DeserializeObject<T>(content,new JsonSerializerSettings()
+			return JsonConvert.DeserializeObject<T>(content,new JsonSerializerSettings()
 			{
 				Converters = { new DoubleJsonConverter()}
 			});
-			
-			return result;
 		}
 		
 		
