@@ -352,12 +352,12 @@ namespace Calvanix.LANNORIA.Mobile.Services
 		public async Task<Models.MiddleApi.AccountService.ResponseResult> DeleteAccount(string AccountPhone, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			var requestUri = new Uri(BaseAddress + "/api/v1.0/bundle/delete-bundle-account");
-			Models.MiddleApi.AccountService.RequestDeleteAccount requestBundleAccountName = new Models.MiddleApi.AccountService.RequestDeleteAccount
+			Models.MiddleApi.AccountService.RequestDeleteAccount requestDeleteAccount = new Models.MiddleApi.AccountService.RequestDeleteAccount
 			{
 				MsisdnMain = Helpers.Settings.Authorization?.Username,
 				MsisdnAdditional = AccountPhone,
 			};
-			return await PostAsync<Models.MiddleApi.AccountService.ResponseResult>(requestUri, requestBundleAccountName, cancellationToken);
+			return await PostAsync<Models.MiddleApi.AccountService.ResponseResult>(requestUri, requestDeleteAccount, cancellationToken);
 		}
 
 		#endregion
