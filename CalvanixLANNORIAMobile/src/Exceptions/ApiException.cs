@@ -60,7 +60,7 @@ namespace Calvanix.LANNORIA.Mobile.Exceptions
             {
                 try
                 {
-                    exception.Content = await response.Content.ReadAsStringAsync().ConfigureAwait(false); ;
+                    exception.Content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     // The response content is disposed after reading, so it cannot be read again
                     // later.
                     response.Content.Dispose();
