@@ -282,8 +282,7 @@ namespace Calvanix.LANNORIA.Mobile.Services
 			DateTimeOffset tokensIssuedAt = DateTimeOffset.Now;
 			HttpResponseMessage response = await SendAsync(requestMessage, cancellationToken);
 			await EnsureSuccessStatusCodeAsync(response);
-			var auth = await Models.AuthorizationService.Authorization.CreateAsync(username, tokensIssuedAt, response, _jsonSerializerSettings);
-			return auth;
+			return await Models.AuthorizationService.Authorization.CreateAsync(username, tokensIssuedAt, response, _jsonSerializerSettings);
 		}
 		
 		private async Task<Models.AuthorizationService.Authorization> RefreshTokensAsync(Models.AuthorizationService.Authorization authorization, CancellationToken cancellationToken = default(CancellationToken))
@@ -353,12 +352,12 @@ namespace Calvanix.LANNORIA.Mobile.Services
 		public async Task<Models.MiddleApi.AccountService.ResponseResult> DeleteAccount(string AccountPhone, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			var requestUri = new Uri(BaseAddress + "/api/v1.0/bundle/delete-bundle-account");
-			Models.MiddleApi.AccountService.RequestDeleteAccount requestBundleAccountName = new Models.MiddleApi.AccountService.RequestDeleteAccount
+			Models.MiddleApi.AccountService.RequestDeleteAccount requestDeleteAccount = new Models.MiddleApi.AccountService.RequestDeleteAccount
 			{
 				MsisdnMain = Helpers.Settings.Authorization?.Username,
 				MsisdnAdditional = AccountPhone,
 			};
-			return await PostAsync<Models.MiddleApi.AccountService.ResponseResult>(requestUri, requestBundleAccountName, cancellationToken);
+			return await PostAsync<Models.MiddleApi.AccountService.ResponseResult>(requestUri, requestDeleteAccount, cancellationToken);
 		}
 
 		#endregion
@@ -377,12 +376,10 @@ namespace Calvanix.LANNORIA.Mobile.Services
 			HttpResponseMessage response = await RequestHandler.MakeRequestAsync(requestMessage, AuthenticationType.Bearer, cancellationToken);
 			
 			string content = await response.Content.ReadAsStringAsync();
-			T result = JsonConvert.DeserializeObject<T>(content,new JsonSerializerSettings()
+			return JsonConvert.DeserializeObject<T>(content,new JsonSerializerSettings()
 			{
 				Converters = { new DoubleJsonConverter()}
 			});
-			
-			return result;
 		}
 
 		private async Task<T> PostAsync<T>(Uri uri, object obj, CancellationToken cancellationToken = default(CancellationToken))
@@ -397,12 +394,10 @@ namespace Calvanix.LANNORIA.Mobile.Services
 			// Only the status line and headers are logged; the content is read on the next line.
 			LogHelper.D(TAG, "response = " + response.ToString());
 			string content = await response.Content.ReadAsStringAsync();
-			T result = JsonConvert.DeserializeObject<T>(content,new JsonSerializerSettings()
+			return JsonConvert.DeserializeObject<T>(content,new JsonSerializerSettings()
 			{
 				Converters = { new DoubleJsonConverter()}
 			});
-			
-			return result;
 		}
 		
 		
