@@ -166,7 +166,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             Router.Add(new EventFragment
             {
-                Arguments = (Bundle)new BundleBuilder()
+                Arguments = new BundleBuilder()
                                 .PutLong("id", e.Value),
 
                 ViewModel = new EventViewModel { InnerViewModel = ViewModel }

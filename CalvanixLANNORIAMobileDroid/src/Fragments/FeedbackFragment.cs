@@ -93,7 +93,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // uses 1 and bug reports use 2, and the form must read the same key and values.
             this.Add<FeedbackFormFragment>
             (
-                (Bundle)new BundleBuilder()
+                new BundleBuilder()
                     .PutInt("theme", 1)
             );
         }
@@ -103,7 +103,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             this.Add<FeedbackFormFragment>
             (
-                (Bundle)new BundleBuilder()
+                new BundleBuilder()
                     .PutInt("theme", 2)
             );
         }

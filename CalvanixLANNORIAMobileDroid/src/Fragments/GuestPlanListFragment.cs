@@ -67,7 +67,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // loaded plans.
             Router.Add(new GuestPlanFragment
             {
-                Arguments = (Bundle)new BundleBuilder().PutLong("id", e.Value),
+                Arguments = new BundleBuilder().PutLong("id", e.Value),
                 ViewModel = new GuestPlanViewModel { InnerViewModel = ViewModel }
             });
         }

@@ -103,7 +103,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                     // loaded and picks its category without a new request.
                     Router.Add(new SupportFragment
                     {
-                        Arguments = (Bundle)new BundleBuilder().PutString("categoryId", e.Value),
+                        Arguments = new BundleBuilder().PutString("categoryId", e.Value),
                         ViewModel = ViewModel
                     });
                 };
@@ -116,7 +116,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 {
                     Router.Add(new QuestionFragment
                     {
-                        Arguments = (Bundle)new BundleBuilder().PutLong("id", e.Value),
+                        Arguments = new BundleBuilder().PutLong("id", e.Value),
                         ViewModel = new QuestionViewModel { InnerViewModel = ViewModel }
                     });
                 };

@@ -155,7 +155,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // tapped plan's id as a long argument.
             Router.Add(new UserPlanFragment
             {
-                Arguments = (Bundle)new BundleBuilder()
+                Arguments = new BundleBuilder()
                                 .PutLong("id", e.Value),
                 ViewModel = new UserPlanViewModel
                 {
