@@ -198,7 +198,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                     LogHelper.D(TAG, "Permission was NOT granted.");
                     new SnackbarBuilder()
                         .SetText("Для установки изображения нужен доступ к фото")
-                        .SetDuration((int) BaseTransientBottomBar.LengthLong)
+                        .SetDuration(BaseTransientBottomBar.LengthLong)
                         .Show();
                 }
             }

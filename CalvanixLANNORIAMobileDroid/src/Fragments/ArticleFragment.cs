@@ -46,7 +46,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             // Looks the item up in the list view model already loaded, so a complete entry is
             // shown without a network call.
-            var currentItem = ((ItemViewModel<TModel>)ViewModel)?
+            var currentItem = ViewModel?
                 .InnerViewModel?
                 .Items?
                 .FirstOrDefault(x => x.Id == itemId);
@@ -54,13 +54,13 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // from the list falls through to RefreshItemAsync.
             if (currentItem.IsComplete())
             {
-                ((ItemViewModel<TModel>)ViewModel).Item = currentItem;
+                ViewModel.Item = currentItem;
             }
             else
             {
                 // async void: OnCreate returns before the fetch finishes, so the view is built
                 // first and fills in later through the Item subscription.
-                await ((ItemViewModel<TModel>)ViewModel).RefreshItemAsync(itemId);
+                await ViewModel.RefreshItemAsync(itemId);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             var messageView = view
                 .FindViewById<RecoverableExceptionView>(Resource.Id.article_exception_message_view)
                 .WithAsyncRetryAction(async () => {
-                    await ((ItemViewModel<TModel>)ViewModel)
+                    await ViewModel
                         .RefreshItemAsync(Arguments.GetLong("id"));
                 });
             var articleLayout = view.FindViewById<LinearLayout>(Resource.Id.article_layout);
