@@ -5,6 +5,7 @@ using Android.Widget;
 using AndroidX.CardView.Widget;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Interfaces;
+using Calvanix.LANNORIA.Mobile.Models.MiddleApi.FeedbackService;
 using ServiceLocator = Calvanix.LANNORIA.Mobile.Helpers.ServiceLocator;
 
 namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
@@ -82,7 +83,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 		private void FeedbackCardView_Click(object sender, EventArgs e)
 		{
 			// The feedback form opens with theme 3 already chosen.
-			this.Add<FeedbackFormFragment>(new BundleBuilder().PutInt("theme", 3));
+			this.Add<FeedbackFormFragment>(new BundleBuilder().PutInt("theme", (int)Theme.Review));
 		}
 	}
 }

@@ -6,6 +6,7 @@ using ReactiveUI;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Extensions;
+using Calvanix.LANNORIA.Mobile.Models.MiddleApi.FeedbackService;
 using Calvanix.LANNORIA.Mobile.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -94,7 +95,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             this.Add<FeedbackFormFragment>
             (
                 new BundleBuilder()
-                    .PutInt("theme", 1)
+                    .PutInt("theme", (int)Theme.Outage)
             );
         }
 
@@ -104,7 +105,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             this.Add<FeedbackFormFragment>
             (
                 new BundleBuilder()
-                    .PutInt("theme", 2)
+                    .PutInt("theme", (int)Theme.Bug)
             );
         }
 

@@ -717,7 +717,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // wrap_content height, which are the raw -1 and -2 values.
             if (packagesCircular.ArePresent() && packagesCircular.Count >= 3)
             {
-                _circularIndicatorsRecyclerView.Measure(-1, -2);
+                _circularIndicatorsRecyclerView.Measure(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             }
 
             if (resourceBalancesCircularData.ArePresent())
@@ -733,7 +733,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             if (resourceBalancesCircularData.ArePresent() && resourceBalancesCircularData.Count >= 3)
             {
-                _circularRBIndicatorsRecyclerView.Measure(-1, -2);
+                _circularRBIndicatorsRecyclerView.Measure(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             }
 
 

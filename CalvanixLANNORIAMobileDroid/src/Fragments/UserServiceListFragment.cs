@@ -2,6 +2,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.ViewPager.Widget;
+using Google.Android.Material.Snackbar;
 using Google.Android.Material.Tabs;
 using ProgressBar = Android.Widget.ProgressBar;
 using ReactiveUI;
@@ -73,7 +74,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 					else if (ViewModel.AllServicesByCategory == null)
 						_serviceCategoryListView?.ExceptionView?.SetMessage(exceptionThrown);
 					else
-						new SnackbarBuilder().SetText(exceptionThrown).SetDuration(0).Show();
+						new SnackbarBuilder().SetText(exceptionThrown).SetDuration(Snackbar.LengthLong).Show();
 				})
 			};
 
