@@ -438,22 +438,22 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             View view = LayoutInflater.From(Activity).Inflate(Resource.Layout.dialog_conversion_unit, null);
             view.FindViewById<TextView>(Resource.Id.tvTitle)!.Text = title;
-            AndroidX.AppCompat.Widget.AppCompatButton btnConversationUnit1 = view.FindViewById<AndroidX.AppCompat.Widget.AppCompatButton>(Resource.Id.btn_conversation_unit1)!;
-            btnConversationUnit1.Visibility = ViewStates.Gone;
-            AndroidX.AppCompat.Widget.AppCompatButton btnConversationUnit2 = view.FindViewById<AndroidX.AppCompat.Widget.AppCompatButton>(Resource.Id.btn_conversation_unit2)!;
-            btnConversationUnit2.Visibility = ViewStates.Gone;
+            AndroidX.AppCompat.Widget.AppCompatButton btnConversionUnit1 = view.FindViewById<AndroidX.AppCompat.Widget.AppCompatButton>(Resource.Id.btn_conversation_unit1)!;
+            btnConversionUnit1.Visibility = ViewStates.Gone;
+            AndroidX.AppCompat.Widget.AppCompatButton btnConversionUnit2 = view.FindViewById<AndroidX.AppCompat.Widget.AppCompatButton>(Resource.Id.btn_conversation_unit2)!;
+            btnConversionUnit2.Visibility = ViewStates.Gone;
             AndroidX.AppCompat.Widget.AppCompatButton btnCanceled = view.FindViewById<AndroidX.AppCompat.Widget.AppCompatButton>(Resource.Id.btnCanceled);
 
 
             if (resourceBalancesConversions.ElementAtOrDefault(0) != null)
             {
-                btnConversationUnit1.Text = resourceBalancesConversions[0].Metadata.TextValue;
-                btnConversationUnit1.Visibility = ViewStates.Visible;
+                btnConversionUnit1.Text = resourceBalancesConversions[0].Metadata.TextValue;
+                btnConversionUnit1.Visibility = ViewStates.Visible;
             }
             if (resourceBalancesConversions.ElementAtOrDefault(1) != null)
             {
-                btnConversationUnit2.Text = resourceBalancesConversions[1].Metadata.TextValue;
-                btnConversationUnit2.Visibility = ViewStates.Visible;
+                btnConversionUnit2.Text = resourceBalancesConversions[1].Metadata.TextValue;
+                btnConversionUnit2.Visibility = ViewStates.Visible;
             }
 
             // The dialog is created before the click handlers are attached, because the handlers
@@ -471,7 +471,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 // The option's own Mode and Value are sent to the server. The dialog stays open
                 // until the request finishes, and it is dismissed whether the request succeeds or
                 // fails, because ChangeBalanceConvertAsync does not rethrow.
-                btnConversationUnit1.Click += async delegate (object? senderAlert, EventArgs args)
+                btnConversionUnit1.Click += async delegate (object? senderAlert, EventArgs args)
                 {
                     await ChangeBalanceConvertAsync(resourceBalancesConversions[0].Metadata.Mode, resourceBalancesConversions[0].Metadata.Value);
                     dialog?.Dismiss();
@@ -480,7 +480,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             if (resourceBalancesConversions.ElementAtOrDefault(1) != null)
             {
-                btnConversationUnit2.Click += async delegate (object? senderAlert, EventArgs args)
+                btnConversionUnit2.Click += async delegate (object? senderAlert, EventArgs args)
                 {
                     await ChangeBalanceConvertAsync(resourceBalancesConversions[1].Metadata.Mode, resourceBalancesConversions[1].Metadata.Value);
                     dialog?.Dismiss();
