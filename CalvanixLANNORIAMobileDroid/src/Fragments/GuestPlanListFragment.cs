@@ -33,7 +33,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 
             var progress = view.FindViewById<View>(Resource.Id.guest_plan_list_progress);
             var exceptionView = view.FindViewById<RecoverableExceptionView>(Resource.Id.guest_plan_list_exception_view).WithAsyncRetryAction(RefreshAsync);
-            var initiativeListView = view.FindViewById<PlanListView>(Resource.Id.guest_plan_list_recycler_view);
+            var planListView = view.FindViewById<PlanListView>(Resource.Id.guest_plan_list_recycler_view);
 
             Subscriptions = new List<IDisposable>
             {
@@ -41,16 +41,16 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
                 {
                     // Set runs for every Plans value, including null; the click handler is
                     // attached only when an adapter exists.
-                    initiativeListView.Set(plans);
-                    if(initiativeListView.Adapter != null)
+                    planListView.Set(plans);
+                    if(planListView.Adapter != null)
                     {
                         // The handler is attached each time Plans changes; if Set reuses the same
                         // adapter it fires once per attachment.
-                        initiativeListView.Adapter.ItemClick += Adapter_ItemClick;
+                        planListView.Adapter.ItemClick += Adapter_ItemClick;
                     }
                 }),
                 ViewModel.SubscribeOnRefresh(progress),
-                ViewModel.SubscribeOnExceptionThrown(exceptionView, () => initiativeListView.Visibility)
+                ViewModel.SubscribeOnExceptionThrown(exceptionView, () => planListView.Visibility)
             };
 
             return view;
