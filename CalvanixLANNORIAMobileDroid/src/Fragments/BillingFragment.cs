@@ -146,7 +146,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             ViewModel.EndDateTime = e.Value;
         }
 
-        private async void SubmitButton_Click(object s1, EventArgs e1)
+        private async void SubmitButton_Click(object sender, EventArgs e)
         {
             await ClickEventHandler.RunAsync(async () =>
             {

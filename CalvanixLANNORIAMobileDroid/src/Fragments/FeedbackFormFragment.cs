@@ -121,7 +121,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
 			ViewModel.Theme = Activity.GetString(themeResourceId);
 		}
 
-		private async void SubmitButton_Click(object s1, EventArgs e1)
+		private async void SubmitButton_Click(object sender, EventArgs e)
 		{
 			await ClickEventHandler.RunAsync(async () =>
 			{
