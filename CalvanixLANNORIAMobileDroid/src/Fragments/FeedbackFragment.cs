@@ -6,6 +6,7 @@ using ReactiveUI;
 using Calvanix.LANNORIA.Mobile.Droid.Extensions;
 using Calvanix.LANNORIA.Mobile.Droid.Helpers;
 using Calvanix.LANNORIA.Mobile.Extensions;
+using Calvanix.LANNORIA.Mobile.Models.MiddleApi.FeedbackService;
 using Calvanix.LANNORIA.Mobile.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -93,8 +94,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
             // uses 1 and bug reports use 2, and the form must read the same key and values.
             this.Add<FeedbackFormFragment>
             (
-                (Bundle)new BundleBuilder()
-                    .PutInt("theme", 1)
+                new BundleBuilder()
+                    .PutInt("theme", (int)Theme.Outage)
             );
         }
 
@@ -103,8 +104,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Fragments
         {
             this.Add<FeedbackFormFragment>
             (
-                (Bundle)new BundleBuilder()
-                    .PutInt("theme", 2)
+                new BundleBuilder()
+                    .PutInt("theme", (int)Theme.Bug)
             );
         }
 
