@@ -19,7 +19,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
 
         protected override Task SetupRequest(Http.HttpRequestMessage request, HttpURLConnection connection)
         {
-            if ((int)Build.VERSION.SdkInt == (int)BuildVersionCodes.Lollipop)
+            if (Build.VERSION.SdkInt == BuildVersionCodes.Lollipop)
             {
                 if (connection is HttpsURLConnection urlConnection )
                 {

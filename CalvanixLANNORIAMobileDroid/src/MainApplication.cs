@@ -113,7 +113,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
             ServiceLocator.Instance.Register<Interfaces.IStringResources, AndroidStringResources>();
 
             //Register HttpMessageHandler
-            if ((int) Build.VERSION.SdkInt > 21)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
             {
                 ServiceLocator.Instance.Register<HttpMessageHandler, AndroidClientHandler>();
             }

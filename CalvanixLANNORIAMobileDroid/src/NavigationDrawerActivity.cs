@@ -128,7 +128,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
 
                 if (currentFragment is HomeFragment || currentFragment is ProfileFragment)
                 {
-                    if ((int)Build.VERSION.SdkInt >= 21)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     {
                         FinishAfterTransition();
                     }

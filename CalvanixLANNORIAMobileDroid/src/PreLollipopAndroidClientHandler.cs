@@ -16,7 +16,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
         protected override Task SetupRequest(Http.HttpRequestMessage request, 
             HttpURLConnection connection)
         {
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 if (connection is HttpsURLConnection urlConnection)
                 {

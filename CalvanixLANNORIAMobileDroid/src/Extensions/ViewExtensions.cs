@@ -104,7 +104,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Extensions
     {
       // KitKat (API 19) and newer get hardware layers; older versions fall back to software
       // rendering.
-      var layerType = (BuildVersionCodes) (int) Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat
+      var layerType = Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat
         ? LayerType.Hardware
         : LayerType.Software;
       webView.SetLayerType(layerType, null);

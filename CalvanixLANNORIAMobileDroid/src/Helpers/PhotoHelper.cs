@@ -24,7 +24,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
         public static string GetPathFromUri(Context context, Uri uri)
         {
             // Document URIs are decoded by provider authority; other URIs by scheme.
-            if ((int) Build.VERSION.SdkInt >= 19 && DocumentsContract.IsDocumentUri(context, uri))
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat && DocumentsContract.IsDocumentUri(context, uri))
             {
                 if (isExternalStorageDocument(uri))
                 {
