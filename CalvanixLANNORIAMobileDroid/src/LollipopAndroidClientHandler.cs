@@ -36,8 +36,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid
         {
             if (!AppBuildSettings.isUseSert)
             {
-                var result = new BypassHostnameVerifier();
-                return result;
+                return new BypassHostnameVerifier();
             }
             return base.GetSSLHostnameVerifier(connection);
         }

@@ -16,38 +16,32 @@ namespace Calvanix.LANNORIA.Mobile.Droid
 
         public override Socket CreateSocket(Socket socket, string host, int port, bool autoClose)
         {
-            var sslSocket = EnableV12Ssl(factory.CreateSocket(socket, host, port, autoClose));
-            return sslSocket;
+            return EnableV12Ssl(factory.CreateSocket(socket, host, port, autoClose));
         }
 
         public override Socket CreateSocket(string host, int port)
         {
-            var sslSocket = EnableV12Ssl(factory.CreateSocket(host, port));
-            return sslSocket;
+            return EnableV12Ssl(factory.CreateSocket(host, port));
         }
 
         public override Socket CreateSocket(string host, int port, InetAddress localHost, int localPort)
         {
-            var sslSocket = EnableV12Ssl(factory.CreateSocket(host, port, localHost, localPort));
-            return sslSocket;
+            return EnableV12Ssl(factory.CreateSocket(host, port, localHost, localPort));
         }
 
         public override Socket CreateSocket(InetAddress host, int port)
         {
-            var sslSocket = EnableV12Ssl(factory.CreateSocket(host, port));
-            return sslSocket;
+            return EnableV12Ssl(factory.CreateSocket(host, port));
         }
 
         public override Socket CreateSocket(InetAddress address, int port, InetAddress localAddress, int localPort)
         {
-            var sslSocket = EnableV12Ssl(factory.CreateSocket(address, port, localAddress, localPort));
-            return sslSocket;
+            return EnableV12Ssl(factory.CreateSocket(address, port, localAddress, localPort));
         }
 
         public override Socket CreateSocket()
         {
-            var sslSocket = EnableV12Ssl(factory.CreateSocket());
-            return sslSocket;
+            return EnableV12Ssl(factory.CreateSocket());
         }
 
         public override string[] GetDefaultCipherSuites()

@@ -31,9 +31,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
 
             string message = context.GetString(Resource.String.Loading);
 
-            var progressDialog = ProgressDialog.Show(context, "", message, true);
-
-            return progressDialog;
+            return ProgressDialog.Show(context, "", message, true);
         }
     }
 }

@@ -198,8 +198,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
             // One file per user in app-private storage; saving again replaces it.
             var folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             var fileName = $"avatar_{username}.jpg";
-            var path = System.IO.Path.Combine(folder, fileName);
-            return path;
+            return System.IO.Path.Combine(folder, fileName);
         }
 
         public static void SetAvatarOnView(string username, CircleImageView imageView)

@@ -251,8 +251,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
                 lastUpdateTime = "";
             }
 
-            string textForWidget = lastUpdateTime;
-            widgetView.SetTextViewText(Resource.Id.adwl_timestamp_tv, textForWidget);
+            widgetView.SetTextViewText(Resource.Id.adwl_timestamp_tv, lastUpdateTime);
             widgetView.SetTextColor(Resource.Id.adwl_timestamp_tv,
                                     GetColor(isError ? Resource.Color.rc_error : Resource.Color.rc_ok));
 
