@@ -112,21 +112,21 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Extensions
         {
             // With a negative value both remainders are negative or zero, so -1 skips One and Few
             // and comes out as Other, and -5 also comes out as Other.
-            var num1 = value % 100;
-            var num2 = value % 10;
+            var lastTwoDigits = value % 100;
+            var lastDigit = value % 10;
 
-            if (num2 == 1 && num1 != 11)
+            if (lastDigit == 1 && lastTwoDigits != 11)
                 return StringQuantity.One;
 
             // 12, 13 and 14 end in 2 to 4 but are excluded here, so they fall through to Many
             // below.
-            if (num2 >= 2 && num2 <= 4)
+            if (lastDigit >= 2 && lastDigit <= 4)
             {
-                if (num1 < 12 || num1 > 14)
+                if (lastTwoDigits < 12 || lastTwoDigits > 14)
                     return StringQuantity.Few;
             }
 
-            if (num2 == 0 || num2 >= 5 && num2 <= 9 || num1 >= 11 && num1 <= 14)
+            if (lastDigit == 0 || lastDigit >= 5 && lastDigit <= 9 || lastTwoDigits >= 11 && lastTwoDigits <= 14)
                 return StringQuantity.Many;
 
             return StringQuantity.Other;
