@@ -351,9 +351,9 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
             widgetView.SetViewVisibility(Resource.Id.appwidget_balance_footer, widgetUser.IsPresent() ? ViewStates.Visible : ViewStates.Gone);
             // Interpolation never yields null, so the "?? """ part never applies. A null user
             // gives an empty string through the interpolated null.
-            string needSpeedChange = $"{widgetUser?.RefreshTimestamp.ToLocalTime().ToString(DateTimeFormat.ShortNoYear)}" ?? "";
+            string refreshDate = $"{widgetUser?.RefreshTimestamp.ToLocalTime().ToString(DateTimeFormat.ShortNoYear)}" ?? "";
 
-            widgetView.SetTextViewText(Resource.Id.appwidget_date_refresh, needSpeedChange);
+            widgetView.SetTextViewText(Resource.Id.appwidget_date_refresh, refreshDate);
             widgetView.SetTextColor(Resource.Id.appwidget_date_refresh, GetColor(isError ? Resource.Color.alert : Resource.Color.grey));
 
             if (widgetUser == null)
