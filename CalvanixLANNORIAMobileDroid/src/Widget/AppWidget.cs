@@ -339,7 +339,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
 				widgetView.SetViewVisibility(viewUnitId, ViewStates.Visible);
 				widgetView.SetViewVisibility(viewValueDefaultId, ViewStates.Gone);
 
-				double pom = 0;
+				double value = 0;
 
 				switch (resourceBalance.Metadata.UnitType)
 				{
@@ -359,8 +359,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
 						// one decimal unless whole, e.g. 1536 → "1.5" GB and 2048 → "2" GB.
 						if (resourceBalance.Metadata.Value >= 1024)
 						{
-							pom = resourceBalance.Metadata.Value / 1024d;
-							widgetView.SetTextViewText(viewValueId, pom.ToString(pom == (int)pom ? "N0" : "N1", CultureInfo.InvariantCulture) ?? "");
+							value = resourceBalance.Metadata.Value / 1024d;
+							widgetView.SetTextViewText(viewValueId, value.ToString(value == (int)value ? "N0" : "N1", CultureInfo.InvariantCulture) ?? "");
 							widgetView.SetTextViewText(viewUnitId, context.Resources.GetString(Resource.String.accountBalanceUnitGb));
 						}
 						else if (resourceBalance.Metadata.Value == -1)
@@ -372,10 +372,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
 						}
 						else
 						{
-							pom = resourceBalance.Metadata.Value;
+							value = resourceBalance.Metadata.Value;
 							// Below 1024 the value stays in MB, e.g. 512 → "512 " MB and 12.5 →
 							// "12.5 " MB. A trailing space is appended to the text.
-							widgetView.SetTextViewText(viewValueId, pom.ToString(pom == (int)pom ? "N0" : "N1", CultureInfo.InvariantCulture) + " ");
+							widgetView.SetTextViewText(viewValueId, value.ToString(value == (int)value ? "N0" : "N1", CultureInfo.InvariantCulture) + " ");
 							widgetView.SetTextViewText(viewUnitId, context.Resources.GetString(Resource.String.accountBalanceUnitMb));
 						}
 						break;
@@ -405,7 +405,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
 				widgetView.SetViewVisibility(viewUnitId, ViewStates.Visible);
 				widgetView.SetViewVisibility(viewValueDefaultId, ViewStates.Gone);
 
-				double pom = 0;
+				double value = 0;
 
 				switch (package.Type)
 				{
@@ -428,8 +428,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
 						// IsUnlimited is set.
 						if (package.RemainingValue >= 1024)
 						{
-							pom = package.RemainingValue / 1024d;
-							widgetView.SetTextViewText(viewValueId, pom.ToString(pom == (int)pom ? "N0" : "N1", CultureInfo.InvariantCulture) ?? "");
+							value = package.RemainingValue / 1024d;
+							widgetView.SetTextViewText(viewValueId, value.ToString(value == (int)value ? "N0" : "N1", CultureInfo.InvariantCulture) ?? "");
 							widgetView.SetTextViewText(viewUnitId, context.Resources.GetString(Resource.String.accountBalanceUnitGb));
 						}
 						else if (package.IsUnlimited)
@@ -442,8 +442,8 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Widget
 						}
 						else
 						{
-							pom = package.RemainingValue;
-							widgetView.SetTextViewText(viewValueId, pom.ToString(pom == (int)pom ? "N0" : "N1", CultureInfo.InvariantCulture) + " ");
+							value = package.RemainingValue;
+							widgetView.SetTextViewText(viewValueId, value.ToString(value == (int)value ? "N0" : "N1", CultureInfo.InvariantCulture) + " ");
 							widgetView.SetTextViewText(viewUnitId, context.Resources.GetString(Resource.String.accountBalanceUnitMb));
 						}
 						break;
