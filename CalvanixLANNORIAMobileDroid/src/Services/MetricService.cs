@@ -31,7 +31,7 @@ namespace Calvanix.LANNORIA.Mobile.Services
             YandexMetricaImplementation.Activate(app, config, app);
         }
 
-        private void RegisterAll(string eventName, System.Collections.IDictionary parameters)
+        private void RegisterEvent(string eventName, System.Collections.IDictionary parameters)
         {
             YandexMetrica.Implementation.ReportEvent(eventName, parameters);
         }
@@ -48,12 +48,12 @@ namespace Calvanix.LANNORIA.Mobile.Services
 
         public void RegisterAppStart()
         {
-            RegisterAll(METRIC_EVENT_OPEN_APP, GetParametersForEvent());
+            RegisterEvent(METRIC_EVENT_OPEN_APP, GetParametersForEvent());
         }
 
         public void RegisterAppClose()
         {
-            RegisterAll(METRIC_EVENT_CLOSE_APP, GetParametersForEvent());
+            RegisterEvent(METRIC_EVENT_CLOSE_APP, GetParametersForEvent());
         }
 
         public void RegisterError(string Message, Exception e)
