@@ -24,7 +24,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
         public static string GetPathFromUri(Context context, Uri uri)
         {
             // Document URIs are decoded by provider authority; other URIs by scheme.
-            if ((int) Build.VERSION.SdkInt >= 19 && DocumentsContract.IsDocumentUri(context, uri))
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat && DocumentsContract.IsDocumentUri(context, uri))
             {
                 if (isExternalStorageDocument(uri))
                 {
@@ -198,8 +198,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Helpers
             // One file per user in app-private storage; saving again replaces it.
             var folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             var fileName = $"avatar_{username}.jpg";
-            var path = System.IO.Path.Combine(folder, fileName);
-            return path;
+            return System.IO.Path.Combine(folder, fileName);
         }
 
         public static void SetAvatarOnView(string username, CircleImageView imageView)
