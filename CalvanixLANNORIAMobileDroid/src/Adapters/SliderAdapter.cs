@@ -65,7 +65,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                     Router?.Open(item.Metadata.LinkUrl));
             }
 
-            var viewPager = (ViewPager)container.JavaCast<ViewPager>();
+            var viewPager = container.JavaCast<ViewPager>();
             viewPager.AddView(imageView);
             return imageView;
         }
@@ -75,7 +75,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
         /// </summary>
         public override void DestroyItem(ViewGroup container, int position, Object view)
         {
-            var viewPager = (ViewPager)container.JavaCast<ViewPager>();
+            var viewPager = container.JavaCast<ViewPager>();
             viewPager.RemoveView(view as View);
         }
 

@@ -32,7 +32,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
             var inflater = LayoutInflater.From(Context);
             var view = Tabs[position].CreateView(inflater, container);
 
-            var viewPager = (ViewPager)container.JavaCast<ViewPager>();
+            var viewPager = container.JavaCast<ViewPager>();
             viewPager.AddView(view);
             
             return view;
@@ -43,7 +43,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
         /// </summary>
         public override void DestroyItem(ViewGroup container, int position, Object view)
         {
-            var viewPager = (ViewPager)container.JavaCast<ViewPager>();
+            var viewPager = container.JavaCast<ViewPager>();
             viewPager.RemoveView(view as View);
         }
 
