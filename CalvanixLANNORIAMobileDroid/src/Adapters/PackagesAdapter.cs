@@ -128,10 +128,10 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                             // first (gigabyte) string, e.g. 1536 gives "1.5 " and 2048 gives "2 ".
                             if (resourceBalance.Metadata.Value >= 1024)
                             {
-                                var kilobytes = resourceBalance.Metadata.Value / 1024;
+                                var gigabytes = resourceBalance.Metadata.Value / 1024;
                                 // One decimal place only when the quotient is not whole; N1
                                 // rounds, so 1100 / 1024 shows "1.1".
-                                _valueTextView.Text = kilobytes.ToString(kilobytes == (int)kilobytes ? "N0" : "N1", CultureInfo.InvariantCulture) + " ";
+                                _valueTextView.Text = gigabytes.ToString(gigabytes == (int)gigabytes ? "N0" : "N1", CultureInfo.InvariantCulture) + " ";
                                 _unitTextView.Text = ItemView.Context.Resources.GetString(Resource.String.cellular_megabytes);
                             }
                             else
