@@ -52,43 +52,43 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
             }
         }
 
-        public SpannableTextView(Context paramContext, IAttributeSet paramAttributeSet) : 
-            base(paramContext, paramAttributeSet)
+        public SpannableTextView(Context context, IAttributeSet attrs) : 
+            base(context, attrs)
         {
         }
        
         /// <summary>
         /// Converts the touch point to a character offset and looks for links at that offset.
         /// </summary>
-        public override bool OnTouchEvent(MotionEvent paramMotionEvent)
+        public override bool OnTouchEvent(MotionEvent e)
         {
-            MotionEventActions action = paramMotionEvent.Action;
+            MotionEventActions action = e.Action;
 
             // Down is consumed over a link so that the matching Up is delivered. Only the Up opens
             // the link.
             if ((action == MotionEventActions.Down || action == MotionEventActions.Up) && TextFormatted is ISpanned spanned)
             {
-                int i = (int)paramMotionEvent.GetX();
-                int j = (int)paramMotionEvent.GetY();
+                int touchX = (int)e.GetX();
+                int touchY = (int)e.GetY();
 
-                int k = i - TotalPaddingLeft;
-                int l = j - TotalPaddingTop;
+                int textX = touchX - TotalPaddingLeft;
+                int textY = touchY - TotalPaddingTop;
 
                 // Subtracts padding and adds scroll to get coordinates inside the text layout.
-                int m = k + ScrollX;
-                int n = l + ScrollY;
+                int layoutX = textX + ScrollX;
+                int layoutY = textY + ScrollY;
 
                 Layout layout = Layout;
-                int i1 = layout.GetOffsetForHorizontal(layout.GetLineForVertical(n), (float)m);
+                int offset = layout.GetOffsetForHorizontal(layout.GetLineForVertical(layoutY), layoutX);
 
-                ClickableSpan[] arrayOfClickableSpan = spanned.GetSpans(i1, i1, Class.FromType(typeof(ClickableSpan)))
+                ClickableSpan[] links = spanned.GetSpans(offset, offset, Class.FromType(typeof(ClickableSpan)))
                                                                .Select(x => x as ClickableSpan)
                                                                .Where(x => x != null)
                                                                .ToArray();
-                if (arrayOfClickableSpan.Any())
+                if (links.Any())
                 {
                     if (action == MotionEventActions.Up)
-                        arrayOfClickableSpan[0].OnClick(this);
+                        links[0].OnClick(this);
 
                     return true;
                 }
