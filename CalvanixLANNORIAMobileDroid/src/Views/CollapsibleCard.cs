@@ -37,25 +37,25 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
         /// <summary>
         /// Creates a card with an empty title and an empty description.
         /// </summary>
-        public CollapsibleCard(Context paramContext)
-            : this(paramContext, "", "")
+        public CollapsibleCard(Context context)
+            : this(context, "", "")
         {
         }
 
-        public CollapsibleCard(Context paramContext, string title, string description)
-            : base(paramContext)
+        public CollapsibleCard(Context context, string title, string description)
+            : base(context)
         {
-            Initialize(paramContext, title, description);
+            Initialize(context, title, description);
         }
 
         /// <summary>
         /// Used when the card is declared in layout XML. Title and description come from the
         /// CollapsibleCard styleable attributes.
         /// </summary>
-        public CollapsibleCard(Context paramContext, IAttributeSet paramAttributeSet)
-            : base(paramContext, paramAttributeSet)
+        public CollapsibleCard(Context context, IAttributeSet attrs)
+            : base(context, attrs)
         {
-            TypedArray styledAttributes = paramContext.ObtainStyledAttributes(paramAttributeSet, Resource.Styleable.CollapsibleCard, 0, 0);
+            TypedArray styledAttributes = context.ObtainStyledAttributes(attrs, Resource.Styleable.CollapsibleCard, 0, 0);
 
             string title = styledAttributes.GetString(Resource.Styleable.CollapsibleCard_collapsibleCardTitle);
             string description = styledAttributes.GetString(Resource.Styleable.CollapsibleCard_collapsibleCardDescription);
@@ -63,7 +63,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
             // The attribute array must be recycled once both strings have been read out.
             styledAttributes.Recycle();
 
-            Initialize(paramContext, title, description);
+            Initialize(context, title, description);
         }
 
         public CollapsibleCard(IntPtr javaReference, JniHandleOwnership transfer)
@@ -84,9 +84,9 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
         /// Inflates the layout into this card. It binds the header and body views and sets the
         /// initial title and description.
         /// </summary>
-        private void Initialize(Context paramContext, string title, string description)
+        private void Initialize(Context context, string title, string description)
         {
-            View view = LayoutInflater.From(paramContext)
+            View view = LayoutInflater.From(context)
                                       .Inflate(Resource.Layout.CollapsibleCardLayout, this, true);
 
             _headerView = view.FindViewById<View>(Resource.Id.collapsibleCardHeaderRelativeLayout);
@@ -153,7 +153,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Views
 
                 // Rounds to whole pixels, so the body height can reach exactly 0 at the end of a
                 // collapse. The next tap then reads it as collapsed.
-                p.Height = (int)Math.Round((double)(height * (float)e.Animation.AnimatedValue));
+                p.Height = (int)Math.Round(height * (float)e.Animation.AnimatedValue);
                 _bodyView.LayoutParameters = p;
             });
 
