@@ -69,7 +69,7 @@ namespace Calvanix.LANNORIA.Mobile.Droid.Adapters
                 // that view from being empty, and the returned-early branch skips the type switch.
                 if (package.IsUnlimited)
                 {
-                    _valueTextView.Text = ItemView.Context.Resources.GetString(Resource.String.unlimited); ;
+                    _valueTextView.Text = ItemView.Context.Resources.GetString(Resource.String.unlimited);
                     _unitTextView.Text = " ";
                     _balanceLeftTextView.Visibility = ViewStates.Gone;
                     return;
